@@ -1251,7 +1251,7 @@ namespace MdlPolizasControl
                 ConfiguracionImpresion(ramo, ref imprimirPoliza);
                 PolizaVista.mensaje("Preparando la Vista Previa......");
                 imprimirPoliza.VistaPrevia(false);
-                PolizaVista.Mensaje("Vista Previa completada.........");
+                PolizaVista.mensaje("Vista Previa completada.........");
             }
             catch (Exception ex)
             {
@@ -1290,7 +1290,7 @@ namespace MdlPolizasControl
                 ConfiguracionImpresion(ramo, ref imprimirPoliza);
                 PolizaVista.mensaje("Preparando la Vista Previa......");
                 imprimirPoliza.VistaPrevia(false);
-                PolizaVista.Mensaje("Vista Previa completada.........");
+                PolizaVista.mensaje("Vista Previa completada.........");
             }
             catch (Exception ex)
             {
@@ -1332,7 +1332,7 @@ namespace MdlPolizasControl
                     PolizaVista.mensaje("Se esta Imprimiedo el documento ......");
                 imprimirPoliza.VistaPrevia(false);
                 if (!liqFlotante)
-                    PolizaVista.Mensaje("Se ha IMPRESO el documento..........");
+                    PolizaVista.mensaje("Se ha IMPRESO el documento..........");
             }
             catch (Exception ex)
             {
@@ -2574,7 +2574,7 @@ namespace MdlPolizasControl
                         break;
                         
                     case (int)Documentos.Renovación_Cambio_Beneficiario:
-                        MPoliza.NuevoAnexoCambioBenefeciario(vigenciaDesde, vigenciaHasta, vigenciaDias, dsAcumulado);
+                        MPoliza.NuevoAnexoCambioBeneficiario(vigenciaDesde, vigenciaHasta, vigenciaDias, dsAcumulado);
                         break;
 
                     case (int)Documentos.Renovación:

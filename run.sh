@@ -1,0 +1,32 @@
+#!/usr/bin/env bash
+# Uso: bash run.sh test   instala lo que falta, prepara MariaDB y exim4, compila y corre las pruebas.
+#      bash run.sh start  la misma preparación, y arranca el programa (y el servicio del SRI).
+set -euo pipefail
+cd "$(dirname "$0")"
+
+faltan=""
+for paquete in mono-complete xvfb xauth mariadb-server exim4-daemon-light openssl; do
+  dpkg -s "$paquete" >/dev/null 2>&1 || faltan="$faltan $paquete"
+done
+if [ -n "$faltan" ]; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $faltan >/dev/null
+fi
+
+pgrep -x exim4 >/dev/null || /etc/init.d/exim4 start >/dev/null
+pgrep -x mariadbd >/dev/null || /etc/init.d/mariadb start >/dev/null
+
+# Base de datos nueva: esquema, datos y procedimientos de src/Database.
+mysql -e "DROP DATABASE IF EXISTS dbo; CREATE DATABASE dbo CHARACTER SET utf8mb4;
+  CREATE USER IF NOT EXISTS 'polizas'@'localhost' IDENTIFIED BY 'polizas'; GRANT ALL ON dbo.* TO 'polizas'@'localhost';"
+for archivo in src/Database/*.sql; do mysql dbo < "$archivo"; done
+
+case "${1:-}" in
+  test)
+    xvfb-run -a dotnet test tests ;;
+  start)
+    dotnet build src -nologo -v q
+    if [ -n "${DISPLAY:-}" ]; then mono src/bin/Debug/net48/Polizas.exe; else xvfb-run -a mono src/bin/Debug/net48/Polizas.exe; fi ;;
+  *)
+    echo "uso: bash run.sh test|start" >&2; exit 2 ;;
+esac

@@ -1,0 +1,4 @@
+namespace Common_UI.Estilos
+{
+    public enum EstadosAcciones { Nuevo, Modificar, Consultar }
+}

@@ -1,0 +1,36 @@
+-- Datos iniciales: compañía POR, sucursal 1, un usuario con todas las pantallas del módulo 17.
+INSERT INTO SEGURI_PANTALLAS VALUES
+ ('POR', 1, 'emisor', 17, 'POLNUE', 'Nueva Póliza', 1, 1, 1, 1, 1, NULL, 'Emisión de Pólizas'),
+ ('POR', 1, 'emisor', 17, 'POLANE', 'Anexos de Póliza', 1, 1, 1, 1, 1, NULL, 'Emisión de Anexos'),
+ ('POR', 1, 'emisor', 17, 'POLCOP', 'Copiar Póliza', 1, 1, 1, 1, 1, NULL, 'Copiar Póliza'),
+ ('POR', 1, 'emisor', 17, 'POLRAN', 'Anexo sobre Renovación Anterior', 1, 1, 1, 1, 1, NULL, 'Anexo sobre Renovación Anterior'),
+ ('POR', 1, 'emisor', 17, 'POLBEN', 'Cambio de Beneficiario', 1, 1, 1, 1, 1, NULL, 'Cambio de Beneficiario'),
+ ('POR', 1, 'emisor', 17, 'POLFLO', 'Liquidación de Póliza Flotante', 1, 1, 1, 1, 1, NULL, 'Liquidación de Póliza Flotante'),
+ ('POR', 1, 'emisor', 17, 'POLMEM', 'Mantenimiento de Pólizas Emitidas', 1, 1, 1, 1, 1, NULL, 'Mantenimiento de Pólizas Emitidas'),
+ ('POR', 1, 'emisor', 17, 'POLMTE', 'Mantenimiento de Temporales', 1, 1, 1, 1, 1, NULL, 'Mantenimiento de Temporales'),
+ ('POR', 1, 'emisor', 17, 'POLMTA', 'Temporales por Aprobar', 1, 1, 1, 1, 1, NULL, 'Temporales por Aprobar'),
+ ('POR', 1, 'emisor', 17, 'POLMAP', 'Anexos de Aplicaciones', 1, 1, 1, 1, 1, NULL, 'Anexos de Aplicaciones'),
+ ('POR', 1, 'emisor', 17, 'POLCON', 'Consulta de Pólizas y Anexos', 0, 0, 0, 1, 1, NULL, 'Consulta de Pólizas y Anexos'),
+ ('POR', 1, 'emisor', 17, 'POLITE', 'Consulta de Pólizas por Ítem', 0, 0, 0, 1, 1, NULL, 'Consulta de Pólizas por Ítem'),
+ ('POR', 1, 'emisor', 17, 'FINFAC', 'Facturación de Póliza', 1, 1, 1, 1, 1, NULL, 'Facturación de Póliza');
+
+-- Un ramo de cada grupo que el código distingue (grupo_ramo: 1 Generales, 2 Vehículos, 3 Fianzas, 4 Todo riesgo).
+INSERT INTO SOL_SEGURO_REF_RAMOS VALUES
+ (1, 'Fianza de Seriedad de Oferta', 'FI', 3, 50, 1),
+ (2, 'Fianza de Fiel Cumplimiento', 'FI', 3, 50, 1),
+ (3, 'Incendio', 'PR', 1, 100, 1),
+ (4, 'Multirriesgos', 'IT', 4, 100, 1),
+ (5, 'Transporte Internacional', 'PR', 1, 30, 1),
+ (6, 'Automotores Flotas', 'TE', 2, 100, 1),
+ (7, 'Tecnológico de Frente', 'LC', 2, 80, 1),
+ (8, 'Fidelidad', 'FD', 1, 50, 1),
+ (9, 'Vida en Grupo', 'VI', 1, 20, 1);
+
+-- Parámetros: 34 días del año (CONTENIDO1 general, CONTENIDO2 vehículos), 20 porcentaje flotante, 22 cláusula flotante,
+-- 27 días de mantenimiento de emitidas, 40/41 días de vigencia / de renovación, 50 anulación solo en el mes de emisión.
+INSERT INTO genParametros VALUES
+ ('POR', 1, 34, '365', '360'), ('POR', 1, 20, '10', NULL), ('POR', 1, 22, '5', NULL), ('POR', 1, 27, '20', NULL),
+ ('POR', 1, 40, '30', NULL), ('POR', 1, 41, '30', NULL), ('POR', 1, 50, 'SI', NULL);
+
+-- Documentos electrónicos: puerto del servicio del SRI (PuertoMS) para la sucursal 1.
+INSERT INTO SOL_DOCELECTRONICOS_PARAMETROS VALUES (1, 1, '8089');

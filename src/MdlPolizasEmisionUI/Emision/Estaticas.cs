@@ -1,0 +1,9 @@
+using System;
+
+namespace MdlPolizasEmisionUI.Emision.Clases
+{
+    public class Estaticas
+    {
+        public DateTime FechaDesde { get; set; }
+    }
+}

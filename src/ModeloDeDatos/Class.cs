@@ -1,0 +1,9 @@
+namespace ModeloDeDatos.Class
+{
+    public enum BuscarEstadosDePoliza { LiquidadasParaFacturar }
+}
+
+namespace ModeloDeDatos
+{
+    public enum PolizaEstados { Todas, Emitidas, Temporales }
+}
