@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 
 faltan=""
-for paquete in mono-complete xvfb xauth mariadb-server exim4-daemon-light openssl; do
+for paquete in mono-complete xvfb xauth mariadb-server exim4-daemon-light openssl cups printer-driver-cups-pdf; do
   dpkg -s "$paquete" >/dev/null 2>&1 || faltan="$faltan $paquete"
 done
 if [ -n "$faltan" ]; then
@@ -15,6 +15,9 @@ fi
 
 pgrep -x exim4 >/dev/null || /etc/init.d/exim4 start >/dev/null
 pgrep -x mariadbd >/dev/null || /etc/init.d/mariadb start >/dev/null
+# Impresora: la impresora PDF de CUPS como impresora por defecto (la vista previa la necesita).
+pgrep -x cupsd >/dev/null || /etc/init.d/cups start >/dev/null
+lpstat -p PDF >/dev/null 2>&1 || { lpadmin -p PDF -E -v cups-pdf:/ -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null; lpadmin -d PDF; }
 
 # Base de datos nueva: esquema, datos y procedimientos de src/Database.
 mysql -e "DROP DATABASE IF EXISTS dbo; CREATE DATABASE dbo CHARACTER SET utf8mb4;

@@ -24,24 +24,12 @@ namespace Common
         public DataSet TraerFiltrado(string procedimiento, object[] parametros)
         {
             using (var cn = Abrir())
-            {
-                return Llenar(Procedimiento(cn, procedimiento, parametros));
-            }
+                return Llenar(Comando(cn, null, Llamada(procedimiento, parametros), parametros));
         }
 
         public DataSet Transaction(string procedimiento, object[] parametros)
         {
-            using (var cn = Abrir())
-            {
-                using (var tx = cn.BeginTransaction())
-                {
-                    var cmd = Procedimiento(cn, procedimiento, parametros);
-                    cmd.Transaction = tx;
-                    var ds = Llenar(cmd);
-                    tx.Commit();
-                    return ds;
-                }
-            }
+            return EnTransaccion(ejecutar => ejecutar(Llamada(procedimiento, parametros), parametros));
         }
 
         public DataSet EjecutaString(string sql)
@@ -50,8 +38,18 @@ namespace Common
             if (exec.Success)
                 sql = "CALL " + exec.Groups[1].Value + "(" + exec.Groups[2].Value + ")";
             using (var cn = Abrir())
+                return Llenar(Comando(cn, null, sql, null));
+        }
+
+        // Un trabajo en una transacción: cada SQL (parámetros @p0, @p1 ...) se ejecuta en ella; commit al final, o rollback.
+        public T EnTransaccion<T>(Func<Func<string, object[], DataSet>, T> trabajo)
+        {
+            using (var cn = Abrir())
+            using (var tx = cn.BeginTransaction())
             {
-                return Llenar(new MySqlCommand(sql, cn));
+                var resultado = trabajo((sql, parametros) => Llenar(Comando(cn, tx, sql, parametros)));
+                tx.Commit();
+                return resultado;
             }
         }
 
@@ -60,17 +58,19 @@ namespace Common
         {
             var cn = new MySqlConnection(CadenaDeConexion);
             cn.Open();
-            var cmd = new MySqlCommand("SET @usuario = @u", cn);
-            cmd.Parameters.AddWithValue("@u", _usuario);
-            cmd.ExecuteNonQuery();
+            Comando(cn, null, "SET @usuario = @p0", new object[] { _usuario }).ExecuteNonQuery();
             return cn;
         }
 
-        private static MySqlCommand Procedimiento(MySqlConnection cn, string procedimiento, object[] parametros)
+        private static string Llamada(string procedimiento, object[] parametros)
         {
-            parametros = parametros ?? new object[0];
-            var cmd = new MySqlCommand("CALL " + procedimiento + "(" + string.Join(",", parametros.Select((p, i) => "@p" + i)) + ")", cn);
-            for (var i = 0; i < parametros.Length; i++)
+            return "CALL " + procedimiento + "(" + string.Join(",", (parametros ?? new object[0]).Select((p, i) => "@p" + i)) + ")";
+        }
+
+        private static MySqlCommand Comando(MySqlConnection cn, MySqlTransaction tx, string sql, object[] parametros)
+        {
+            var cmd = new MySqlCommand(sql, cn, tx);
+            for (var i = 0; i < (parametros?.Length ?? 0); i++)
                 cmd.Parameters.AddWithValue("@p" + i, parametros[i] ?? DBNull.Value);
             return cmd;
         }

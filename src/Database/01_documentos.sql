@@ -2,7 +2,7 @@
 -- Cada fila lleva la clave del documento (ciaId, sucursal, ramo, poliza, anexo).
 CREATE TABLE `SOL_SEGURO_POLIZAS` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL,
   renovacion VARCHAR(3), endoso VARCHAR(3), codigo_poliza VARCHAR(40), status CHAR(1), estado_autorizacion VARCHAR(3),
-  tipo_documento INT, tipo_documento_comercial CHAR(1), signo INT, anexoReferencia VARCHAR(10), comentario VARCHAR(500),
+  tipo_documento INT, tipo_documento_comercial CHAR(1), signo INT, anexoReferencia VARCHAR(10), comentario VARCHAR(500), negocio VARCHAR(100),
   fecha_emision DATETIME, vigencia_desde DATETIME, vigencia_hasta DATETIME, vigencia_dias INT,
   asegurado INT, afianzado INT, solicitante INT, beneficiario INT, pagador INT, negocio_giro VARCHAR(100),
   tipoContrato VARCHAR(3), codigo_subseccion VARCHAR(10), prorrateo INT,
@@ -14,7 +14,7 @@ CREATE TABLE `SOL_SEGURO_POLIZAS` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NO
   otros_servicios_IVA DOUBLE, cargos_financiacion DOUBLE, base_imponible DOUBLE, base_imponible_IVA DOUBLE, iva DOUBLE,
   total_contado DOUBLE, total DOUBLE, planDePagosId INT);
 CREATE TABLE `Items` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL,
-  secuencia INT, valor DOUBLE);
+  secuencia INT, descripcion VARCHAR(200), valor DOUBLE, prima DOUBLE);
 CREATE TABLE `ItemObjetos` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `ItemVehiculos` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `ItemUbicaciones` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
@@ -44,7 +44,7 @@ CREATE TABLE `PolizaFianzas` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NUL
 CREATE TABLE `ItemFidelidad` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `PolizaExclusiones` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `PolizaTransporte` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL,
-  modalidad VARCHAR(3));
+  modalidad VARCHAR(3), via VARCHAR(30));
 CREATE TABLE `ItemTransportes` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `ItemVida` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `Items-Riesgos` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
@@ -55,7 +55,8 @@ CREATE TABLE `PolizaSubLimitesDeCoberturas` (ciaId VARCHAR(3) NOT NULL, sucursal
 CREATE TABLE `ItemsSubLimitesDeCoberturas` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `SOL_SEGURO_ITEMS_OBJETOS_SUBRUBROS` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL,
   secuencia INT, valor DOUBLE);
-CREATE TABLE `Reaseguros` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
+CREATE TABLE `Reaseguros` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL,
+  tipoContrato INT, suma_asegurada DOUBLE, prima DOUBLE);
 CREATE TABLE `ItemVidaAsegurado` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `ItemVidaBeneficiario` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `DistribucionReaseguros` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL,
@@ -69,3 +70,22 @@ CREATE TABLE `PolizaAnticipada` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT 
   id INT, factor DOUBLE, vigencia_desde DATETIME, vigencia_hasta DATETIME, suma_asegurada DOUBLE, prima_neta DOUBLE,
   prima_incendio DOUBLE, prima_terremoto DOUBLE, asiento_poliza VARCHAR(40), asiento_reaseguro VARCHAR(40), asiento_broker VARCHAR(40),
   fecha_asiento_poliza DATETIME, fecha_asiento_reaseguro DATETIME, fecha_asiento_broker DATETIME, incidencia INT);
+
+-- Las tablas del documento: su orden en SOL_SEGURO_POLIZA_ANEXO_C (1 a 43; 44 la prima anticipada) y en el acumulado.
+CREATE TABLE TABLAS_DEL_DOCUMENTO (tabla VARCHAR(64), orden INT, orden_acumulado INT);
+INSERT INTO TABLAS_DEL_DOCUMENTO VALUES
+ ('SOL_SEGURO_POLIZAS', 1, NULL), ('Items', 2, 1), ('ItemObjetos', 3, 4),
+ ('ItemVehiculos', 4, 2), ('ItemUbicaciones', 5, 3), ('ItemCoberturas', 6, 6),
+ ('ItemDeducibles', 7, 7), ('PolizaClausulas', 8, 9), ('PolizaCoberturas', 9, 8),
+ ('PolizaDeducibles', 10, 10), ('PolizaIntervinientes', 11, NULL), ('PolizaBroker', 12, 11),
+ ('PlanDePagos', 13, NULL), ('PlanDePagosDescripcion', 14, NULL), ('PolizaEntidades', 15, NULL),
+ ('PolizaGarantias', 16, NULL), ('PolizaContragarantias', 17, 13), ('PolizaAseguros', 18, 23),
+ ('PolizaEntidadesDireccion', 19, NULL), ('TiposDeDocumentos', 20, NULL), ('OtrosServicios', 21, NULL),
+ ('PolizaTextos', 22, 12), ('PolizaFianzas', 23, NULL), ('ItemFidelidad', 24, NULL),
+ ('PolizaExclusiones', 25, 15), ('PolizaTransporte', 26, 14), ('ItemTransportes', 27, 21),
+ ('ItemVida', 28, 22), ('Items-Riesgos', 29, NULL), ('Movimientos Contables Iniciales', 30, NULL),
+ ('Movimientos Contables', 31, NULL), ('ItemAccesorios', 32, 5), ('PolizaSubLimitesDeCoberturas', 33, 17),
+ ('ItemsSubLimitesDeCoberturas', 34, 18), ('SOL_SEGURO_ITEMS_OBJETOS_SUBRUBROS', 35, 16), ('Reaseguros', 36, NULL),
+ ('ItemVidaAsegurado', 37, 19), ('ItemVidaBeneficiario', 38, 20), ('DistribucionReaseguros', 39, NULL),
+ ('FacultativoPendiente', 40, NULL), ('ReasegurosCoberturas', 41, NULL), ('PolizaComerciales', 42, NULL),
+ ('PolizaFacultativo', 43, NULL), ('PolizaAnticipada', 44, NULL);

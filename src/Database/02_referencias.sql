@@ -3,7 +3,8 @@ CREATE TABLE SEGURI_PANTALLAS (empresa VARCHAR(3), sucursal BIGINT, usuario VARC
   nombre VARCHAR(100), guardar TINYINT(1), modificar TINYINT(1), eliminar TINYINT(1), consultar TINYINT(1), suc TINYINT(1),
   ayuda VARCHAR(200), paquete VARCHAR(100));
 CREATE TABLE SOL_SEGURO_REF_RAMOS (id INT PRIMARY KEY, descripcion VARCHAR(100), grupo VARCHAR(2), grupo_ramo INT,
-  primaminima DOUBLE, generaFactura TINYINT(1));
+  primaminima DOUBLE, primadeposito DOUBLE, generaFactura TINYINT(1), tasa_SIB DOUBLE, tasa_SSC DOUBLE, tasa_IVA DOUBLE,
+  cobertura_incendio INT, cobertura_terremoto INT, clausula_flotante INT, objeto_mercaderia INT);
 CREATE TABLE genParametros (gen_empresa VARCHAR(3), gen_sucursal BIGINT, gen_codigo INT, gen_contenido1 VARCHAR(100), gen_contenido2 VARCHAR(100));
 CREATE TABLE SOL_SEGURO_AUTORIZACION_RAMOS (ID_RAMO INT, ID_DOCUMENTO INT);
 CREATE TABLE SOL_SEGURO_FACTURAS (numero VARCHAR(20));
@@ -11,3 +12,11 @@ CREATE TABLE SOL_DOCELECTRONICOS_PARAMETROS (DOCE_CODIGO INT, DOCE_SUCURSAL INT,
 CREATE TABLE SOL_SEGURO_ENTIDAD_ACLA (ACLA_TIP_ENT INT, ACLA_CLASIFI VARCHAR(6), ACLA_VCLASIF VARCHAR(6), ACLA_ID INT);
 CREATE TABLE SOL_ENTIDADES_VCLA (VCLA_TIPENT INT, VCLA_TIPCLA VARCHAR(6), VCLA_CODIGO VARCHAR(6), VCLA_DESCRIP VARCHAR(100));
 CREATE TABLE SOL_ENTIDADES_TCLA (TCLA_TIPO_ENTI INT, TCLA_CODIGO VARCHAR(6));
+CREATE TABLE SOL_ENTIDADES (id INT PRIMARY KEY, nombre VARCHAR(150), actividadEconomica VARCHAR(100));
+-- Contratos de reaseguro por ramo (tipo_contratoFK 53: cuota parte, con su porcentaje cedido).
+CREATE TABLE SOL_SEGURO_REASEGURO_CEDIDO (id_reaseguro_cedido INT, ejercicio VARCHAR(4), ramo INT, tipo_contratoFK INT,
+  limite DOUBLE, porcentaje DOUBLE);
+CREATE TABLE SOL_SEGURO_POLIZAS_IMPRESIONES (ciaId VARCHAR(3), sucursal BIGINT, ramo INT, poliza INT, anexo VARCHAR(10),
+  usuario VARCHAR(30), fecha DATETIME);
+CREATE TABLE SEGURI_AUTORIZACION_APROBADORES (empresa VARCHAR(3), ramo INT, tipo_documento INT, perfil VARCHAR(50),
+  usuario VARCHAR(30), orden INT);

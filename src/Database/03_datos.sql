@@ -15,22 +15,35 @@ INSERT INTO SEGURI_PANTALLAS VALUES
  ('POR', 1, 'emisor', 17, 'FINFAC', 'Facturación de Póliza', 1, 1, 1, 1, 1, NULL, 'Facturación de Póliza');
 
 -- Un ramo de cada grupo que el código distingue (grupo_ramo: 1 Generales, 2 Vehículos, 3 Fianzas, 4 Todo riesgo).
+-- Tasas: Superintendencia de Bancos 3.5%, Seguro Social Campesino 0.5%, IVA 15%.
 INSERT INTO SOL_SEGURO_REF_RAMOS VALUES
- (1, 'Fianza de Seriedad de Oferta', 'FI', 3, 50, 1),
- (2, 'Fianza de Fiel Cumplimiento', 'FI', 3, 50, 1),
- (3, 'Incendio', 'PR', 1, 100, 1),
- (4, 'Multirriesgos', 'IT', 4, 100, 1),
- (5, 'Transporte Internacional', 'PR', 1, 30, 1),
- (6, 'Automotores Flotas', 'TE', 2, 100, 1),
- (7, 'Tecnológico de Frente', 'LC', 2, 80, 1),
- (8, 'Fidelidad', 'FD', 1, 50, 1),
- (9, 'Vida en Grupo', 'VI', 1, 20, 1);
+ (1, 'Fianza de Seriedad de Oferta', 'FI', 3, 50, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL),
+ (2, 'Fianza de Fiel Cumplimiento', 'FI', 3, 50, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL),
+ (3, 'Incendio', 'PR', 1, 100, 50, 1, 0.035, 0.005, 0.15, 1, 2, 5, 1),
+ (4, 'Multirriesgos', 'IT', 4, 100, 50, 1, 0.035, 0.005, 0.15, 1, 2, 5, 1),
+ (5, 'Transporte Internacional', 'PR', 1, 30, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, 1),
+ (6, 'Automotores Flotas', 'TE', 2, 100, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL),
+ (7, 'Tecnológico de Frente', 'LC', 2, 80, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL),
+ (8, 'Fidelidad', 'FD', 1, 50, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL),
+ (9, 'Vida en Grupo', 'VI', 1, 20, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL);
+
+-- Entidades: asegurados, solicitantes y brokers.
+INSERT INTO SOL_ENTIDADES VALUES
+ (101, 'Comercial Andina S.A.', 'Comercio al por mayor'), (102, 'Maria Fernanda Salazar', NULL),
+ (103, 'Constructora del Pacifico Cia. Ltda.', 'Construccion'), (201, 'Asesores de Seguros Quito S.A.', 'Intermediacion de seguros');
+
+-- Un contrato cuota parte (53) por ramo, salvo Vida en Grupo, y su retención.
+INSERT INTO SOL_SEGURO_REASEGURO_CEDIDO
+ SELECT 500 + id, '2026', id, 53, 1000000, 0.6 FROM SOL_SEGURO_REF_RAMOS WHERE id <> 9
+ UNION ALL SELECT 600 + id, '2026', id, 52, 400000, 0.4 FROM SOL_SEGURO_REF_RAMOS WHERE id <> 9;
 
 -- Parámetros: 34 días del año (CONTENIDO1 general, CONTENIDO2 vehículos), 20 porcentaje flotante, 22 cláusula flotante,
--- 27 días de mantenimiento de emitidas, 40/41 días de vigencia / de renovación, 50 anulación solo en el mes de emisión.
+-- 27 días de mantenimiento de emitidas, 40/41 días de vigencia / de renovación, 50 anulación solo en el mes de emisión,
+-- 60 generar factura por ramo, 61 preguntar si se genera la factura, 62 autorizaciones habilitadas.
 INSERT INTO genParametros VALUES
  ('POR', 1, 34, '365', '360'), ('POR', 1, 20, '10', NULL), ('POR', 1, 22, '5', NULL), ('POR', 1, 27, '20', NULL),
- ('POR', 1, 40, '30', NULL), ('POR', 1, 41, '30', NULL), ('POR', 1, 50, 'SI', NULL);
+ ('POR', 1, 40, '30', NULL), ('POR', 1, 41, '30', NULL), ('POR', 1, 50, 'SI', NULL),
+ ('POR', 1, 60, 'SI', NULL), ('POR', 1, 61, '1', NULL), ('POR', 1, 62, 'SI', NULL);
 
 -- Documentos electrónicos: puerto del servicio del SRI (PuertoMS) para la sucursal 1.
 INSERT INTO SOL_DOCELECTRONICOS_PARAMETROS VALUES (1, 1, '8089');

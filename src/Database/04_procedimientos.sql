@@ -13,51 +13,113 @@ BEGIN
   WHERE empresa = pCiaId AND sucursal = pSucursal AND modulo = pModulo AND pantalla = pPantalla AND usuario = @usuario;
 END //
 
+CREATE PROCEDURE SOL_SEGURO_REF_RAMOS_C(pRamo INT)
+BEGIN
+  SELECT * FROM SOL_SEGURO_REF_RAMOS WHERE id = pRamo;
+END //
+
+-- Parámetros de la compañía y sucursal; todos con pCodigo NULL.
+CREATE PROCEDURE SOL_GEN_PARAMETROS_C(pCiaId VARCHAR(3), pSucursal BIGINT, pCodigo INT)
+BEGIN
+  SELECT gen_codigo AS CODIGO, gen_contenido1 AS CONTENIDO1, gen_contenido2 AS CONTENIDO2 FROM genParametros
+  WHERE gen_empresa = pCiaId AND gen_sucursal = pSucursal AND (pCodigo IS NULL OR gen_codigo = pCodigo);
+END //
+
+-- Datos de una entidad; todas con pEntidad NULL.
+CREATE PROCEDURE SOL_FACTORING_ENTIDAD_DATOS(pEntidad INT, pTipo INT)
+BEGIN
+  SELECT id, nombre, actividadEconomica FROM SOL_ENTIDADES WHERE pEntidad IS NULL OR id = pEntidad ORDER BY nombre;
+END //
+
+CREATE PROCEDURE SOL_ENTIDAD_CLASIFICACION_C(pTipoEntidad INT, pClasificacion VARCHAR(6), pValor VARCHAR(6), pEntidad INT)
+BEGIN
+  SELECT v.VCLA_CODIGO, v.VCLA_DESCRIP FROM SOL_SEGURO_ENTIDAD_ACLA a
+    JOIN SOL_ENTIDADES_VCLA v ON v.VCLA_TIPENT = a.ACLA_TIP_ENT AND v.VCLA_TIPCLA = a.ACLA_CLASIFI AND v.VCLA_CODIGO = a.ACLA_VCLASIF
+  WHERE a.ACLA_TIP_ENT = pTipoEntidad AND a.ACLA_CLASIFI = pClasificacion AND (pValor IS NULL OR a.ACLA_VCLASIF = pValor) AND a.ACLA_ID = pEntidad;
+END //
+
+-- Contratos de reaseguro del ramo con sus límites.
+CREATE PROCEDURE SOL_SEGURO_REASEGURO_CEDIDO_LIMITESRAMO_C(pCiaId VARCHAR(3), pSucursal BIGINT, pPoliza INT, pRamo INT, pFechaEmision DATETIME, pSubseccion VARCHAR(10))
+BEGIN
+  SELECT id_reaseguro_cedido, ejercicio, tipo_contratoFK, limite, porcentaje FROM SOL_SEGURO_REASEGURO_CEDIDO WHERE ramo = pRamo;
+END //
+
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_IMPRESIONES_A(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  INSERT INTO SOL_SEGURO_POLIZAS_IMPRESIONES VALUES (pCiaId, pSucursal, pRamo, pPoliza, pAnexo, @usuario, NOW());
+END //
+
+CREATE PROCEDURE SEGURI_AUTORIZACION_APROBADORES(pRamo INT, pTipoDocumento INT, pCiaId VARCHAR(3))
+BEGIN
+  SELECT perfil, usuario, orden FROM SEGURI_AUTORIZACION_APROBADORES
+  WHERE empresa = pCiaId AND ramo = pRamo AND tipo_documento = pTipoDocumento ORDER BY orden;
+END //
+
+-- Los documentos de la póliza, y su último anexo emitido (hasta pAnexo si se da; el propio pAnexo si no hay emitidos).
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_BUSCAR_C2(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza
+                 AND (pAnexo IS NULL OR anexo = pAnexo)) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'No existe el documento indicado';
+  END IF;
+  SELECT ciaId, sucursal, ramo, poliza, anexo, tipo_documento, status FROM SOL_SEGURO_POLIZAS
+  WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza ORDER BY anexo;
+  SELECT COALESCE(MAX(anexo), pAnexo) AS anexo FROM SOL_SEGURO_POLIZAS
+  WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND status = 'E' AND (pAnexo IS NULL OR anexo <= pAnexo OR pAnexo LIKE '-%');
+END //
+
+CREATE PROCEDURE SOL_SEGURO_POLIZA_ANEXO_ULTIMA_RENOVACION_C(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT)
+BEGIN
+  SELECT COALESCE(MAX(renovacion), '000') AS renovacion FROM SOL_SEGURO_POLIZAS
+  WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND status = 'E';
+END //
+
+-- Recorre las tablas del documento con la sentencia indicada sobre su clave: SELECT (las 43, en orden), ACUMULADO (las
+-- del acumulado, en su orden) o DELETE (todas).
+CREATE PROCEDURE SOL_DOCUMENTO_TABLAS(pSentencia VARCHAR(10), pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  FOR t IN (SELECT tabla FROM TABLAS_DEL_DOCUMENTO
+            WHERE CASE pSentencia WHEN 'SELECT' THEN orden <= 43 WHEN 'ACUMULADO' THEN orden_acumulado IS NOT NULL ELSE TRUE END
+            ORDER BY IF(pSentencia = 'ACUMULADO', orden_acumulado, orden)) DO
+    EXECUTE IMMEDIATE CONCAT(IF(pSentencia = 'DELETE', 'DELETE', 'SELECT *'), ' FROM `', t.tabla,
+      '` WHERE ciaId = ? AND sucursal = ? AND ramo = ? AND poliza = ? AND anexo = ?') USING pCiaId, pSucursal, pRamo, pPoliza, pAnexo;
+  END FOR;
+END //
+
 -- Un documento con sus 43 tablas, en el orden de SetPolizaTablesNames.
 CREATE PROCEDURE SOL_SEGURO_POLIZA_ANEXO_C(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
 BEGIN
-  SELECT * FROM `SOL_SEGURO_POLIZAS` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `Items` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemObjetos` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemVehiculos` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemUbicaciones` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemCoberturas` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemDeducibles` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaClausulas` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaCoberturas` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaDeducibles` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaIntervinientes` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaBroker` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PlanDePagos` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PlanDePagosDescripcion` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaEntidades` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaGarantias` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaContragarantias` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaAseguros` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaEntidadesDireccion` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `TiposDeDocumentos` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `OtrosServicios` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaTextos` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaFianzas` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemFidelidad` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaExclusiones` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaTransporte` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemTransportes` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemVida` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `Items-Riesgos` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `Movimientos Contables Iniciales` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `Movimientos Contables` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemAccesorios` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaSubLimitesDeCoberturas` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemsSubLimitesDeCoberturas` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `SOL_SEGURO_ITEMS_OBJETOS_SUBRUBROS` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `Reaseguros` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemVidaAsegurado` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ItemVidaBeneficiario` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `DistribucionReaseguros` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `FacultativoPendiente` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `ReasegurosCoberturas` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaComerciales` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
-  SELECT * FROM `PolizaFacultativo` WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
+  CALL SOL_DOCUMENTO_TABLAS('SELECT', pCiaId, pSucursal, pRamo, pPoliza, pAnexo);
+END //
+
+-- Elimina un documento temporal con todas sus tablas.
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_TEMPORALES_E(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  IF EXISTS (SELECT 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza
+             AND anexo = pAnexo AND status = 'T') THEN
+    CALL SOL_DOCUMENTO_TABLAS('DELETE', pCiaId, pSucursal, pRamo, pPoliza, pAnexo);
+  END IF;
+END //
+
+-- El acumulado de la póliza hasta un anexo: la fila del anexo con los montos sumados (monto x signo) sobre los documentos
+-- emitidos de su renovación hasta él (o el propio documento si es temporal), y sus riesgos tal como quedan tras él.
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_ACUMULADO(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  DROP TEMPORARY TABLE IF EXISTS acumulado;
+  CREATE TEMPORARY TABLE acumulado AS SELECT * FROM SOL_SEGURO_POLIZAS
+    WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
+  IF NOT EXISTS (SELECT 1 FROM acumulado) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'No existe el documento indicado';
+  END IF;
+  FOR m IN (SELECT column_name AS monto FROM information_schema.columns WHERE table_schema = DATABASE()
+            AND table_name = 'SOL_SEGURO_POLIZAS' AND data_type = 'double' AND column_name NOT IN ('limite')
+            AND column_name NOT LIKE 'tasa%') DO
+    EXECUTE IMMEDIATE CONCAT('UPDATE acumulado a SET ', m.monto, ' = (SELECT SUM(p.', m.monto, ' * p.signo) FROM SOL_SEGURO_POLIZAS p',
+      ' WHERE p.ciaId = a.ciaId AND p.sucursal = a.sucursal AND p.ramo = a.ramo AND p.poliza = a.poliza AND ((p.renovacion = a.renovacion',
+      ' AND p.status = ''E'' AND p.anexo <= a.anexo) OR (p.anexo = a.anexo AND p.status = ''T'')))');
+  END FOR;
+  SELECT * FROM acumulado;
+  DROP TEMPORARY TABLE acumulado;
+  CALL SOL_DOCUMENTO_TABLAS('ACUMULADO', pCiaId, pSucursal, pRamo, pPoliza, pAnexo);
 END //
 DELIMITER ;

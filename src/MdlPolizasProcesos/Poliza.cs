@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Common;
 using ModeloDeDatos;
+using Utilidad;
 using Utilidad.Enumeradores;
 
 namespace MdlPolizasProcesos
@@ -12,14 +14,51 @@ namespace MdlPolizasProcesos
     // La póliza en memoria: el documento (DatosDePoliza) y el acumulado de la póliza hasta él.
     public class Poliza
     {
+        // Las 43 tablas del documento, en el orden de SOL_SEGURO_POLIZA_ANEXO_C.
+        public static readonly string[] TablasDelDocumento =
+        {
+            "Poliza", "Items", "ItemObjetos", "ItemVehiculos", "ItemUbicaciones", "ItemCoberturas", "ItemDeducibles", "PolizaClausulas",
+            "PolizaCoberturas", "PolizaDeducibles", "PolizaIntervinientes", "PolizaBroker", "PlanDePagos", "PlanDePagosDescripcion",
+            "PolizaEntidades", "PolizaGarantias", "PolizaContragarantias", "PolizaAseguros", "PolizaEntidadesDireccion", "TiposDeDocumentos",
+            "OtrosServicios", "PolizaTextos", "PolizaFianzas", "ItemFidelidad", "PolizaExclusiones", "PolizaTransporte", "ItemTransportes",
+            "ItemVida", "Items-Riesgos", "Movimientos Contables Iniciales", "Movimientos Contables", "ItemAccesorios",
+            "PolizaSubLimitesDeCoberturas", "ItemsSubLimitesDeCoberturas", "ItemObjetosSubRubros", "Reaseguros", "ItemVidaAsegurado",
+            "ItemVidaBeneficiario", "DistribucionReaseguros", "FacultativoPendiente", "ReasegurosCoberturas", "PolizaComerciales", "PolizaFacultativo"
+        };
+
+        public static readonly string[] ColumnasDeClave = { "ciaId", "sucursal", "ramo", "poliza", "anexo" };
+
+        // La tabla de la base en que se guarda cada tabla del documento.
+        public static string TablaEnBase(string tabla)
+        {
+            return tabla == "Poliza" ? "SOL_SEGURO_POLIZAS" : tabla == "ItemObjetosSubRubros" ? "SOL_SEGURO_ITEMS_OBJETOS_SUBRUBROS" : tabla;
+        }
+
+        public static DataSet NombrarTablas(DataSet ds)
+        {
+            for (var i = 0; i < TablasDelDocumento.Length; i++)
+                ds.Tables[i].TableName = TablasDelDocumento[i];
+            return ds;
+        }
+
+        private readonly string _ciaId;
+        private readonly long _sucursal;
+        private readonly int _ramo;
+
         public Poliza(string ciaId, long sucursal, int ramo, ConnectionInformation connectionInformation, int aplicacion)
         {
-            throw new NotImplementedException();
+            _ciaId = ciaId;
+            _sucursal = sucursal;
+            _ramo = ramo;
+            ConnectionInformation = connectionInformation;
+            Context = new scEntities(VariablesGlobales.BaseEntities + VariablesGlobales.ModoConexion);
+            Referencias = new Referencias(Traer_Filtrado("SOL_SEGURO_REF_RAMOS_C", new object[] { ramo }).Tables[0]);
+            ParametrosGenerales = new ParametrosGenerales(Traer_Filtrado("SOL_GEN_PARAMETROS_C", new object[] { ciaId, sucursal, null }).Tables[0]);
         }
 
         public DataSet DatosDePoliza { get; set; }
         public DataSet DatosAcumuladosDePoliza { get; set; }
-        public AnexoPrincipal AnexoPrincipal { get; set; }
+        public AnexoPrincipal AnexoPrincipal => new AnexoPrincipal(DatosDePoliza.Tables["Poliza"].Rows[0]);
         public Referencias Referencias { get; set; }
         public ParametrosGenerales ParametrosGenerales { get; set; }
         public Modos Modo { get; set; }
@@ -33,8 +72,171 @@ namespace MdlPolizasProcesos
         public SOL_SEGURO_POLIZAS PolizaAcumulada { get; set; }
         public SOL_SEGURO_POLIZAS PolizaAcumuladaSoloLectura { get; set; }
 
-        public DataSet Traer_Filtrado(string procedimiento, object[] parametros) => throw new NotImplementedException();
-        public void NuevaPoliza(DateTime desde, DateTime? hasta, int? dias, string negocio, string sector, string viaDeTransporte, string modalidad, string tipoDeContrato, int diasAnio) => throw new NotImplementedException();
+        public DataSet Traer_Filtrado(string procedimiento, object[] parametros)
+        {
+            return ConnectionInformation.TraerFiltrado(procedimiento, parametros);
+        }
+
+        // Documento nuevo: las tablas vacías de la base, la fila Poliza con los datos iniciales, las tasas del ramo,
+        // un plan de pagos de contado y la distribución de reaseguros del contrato del ramo. Número 0 hasta guardarse.
+        public void NuevaPoliza(DateTime desde, DateTime? hasta, int? dias, string negocio, string sector, string viaDeTransporte, string modalidad, string tipoDeContrato, int diasAnio)
+        {
+            DatosDePoliza = NombrarTablas(Traer_Filtrado("SOL_SEGURO_POLIZA_ANEXO_C", new object[] { _ciaId, _sucursal, _ramo, 0, "" }));
+            DatosAcumuladosDePoliza = DatosDePoliza.Clone();
+            var fechaEmision = Common.Common.GetServerDateTime(ConnectionInformation.TraerFiltrado);
+            var ramo = Referencias.DtRamo.Rows[0];
+
+            var dr = NuevaFila("Poliza", 0, "000000");
+            foreach (DataColumn columna in dr.Table.Columns)
+                if (columna.DataType == typeof(double))
+                    dr[columna] = 0.0;
+            dr["renovacion"] = "000";
+            dr["endoso"] = "000";
+            dr["status"] = "T";
+            dr["estado_autorizacion"] = "TEM";
+            dr["tipo_documento"] = (int)Documentos.Poliza;
+            dr["tipo_documento_comercial"] = "F";
+            dr["signo"] = 1;
+            dr["fecha_emision"] = fechaEmision;
+            dr["vigencia_desde"] = desde;
+            dr["vigencia_hasta"] = (object)hasta ?? DBNull.Value;
+            dr["vigencia_dias"] = dias ?? diasAnio;
+            dr["negocio"] = negocio;
+            dr["codigo_subseccion"] = sector;
+            dr["tipoContrato"] = tipoDeContrato;
+            foreach (var tasa in new[] { "tasa_SIB", "tasa_SSC", "tasa_IVA" })
+                dr[tasa] = ramo[tasa];
+            dr.Table.Rows.Add(dr);
+
+            if (modalidad != null || viaDeTransporte != null)
+            {
+                var transporte = NuevaFila("PolizaTransporte", 0, "000000");
+                transporte["modalidad"] = modalidad;
+                transporte["via"] = viaDeTransporte;
+                transporte.Table.Rows.Add(transporte);
+            }
+
+            var plan = NuevaFila("PlanDePagos", 0, "000000");
+            plan["id"] = 0;
+            plan["forma"] = "C";
+            plan["fechaInicial"] = fechaEmision;
+            plan["frecuencia"] = 1;
+            plan["diasPrimerPago"] = 0;
+            plan["numeroPagos"] = 1;
+            plan["tasaCuotaInicial"] = 100;
+            foreach (var monto in new[] { "cuotaInicial", "tasaFinanciamiento", "financiamiento", "prima_neta", "total_contado", "total" })
+                plan[monto] = 0.0;
+            plan.Table.Rows.Add(plan);
+
+            foreach (DataRow contrato in Contratos().Select("tipo_contratoFK = 53"))
+            {
+                var distribucion = NuevaFila("DistribucionReaseguros", 0, "000000");
+                distribucion["tipoContrato"] = contrato["tipo_contratoFK"];
+                distribucion["porcentaje"] = contrato["porcentaje"];
+                distribucion["incidencia"] = 1;
+                distribucion.Table.Rows.Add(distribucion);
+            }
+        }
+
+        private DataRow NuevaFila(string tabla, int poliza, string anexo)
+        {
+            var dr = DatosDePoliza.Tables[tabla].NewRow();
+            dr["ciaId"] = _ciaId;
+            dr["sucursal"] = _sucursal;
+            dr["ramo"] = _ramo;
+            dr["poliza"] = poliza;
+            dr["anexo"] = anexo;
+            return dr;
+        }
+
+        private DataTable Contratos()
+        {
+            var p = AnexoPrincipal;
+            return Traer_Filtrado("SOL_SEGURO_REASEGURO_CEDIDO_LIMITESRAMO_C", new object[] { p.CiaId, p.Sucursal, p.Poliza, p.Ramo, p.FechaEmision, p.SubseccionCodigo }).Tables[0];
+        }
+
+        // Suma asegurada y prima de los ítems, impuestos con las tasas del ramo y total; el plan de contado lo sigue.
+        public void CalcularTotales()
+        {
+            var dr = AnexoPrincipal.DrAnexo;
+            var items = DatosDePoliza.Tables["Items"].Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted).ToList();
+            double Suma(string columna) => items.Sum(r => r[columna] == DBNull.Value ? 0 : Convert.ToDouble(r[columna]));
+            double Impuesto(double baseImponible, string tasa) => Math.Round(baseImponible * Convert.ToDouble(dr[tasa]), 2);
+
+            var prima = Suma("prima");
+            var sib = Impuesto(prima, "tasa_SIB");
+            var ssc = Impuesto(prima, "tasa_SSC");
+            var baseIva = prima + sib + ssc;
+            var iva = Impuesto(baseIva, "tasa_IVA");
+            dr["suma_asegurada"] = Suma("valor");
+            dr["prima_neta"] = prima;
+            dr["superintendencia_bancos"] = sib;
+            dr["seguro_social_campesino"] = ssc;
+            dr["base_imponible_IVA"] = baseIva;
+            dr["iva"] = iva;
+            dr["total"] = baseIva + iva;
+            dr["total_contado"] = baseIva + iva;
+
+            foreach (DataRow plan in DatosDePoliza.Tables["PlanDePagos"].Rows)
+                if (plan.RowState != DataRowState.Deleted && plan["forma"].ToString() == "C")
+                {
+                    plan["prima_neta"] = prima;
+                    plan["cuotaInicial"] = plan["total_contado"] = plan["total"] = baseIva + iva;
+                }
+        }
+
+        // La parte de la suma asegurada y la prima de cada contrato de la distribución.
+        public void CalcularTablaReaseguros(int vigenciaDias)
+        {
+            var p = AnexoPrincipal;
+            var reaseguros = DatosDePoliza.Tables["Reaseguros"];
+            reaseguros.Clear();
+            foreach (DataRow distribucion in DatosDePoliza.Tables["DistribucionReaseguros"].Rows)
+            {
+                var porcentaje = Convert.ToDouble(distribucion["porcentaje"]);
+                var dr = NuevaFila("Reaseguros", p.Poliza, p.Anexo);
+                dr["tipoContrato"] = distribucion["tipoContrato"];
+                dr["suma_asegurada"] = p.SumaAsegurada * porcentaje;
+                dr["prima"] = p.PrimaNeta * porcentaje;
+                reaseguros.Rows.Add(dr);
+            }
+        }
+
+        // Los documentos emitidos de la renovación en curso de la póliza.
+        public List<SOL_SEGURO_POLIZAS> ConsultaPolizaAcumulada()
+        {
+            var p = AnexoPrincipal;
+            var renovacion = p.DrAnexo["renovacion"].ToString();
+            return Context.SOL_SEGURO_POLIZAS
+                .Where(c => c.ciaId == p.CiaId && c.sucursal == p.Sucursal && c.ramo == p.Ramo && c.poliza == p.Poliza && c.renovacion == renovacion && c.status == "E")
+                .OrderBy(c => c.anexo).ToList();
+        }
+
+        // Los montos de esos documentos sumados (monto x signo) sobre el último de ellos.
+        public SOL_SEGURO_POLIZAS ConsolidarAcumulado()
+        {
+            var lista = ListaPolizaAcumulada ?? ConsultaPolizaAcumulada();
+            var p = AnexoPrincipal;
+            var ultimo = lista.LastOrDefault();
+            return new SOL_SEGURO_POLIZAS
+            {
+                ciaId = p.CiaId, sucursal = p.Sucursal, ramo = p.Ramo, poliza = p.Poliza,
+                anexo = ultimo?.anexo ?? p.Anexo, renovacion = ultimo?.renovacion, endoso = ultimo?.endoso, codigo_poliza = ultimo?.codigo_poliza,
+                tipo_documento = ultimo?.tipo_documento ?? p.TipoDocumento, tipo_documento_comercial = ultimo?.tipo_documento_comercial, signo = 1,
+                vigencia_desde = ultimo?.vigencia_desde, vigencia_hasta = ultimo?.vigencia_hasta, vigencia_dias = ultimo?.vigencia_dias ?? 0,
+                suma_asegurada = lista.Sum(c => c.suma_asegurada * c.signo),
+                prima_neta = lista.Sum(c => c.prima_neta * c.signo),
+                prima_incendio = lista.Sum(c => c.prima_incendio * c.signo),
+                prima_terremoto = lista.Sum(c => c.prima_terremoto * c.signo)
+            };
+        }
+
+        public void SetPoliza(DataSet documento, DataSet acumulado)
+        {
+            DatosDePoliza = documento;
+            DatosAcumuladosDePoliza = acumulado;
+        }
+
         public void NuevoAnexoAdición(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int diasFactor) => throw new NotImplementedException();
         public void NuevoAnexoDevolución(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, string ultimaRenovacion) => throw new NotImplementedException();
         public void NuevoAnexoCancelacion(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, bool prorrata, string ultimaRenovacion) => throw new NotImplementedException();
@@ -46,12 +248,21 @@ namespace MdlPolizasProcesos
         public void NuevoAnexoAnulación(DataSet acumulado) => throw new NotImplementedException();
         public void NuevoAnexoExtensionVigencia(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int diasFactor) => throw new NotImplementedException();
         public void NuevoAnexoSustitucionFactura(DataSet acumulado) => throw new NotImplementedException();
-        public void CalcularTablaReaseguros(int vigenciaDias) => throw new NotImplementedException();
-        public List<SOL_SEGURO_POLIZAS> ConsultaPolizaAcumulada() => throw new NotImplementedException();
-        public SOL_SEGURO_POLIZAS ConsolidarAcumulado() => throw new NotImplementedException();
-        public void SetPoliza(DataSet documento, DataSet acumulado) => throw new NotImplementedException();
         public void SetPolizaParcial(DataSet parcial) => throw new NotImplementedException();
-        public object[] VerificaLimitesReaseguros() => throw new NotImplementedException();
-        public string GetEntidad(int entidad) => throw new NotImplementedException();
+
+        // Sin contrato cuota parte: null; si no, la suma asegurada ya acumulada de la póliza y el límite del contrato.
+        public object[] VerificaLimitesReaseguros()
+        {
+            var contrato = Contratos().Select("tipo_contratoFK = 53");
+            if (contrato.Length == 0)
+                return null;
+            return new object[] { PolizaAcumulada?.suma_asegurada ?? 0, contrato[0]["limite"] };
+        }
+
+        public string GetEntidad(int entidad)
+        {
+            var dt = Traer_Filtrado("SOL_FACTORING_ENTIDAD_DATOS", new object[] { entidad, 1 }).Tables[0];
+            return dt.Rows.Count > 0 ? dt.Rows[0]["nombre"].ToString() : "";
+        }
     }
 }

@@ -18,6 +18,7 @@ namespace ModeloDeDatos
         public string renovacion { get; set; }
         public string endoso { get; set; }
         public string codigo_poliza { get; set; }
+        public string status { get; set; }
         public int tipo_documento { get; set; }
         public string tipo_documento_comercial { get; set; }
         public int signo { get; set; }

@@ -7,36 +7,6 @@ using ModeloDeDatos;
 
 namespace MdlPolizasEmisionUI.Emision.Dialogos
 {
-    // Guardar como temporal o final.
-    public class DlgTemporalFinal : Form
-    {
-        public DlgTemporalFinal(bool generarFacturaXRamo, bool generaFacturaRamo) => throw new NotImplementedException();
-
-        public CheckBox checkBoxFacturar = new CheckBox();
-        public CheckBox checkBoxEnviarAprobar = new CheckBox();
-        public RadioButton radioButton1 = new RadioButton();
-        public bool SoloTemporal { get; set; }
-        public bool SoloFinal { get; set; }
-        public bool Todo { get; set; }
-    }
-
-    // Datos iniciales de una póliza nueva.
-    public class DlgDatosInicialesDePoliza : Form
-    {
-        public DlgDatosInicialesDePoliza(ConnectionInformation connectionInformation, Referencias referencias, ParametrosGenerales parametros, int diasAnio) => throw new NotImplementedException();
-
-        public UltraComboEditor uceModalidad = new UltraComboEditor();
-        public DateTime? Desde { get; set; }
-        public DateTime? Hasta { get; set; }
-        public int? Dias { get; set; }
-        public int DiasAnio { get; set; }
-        public string Negocio { get; set; }
-        public string Sector { get; set; }
-        public string ViaDeTransporte { get; set; }
-        public string Modalidad { get; set; }
-        public string TipoDeContrato { get; set; }
-    }
-
     // Vigencia de un anexo.
     public class DlgVencimiento : Form
     {
