@@ -13,6 +13,8 @@ if [ -n "$faltan" ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $faltan >/dev/null
 fi
 
+# Correo: exim4 entrega en /var/mail las alertas al usuario local alertas.
+id alertas >/dev/null 2>&1 || useradd -m -s /usr/sbin/nologin alertas
 pgrep -x exim4 >/dev/null || /etc/init.d/exim4 start >/dev/null
 pgrep -x mariadbd >/dev/null || /etc/init.d/mariadb start >/dev/null
 # Impresora: la impresora PDF de CUPS como impresora por defecto (la vista previa la necesita).

@@ -10,49 +10,8 @@ using Xunit;
 
 namespace Polizas.Tests
 {
-    public class NuevaPolizaTests : IDisposable
+    public class NuevaPolizaTests : PruebaDePoliza
     {
-        private readonly FrmPrincipal _principal = new FrmPrincipal(Program.Conexion());
-
-        public NuevaPolizaTests()
-        {
-            _principal.Show();
-        }
-
-        public void Dispose() => _principal.Dispose();
-
-        // Nueva póliza de Incendio por su menú: datos iniciales, intervinientes, un ítem y un broker.
-        private PolizaVista NuevaPoliza(Respuestas respuestas, double valor, double prima, int dias = 365, bool intervinientes = true)
-        {
-            respuestas.Con<DlgDatosInicialesDePoliza>(d =>
-            {
-                Respuestas.Control<TextBox>(d, "Negocio").Text = "Bodega de mercaderías";
-                Respuestas.Control<DateTimePicker>(d, "Hasta").Value = DateTime.Today.AddDays(dias);
-                return DialogResult.OK;
-            });
-            _principal.NuevoControl("POLNUE").CrearPoliza((int)Ramos.Incendio);
-            var vista = _principal.MdiChildren.OfType<PolizaVista>().Last();
-            foreach (var interviniente in intervinientes ? new[] { "asegurado", "solicitante", "pagador" } : new string[0])
-                Respuestas.Control<ComboBox>(vista, interviniente).SelectedValue = 101;
-            Fila(vista, "Items", ("descripcion", "Edificio"), ("valor", valor), ("prima", prima));
-            Fila(vista, "PolizaBroker", ("broker", 201), ("tasa1", 15.0), ("tasa2", 15.0), ("porcentajeTasa1", 100.0), ("porcentajeTasa2", 100.0));
-            return vista;
-        }
-
-        // Una fila nueva en la rejilla de la tabla elegida.
-        private static void Fila(PolizaVista vista, string tabla, params (string columna, object valor)[] valores)
-        {
-            Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = tabla;
-            Pulsar(vista, "AgregarFila");
-            var dt = (DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource;
-            foreach (var (columna, valor) in valores)
-                dt.Rows[dt.Rows.Count - 1][columna] = valor;
-        }
-
-        private static void Pulsar(PolizaVista vista, string boton) => Respuestas.Control<ToolStrip>(vista, "Barra").Items[boton].PerformClick();
-
-        private static DataTable Consulta(string sql) => Program.Conexion().EjecutaString(sql).Tables[0];
-
         [Fact]
         public void NuevaPolizaSeGuardaComoTemporalYSeReemplazaAlGuardarOtraVez()
         {
@@ -88,8 +47,8 @@ namespace Polizas.Tests
             using (var respuestas = new Respuestas())
             {
                 respuestas.Con<DlgDatosInicialesDePoliza>(d => DialogResult.Cancel);
-                _principal.NuevoControl("POLNUE").CrearPoliza((int)Ramos.Incendio);
-                Assert.Empty(_principal.MdiChildren.OfType<PolizaVista>());
+                Principal.NuevoControl("POLNUE").CrearPoliza((int)Ramos.Incendio);
+                Assert.Empty(Principal.MdiChildren.OfType<PolizaVista>());
 
                 var vista = NuevaPoliza(respuestas, 100000, 50, intervinientes: false);
                 var temporales = Consulta("SELECT COUNT(*) FROM SOL_SEGURO_POLIZAS").Rows[0][0];

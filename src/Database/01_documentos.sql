@@ -49,7 +49,8 @@ CREATE TABLE `ItemTransportes` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT N
 CREATE TABLE `ItemVida` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `Items-Riesgos` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `Movimientos Contables Iniciales` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
-CREATE TABLE `Movimientos Contables` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
+CREATE TABLE `Movimientos Contables` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL,
+  cuenta VARCHAR(60), debe DOUBLE, haber DOUBLE);
 CREATE TABLE `ItemAccesorios` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `PolizaSubLimitesDeCoberturas` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);
 CREATE TABLE `ItemsSubLimitesDeCoberturas` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT NULL, ramo INT NOT NULL, poliza INT NOT NULL, anexo VARCHAR(10) NOT NULL);

@@ -7,7 +7,8 @@ CREATE TABLE SOL_SEGURO_REF_RAMOS (id INT PRIMARY KEY, descripcion VARCHAR(100),
   cobertura_incendio INT, cobertura_terremoto INT, clausula_flotante INT, objeto_mercaderia INT);
 CREATE TABLE genParametros (gen_empresa VARCHAR(3), gen_sucursal BIGINT, gen_codigo INT, gen_contenido1 VARCHAR(100), gen_contenido2 VARCHAR(100));
 CREATE TABLE SOL_SEGURO_AUTORIZACION_RAMOS (ID_RAMO INT, ID_DOCUMENTO INT);
-CREATE TABLE SOL_SEGURO_FACTURAS (numero VARCHAR(20));
+CREATE TABLE SOL_SEGURO_FACTURAS (numero VARCHAR(20), ciaId VARCHAR(3), sucursal BIGINT, ramo INT, poliza INT, anexo VARCHAR(10),
+  fecha DATETIME, tipo_documento_comercial CHAR(1), subtotal DOUBLE, iva DOUBLE, total DOUBLE);
 CREATE TABLE SOL_DOCELECTRONICOS_PARAMETROS (DOCE_CODIGO INT, DOCE_SUCURSAL INT, DOCE_CONTENIDO1 VARCHAR(100));
 CREATE TABLE SOL_SEGURO_ENTIDAD_ACLA (ACLA_TIP_ENT INT, ACLA_CLASIFI VARCHAR(6), ACLA_VCLASIF VARCHAR(6), ACLA_ID INT);
 CREATE TABLE SOL_ENTIDADES_VCLA (VCLA_TIPENT INT, VCLA_TIPCLA VARCHAR(6), VCLA_CODIGO VARCHAR(6), VCLA_DESCRIP VARCHAR(100));
@@ -20,3 +21,17 @@ CREATE TABLE SOL_SEGURO_POLIZAS_IMPRESIONES (ciaId VARCHAR(3), sucursal BIGINT, 
   usuario VARCHAR(30), fecha DATETIME);
 CREATE TABLE SEGURI_AUTORIZACION_APROBADORES (empresa VARCHAR(3), ramo INT, tipo_documento INT, perfil VARCHAR(50),
   usuario VARCHAR(30), orden INT);
+-- Listas negras (por entidad) y el archivo de la lista Clinton; las pólizas con intervinientes en ellas.
+CREATE TABLE SOL_SEGURO_ENTIDAD_LISTA_NEGRA (entidad INT, Lista VARCHAR(60), Motivo VARCHAR(200));
+CREATE TABLE SOL_SEGURO_LISTA_CLINTON (Archivo LONGBLOB);
+CREATE TABLE SOL_SEGURO_POLIZAS_LISTAS_NEGRAS (ciaId VARCHAR(3), sucursal BIGINT, ramo INT, poliza INT, anexo VARCHAR(10),
+  entidad INT, calidad VARCHAR(20), fecha DATETIME);
+-- Correo: destinatarios por módulo y el servidor.
+CREATE TABLE SEGURI_CORREOS_GRUPO (empresa VARCHAR(3), modulo VARCHAR(20), seguri_email VARCHAR(100));
+CREATE TABLE SEGURI_SERVIDOR_CORREO (empresa VARCHAR(3), servidor VARCHAR(100), puerto INT, remitente VARCHAR(100));
+-- Copia de código y vigencia de las pólizas emitidas (sp_SyncMySql).
+CREATE TABLE SYNC_POLIZAS (codigo_poliza VARCHAR(40) PRIMARY KEY, vigencia_desde DATETIME, vigencia_hasta DATETIME);
+-- Aprobadores (clave en SHA2-256) y las aprobaciones registradas.
+CREATE TABLE SEGURI_USUARIOS (usuario VARCHAR(30), clave CHAR(64), aprobador TINYINT(1));
+CREATE TABLE SEGURI_AUTORIZACIONES (modulo VARCHAR(20), asunto VARCHAR(200), solicitante VARCHAR(30), aprobador VARCHAR(30),
+  pregunta VARCHAR(500), fecha DATETIME);

@@ -24,13 +24,13 @@ INSERT INTO SOL_SEGURO_REF_RAMOS VALUES
  (5, 'Transporte Internacional', 'PR', 1, 30, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, 1),
  (6, 'Automotores Flotas', 'TE', 2, 100, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL),
  (7, 'Tecnológico de Frente', 'LC', 2, 80, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL),
- (8, 'Fidelidad', 'FD', 1, 50, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL),
+ (8, 'Fidelidad', 'FD', 1, 0, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL),
  (9, 'Vida en Grupo', 'VI', 1, 20, 0, 1, 0.035, 0.005, 0.15, NULL, NULL, NULL, NULL);
 
 -- Entidades: asegurados, solicitantes y brokers.
 INSERT INTO SOL_ENTIDADES VALUES
  (101, 'Comercial Andina S.A.', 'Comercio al por mayor'), (102, 'Maria Fernanda Salazar', NULL),
- (103, 'Constructora del Pacifico Cia. Ltda.', 'Construccion'), (201, 'Asesores de Seguros Quito S.A.', 'Intermediacion de seguros');
+ (103, 'Constructora del Pacifico Cia. Ltda.', 'Construccion'), (104, 'Importadora del Sur S.A.', 'Importacion'), (201, 'Asesores de Seguros Quito S.A.', 'Intermediacion de seguros');
 
 -- Un contrato cuota parte (53) por ramo, salvo Vida en Grupo, y su retención.
 INSERT INTO SOL_SEGURO_REASEGURO_CEDIDO
@@ -47,3 +47,17 @@ INSERT INTO genParametros VALUES
 
 -- Documentos electrónicos: puerto del servicio del SRI (PuertoMS) para la sucursal 1.
 INSERT INTO SOL_DOCELECTRONICOS_PARAMETROS VALUES (1, 1, '8089');
+
+-- Fidelidad (8): la póliza necesita autorización (solo se guarda como temporal hasta aprobarse).
+INSERT INTO SOL_SEGURO_AUTORIZACION_RAMOS VALUES (8, 1);
+
+-- Listas negras y lista Clinton.
+INSERT INTO SOL_SEGURO_ENTIDAD_LISTA_NEGRA VALUES (102, 'Lista de Observados', 'Investigacion por lavado de activos');
+INSERT INTO SOL_SEGURO_LISTA_CLINTON VALUES ('SDN LIST\nIMPORTADORA DEL NORTE LTDA.\nImportadora del Sur S.A.\n');
+
+-- Correo de alertas por el exim4 de esta máquina.
+INSERT INTO SEGURI_CORREOS_GRUPO VALUES ('POR', 'POLIZAS', 'alertas@localhost'), ('POR', 'LISTASNEGRAS', 'alertas@localhost');
+INSERT INTO SEGURI_SERVIDOR_CORREO VALUES ('POR', 'localhost', 25, 'polizas@localhost');
+
+-- Aprobador: supervisor / clave123.
+INSERT INTO SEGURI_USUARIOS VALUES ('supervisor', SHA2('clave123', 256), 1);

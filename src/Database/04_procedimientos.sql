@@ -122,4 +122,60 @@ BEGIN
   DROP TEMPORARY TABLE acumulado;
   CALL SOL_DOCUMENTO_TABLAS('ACUMULADO', pCiaId, pSucursal, pRamo, pPoliza, pAnexo);
 END //
+
+-- V: las listas negras en que está la entidad; C: el archivo de la lista Clinton.
+CREATE PROCEDURE SP_SOL_SEGURO_ENTIDAD_LISTA_NEGRA_PEP_AME(pNombre VARCHAR(150), pIdentificacion VARCHAR(20), pTipo CHAR(1),
+  pLista VARCHAR(60), pMotivo VARCHAR(200), pEntidad INT)
+BEGIN
+  IF pTipo = 'V' THEN
+    SELECT Lista, Motivo FROM SOL_SEGURO_ENTIDAD_LISTA_NEGRA WHERE entidad = pEntidad;
+  ELSE
+    SELECT Archivo FROM SOL_SEGURO_LISTA_CLINTON;
+  END IF;
+END //
+
+CREATE PROCEDURE SP_SOL_SEGURO_POLIZAS_LISTAS_NEGRAS_AME(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10),
+  pEntidad INT, pCalidad VARCHAR(20))
+BEGIN
+  INSERT INTO SOL_SEGURO_POLIZAS_LISTAS_NEGRAS VALUES (pCiaId, pSucursal, pRamo, pPoliza, pAnexo, pEntidad, pCalidad, NOW());
+END //
+
+-- Destinatarios del módulo y el servidor de correo.
+CREATE PROCEDURE SEGURI_SEND_CORREOS_GRUPO(pEmpresa VARCHAR(3), pModulo VARCHAR(20))
+BEGIN
+  SELECT seguri_email FROM SEGURI_CORREOS_GRUPO WHERE empresa = pEmpresa AND modulo = pModulo;
+  SELECT servidor, puerto, remitente FROM SEGURI_SERVIDOR_CORREO WHERE empresa = pEmpresa;
+END //
+
+CREATE PROCEDURE sp_SyncMySql(pCodigo VARCHAR(40), pDesde DATETIME, pHasta DATETIME)
+BEGIN
+  REPLACE INTO SYNC_POLIZAS VALUES (pCodigo, pDesde, pHasta);
+END //
+
+-- Asiento del documento emitido (cuentas por cobrar contra primas e impuestos) y su factura (o nota de crédito).
+CREATE PROCEDURE SOL_SEGURO_ASIENTO_POLIZA(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10), pTipo CHAR(1), pFecha DATETIME)
+BEGIN
+  DECLARE vNumero VARCHAR(20);
+  SELECT CONCAT('001-001-', LPAD(COUNT(*) + 1, 9, '0')) INTO vNumero FROM SOL_SEGURO_FACTURAS WHERE ciaId = pCiaId FOR UPDATE;
+  INSERT INTO SOL_SEGURO_FACTURAS
+    SELECT vNumero, ciaId, sucursal, ramo, poliza, anexo, pFecha, tipo_documento_comercial, base_imponible_IVA, iva, total FROM SOL_SEGURO_POLIZAS
+    WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
+  INSERT INTO `Movimientos Contables`
+    SELECT ciaId, sucursal, ramo, poliza, anexo, 'Cuentas por cobrar asegurados', total, 0 FROM SOL_SEGURO_FACTURAS WHERE numero = vNumero
+    UNION ALL SELECT ciaId, sucursal, ramo, poliza, anexo, 'Primas emitidas', 0, subtotal FROM SOL_SEGURO_FACTURAS WHERE numero = vNumero
+    UNION ALL SELECT ciaId, sucursal, ramo, poliza, anexo, 'IVA por pagar', 0, iva FROM SOL_SEGURO_FACTURAS WHERE numero = vNumero;
+  SELECT vNumero AS numero_comprobante;
+END //
+
+-- Valida al aprobador y registra la aprobación.
+CREATE PROCEDURE SEGURI_AUTORIZAR_A(pModulo VARCHAR(20), pAsunto VARCHAR(200), pSolicitante VARCHAR(30), pPregunta VARCHAR(500),
+  pAprobador VARCHAR(30), pClave VARCHAR(100))
+BEGIN
+  IF EXISTS (SELECT 1 FROM SEGURI_USUARIOS WHERE usuario = pAprobador AND clave = SHA2(pClave, 256) AND aprobador = 1) THEN
+    INSERT INTO SEGURI_AUTORIZACIONES VALUES (pModulo, pAsunto, pSolicitante, pAprobador, pPregunta, NOW());
+    SELECT 1 AS aprobo;
+  ELSE
+    SELECT 0 AS aprobo;
+  END IF;
+END //
 DELIMITER ;

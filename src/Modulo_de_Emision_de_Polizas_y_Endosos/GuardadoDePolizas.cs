@@ -26,33 +26,27 @@ namespace Modulo_de_Emision_de_Polizas_y_Endosos
             Guardar(datos, PolizaControl.Accion.GuardarTemporal, liqFlotante);
         }
 
-        public void GuardarFinal(DateTime apertura, DataSet datos, bool facturar, bool liqFlotante) => throw new NotImplementedException();
+        public void GuardarFinal(DateTime apertura, DataSet datos, bool facturar, bool liqFlotante)
+        {
+            Guardar(datos, PolizaControl.Accion.GuardarFinal, liqFlotante);
+        }
 
         private void Guardar(DataSet datos, PolizaControl.Accion accion, bool liqFlotante)
         {
             var dr = datos.Tables["Poliza"].Rows[0];
             var clave = Poliza.ColumnasDeClave.Select(c => dr[c]).ToArray();
-            var poliza = (int)clave[3];
-            var anexo = clave[4].ToString();
 
             _baseDeDatos.EnTransaccion(ejecutar =>
             {
-                var temporal = poliza < 0 || anexo.StartsWith("-");
-                if (temporal)
+                if ((int)clave[3] < 0 || clave[4].ToString().StartsWith("-"))
                     ejecutar("CALL SOL_SEGURO_POLIZAS_TEMPORALES_E(@p0, @p1, @p2, @p3, @p4)", clave);
-                else if (poliza == 0)
-                {
-                    var menor = ejecutar("SELECT LEAST(0, COALESCE(MIN(poliza), 0)) FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2", clave);
-                    poliza = Convert.ToInt32(menor.Tables[0].Rows[0][0]) - 1;
-                }
-                else
-                {
-                    var menor = ejecutar("SELECT LEAST(0, COALESCE(MIN(CAST(anexo AS SIGNED)), 0)) FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 AND poliza = @p3", clave);
-                    anexo = (Convert.ToInt32(menor.Tables[0].Rows[0][0]) - 1).ToString("00000");
-                }
-                clave[3] = poliza;
-                clave[4] = anexo;
-                dr["status"] = "T";
+                if (accion == PolizaControl.Accion.GuardarFinal)
+                    NumeroFinal(ejecutar, dr, clave);
+                else if ((int)clave[3] == 0)
+                    clave[3] = Convert.ToInt32(Valor(ejecutar, "SELECT LEAST(0, COALESCE(MIN(poliza), 0)) - 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 FOR UPDATE", clave));
+                else if (!clave[4].ToString().StartsWith("-"))
+                    clave[4] = (Convert.ToInt32(Valor(ejecutar, "SELECT LEAST(0, COALESCE(MIN(CAST(anexo AS SIGNED)), 0)) - 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 AND poliza = @p3 FOR UPDATE", clave))).ToString("00000");
+                dr["status"] = accion == PolizaControl.Accion.GuardarFinal ? "E" : "T";
 
                 foreach (DataTable tabla in datos.Tables)
                 {
@@ -69,7 +63,34 @@ namespace Modulo_de_Emision_de_Polizas_y_Endosos
             });
 
             var operacion = Convert.ToInt32(dr["tipo_documento"]) == (int)Documentos.Poliza ? PolizaControl.Operacion.CrearPoliza : PolizaControl.Operacion.CrearAnexo;
-            _control.ActualizarDatosDeAnexo(poliza, anexo, accion, operacion, liqFlotante);
+            _control.ActualizarDatosDeAnexo((int)clave[3], clave[4].ToString(), accion, operacion, liqFlotante);
+        }
+
+        // Número final: una póliza, el siguiente de la compañía, sucursal y ramo con renovación y endoso "000"; una
+        // renovación, la siguiente renovación con endoso "000"; otro anexo, el siguiente endoso de su renovación.
+        private static void NumeroFinal(Func<string, object[], DataSet> ejecutar, DataRow dr, object[] clave)
+        {
+            const string dePoliza = " FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 AND poliza = @p3 AND status = 'E'";
+            var tipo = Convert.ToInt32(dr["tipo_documento"]);
+            if (tipo == (int)Documentos.Poliza)
+            {
+                clave[3] = Convert.ToInt32(Valor(ejecutar, "SELECT COALESCE(MAX(poliza), 0) + 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 AND status = 'E' FOR UPDATE", clave));
+                dr["renovacion"] = dr["endoso"] = "000";
+            }
+            else if (tipo == (int)Documentos.Renovación)
+            {
+                dr["renovacion"] = Valor(ejecutar, "SELECT LPAD(MAX(renovacion) + 1, 3, '0')" + dePoliza + " FOR UPDATE", clave);
+                dr["endoso"] = "000";
+            }
+            else
+                dr["endoso"] = Valor(ejecutar, "SELECT LPAD(MAX(endoso) + 1, 3, '0')" + dePoliza + " AND renovacion = @p5 FOR UPDATE", clave.Concat(new[] { dr["renovacion"] }).ToArray());
+            clave[4] = dr["renovacion"].ToString() + dr["endoso"];
+            dr["codigo_poliza"] = $"{clave[0]}-{clave[1]:00}-{clave[2]:000}-{clave[3]:000000}-{clave[4]}";
+        }
+
+        private static object Valor(Func<string, object[], DataSet> ejecutar, string sql, object[] parametros)
+        {
+            return ejecutar(sql, parametros).Tables[0].Rows[0][0];
         }
     }
 }

@@ -1,0 +1,70 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using MdlPolizasEmisionUI.Emision;
+using MdlPolizasEmisionUI.Emision.Dialogos;
+using Modulo_de_Emision_de_Polizas_y_Endosos;
+using Utilidad.Enumeradores;
+
+namespace Polizas.Tests
+{
+    // Lo común de las pruebas: la ventana principal y una póliza nueva hecha por su menú.
+    public abstract class PruebaDePoliza : IDisposable
+    {
+        protected readonly FrmPrincipal Principal = new FrmPrincipal(Program.Conexion());
+
+        protected PruebaDePoliza()
+        {
+            Principal.Show();
+        }
+
+        public void Dispose() => Principal.Dispose();
+
+        // Nueva póliza por su menú: datos iniciales, intervinientes, un ítem (si tiene valor) y un broker.
+        protected PolizaVista NuevaPoliza(Respuestas respuestas, double valor, double prima, int dias = 365, bool intervinientes = true,
+            Ramos ramo = Ramos.Incendio, int asegurado = 101)
+        {
+            respuestas.Con<DlgDatosInicialesDePoliza>(d =>
+            {
+                Respuestas.Control<TextBox>(d, "Negocio").Text = "Bodega de mercaderías";
+                Respuestas.Control<DateTimePicker>(d, "Hasta").Value = DateTime.Today.AddDays(dias);
+                return DialogResult.OK;
+            });
+            Principal.NuevoControl("POLNUE").CrearPoliza((int)ramo);
+            var vista = Principal.MdiChildren.OfType<PolizaVista>().Last();
+            foreach (var (interviniente, entidad) in intervinientes ? new[] { ("asegurado", asegurado), ("solicitante", 101), ("pagador", 101) } : new (string, int)[0])
+                Respuestas.Control<ComboBox>(vista, interviniente).SelectedValue = entidad;
+            if (valor > 0)
+                Fila(vista, "Items", ("descripcion", "Edificio"), ("valor", valor), ("prima", prima));
+            Fila(vista, "PolizaBroker", ("broker", 201), ("tasa1", 15.0), ("tasa2", 15.0), ("porcentajeTasa1", 100.0), ("porcentajeTasa2", 100.0));
+            return vista;
+        }
+
+        // Una fila nueva en la rejilla de la tabla elegida.
+        protected static void Fila(PolizaVista vista, string tabla, params (string columna, object valor)[] valores)
+        {
+            Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = tabla;
+            Pulsar(vista, "AgregarFila");
+            var dt = (DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource;
+            foreach (var (columna, valor) in valores)
+                dt.Rows[dt.Rows.Count - 1][columna] = valor;
+        }
+
+        protected static void Pulsar(PolizaVista vista, string boton) => Respuestas.Control<ToolStrip>(vista, "Barra").Items[boton].PerformClick();
+
+        protected static DataTable Consulta(string sql) => Program.Conexion().EjecutaString(sql).Tables[0];
+
+        // Guardar como final, sin facturar; la impresión que sigue se acepta.
+        protected static void Emitir(Respuestas respuestas, PolizaVista vista)
+        {
+            respuestas.Con<DlgTemporalFinal>(d =>
+            {
+                d.radioButton2.Checked = true;
+                d.checkBoxFacturar.Checked = false;
+                return DialogResult.OK;
+            }).Con<PrintPreviewDialog>(p => DialogResult.OK);
+            Pulsar(vista, "Guardar");
+        }
+    }
+}
