@@ -29,15 +29,15 @@ namespace Polizas.Tests
                 Assert.Equal(250 + 8.75 + 1.25 + 39.0, (double)poliza["total"], 2);
                 Assert.Contains("Anexo 000000", vista.Text);
                 Assert.Contains("Póliza " + numero, vista.Text);
-                Assert.Equal(2, Consulta("SELECT * FROM DistribucionReaseguros WHERE poliza = " + numero).Rows.Count);
-                Assert.Equal(60000.0, Consulta("SELECT suma_asegurada FROM Reaseguros WHERE tipoContrato = 53 AND poliza = " + numero).Rows[0][0]);
-                Assert.Equal(2, Consulta("SELECT * FROM PolizaAnticipada WHERE poliza = " + numero).Rows.Count);
+                Assert.Equal(2, Consulta("SELECT * FROM DistribucionReaseguros WHERE ramo = 3 AND poliza = " + numero).Rows.Count);
+                Assert.Equal(60000.0, Consulta("SELECT suma_asegurada FROM Reaseguros WHERE tipoContrato = 53 AND ramo = 3 AND poliza = " + numero).Rows[0][0]);
+                Assert.Equal(2, Consulta("SELECT * FROM PolizaAnticipada WHERE ramo = 3 AND poliza = " + numero).Rows.Count);
 
                 respuestas.Con<DlgTemporalFinal>(d => DialogResult.OK);
                 Fila(vista, "Items", ("descripcion", "Maquinaria"), ("valor", 50000.0), ("prima", 100.0));
                 Pulsar(vista, "Guardar");
-                Assert.Equal(1, Consulta("SELECT * FROM SOL_SEGURO_POLIZAS WHERE poliza = " + numero).Rows.Count);
-                Assert.Equal(2, Consulta("SELECT * FROM Items WHERE poliza = " + numero).Rows.Count);
+                Assert.Equal(1, Consulta("SELECT * FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = " + numero).Rows.Count);
+                Assert.Equal(2, Consulta("SELECT * FROM Items WHERE ramo = 3 AND poliza = " + numero).Rows.Count);
             }
         }
     
@@ -92,7 +92,7 @@ namespace Polizas.Tests
                 var numero = (int)Consulta("SELECT poliza FROM SOL_SEGURO_POLIZAS WHERE suma_asegurada = 80000").Rows[0][0];
 
                 Pulsar(vista, "Imprimir");
-                Assert.Equal(1, Consulta("SELECT * FROM SOL_SEGURO_POLIZAS_IMPRESIONES WHERE usuario = 'emisor' AND poliza = " + numero).Rows.Count);
+                Assert.Equal(1, Consulta("SELECT * FROM SOL_SEGURO_POLIZAS_IMPRESIONES WHERE usuario = 'emisor' AND ramo = 3 AND poliza = " + numero).Rows.Count);
                 Assert.Equal("Enviado a cola de impresion...", Respuestas.Control<StatusStrip>(vista, "LineaDeEstado").Items[0].Text);
 
                 var paginas = 0;
@@ -114,7 +114,7 @@ namespace Polizas.Tests
                 respuestas.Mensaje(DialogResult.Yes);
                 Pulsar(vista, "Eliminar");
                 Assert.Equal("Poliza Eliminada...", respuestas.Mensajes.Last());
-                Assert.Equal(0L, Consulta("SELECT COUNT(*) FROM Items WHERE poliza = " + numero).Rows[0][0]);
+                Assert.Equal(0L, Consulta("SELECT COUNT(*) FROM Items WHERE ramo = 3 AND poliza = " + numero).Rows[0][0]);
                 Assert.True(vista.IsDisposed);
             }
         }

@@ -19,7 +19,7 @@ namespace Polizas.Tests
             Principal.Show();
         }
 
-        public void Dispose() => Principal.Dispose();
+        public virtual void Dispose() => Principal.Dispose();
 
         // Nueva póliza por su menú: datos iniciales, intervinientes, un ítem (si tiene valor) y un broker.
         protected PolizaVista NuevaPoliza(Respuestas respuestas, double valor, double prima, int dias = 365, bool intervinientes = true,
@@ -55,13 +55,13 @@ namespace Polizas.Tests
 
         protected static DataTable Consulta(string sql) => Program.Conexion().EjecutaString(sql).Tables[0];
 
-        // Guardar como final, sin facturar; la impresión que sigue se acepta.
-        protected static void Emitir(Respuestas respuestas, PolizaVista vista)
+        // Guardar como final, sin facturar si no se pide; la impresión que sigue se acepta.
+        protected static void Emitir(Respuestas respuestas, PolizaVista vista, bool facturar = false)
         {
             respuestas.Con<DlgTemporalFinal>(d =>
             {
                 d.radioButton2.Checked = true;
-                d.checkBoxFacturar.Checked = false;
+                d.checkBoxFacturar.Checked = facturar;
                 return DialogResult.OK;
             }).Con<PrintPreviewDialog>(p => DialogResult.OK);
             Pulsar(vista, "Guardar");

@@ -29,8 +29,9 @@ INSERT INTO SOL_SEGURO_REF_RAMOS VALUES
 
 -- Entidades: asegurados, solicitantes y brokers.
 INSERT INTO SOL_ENTIDADES VALUES
- (101, 'Comercial Andina S.A.', 'Comercio al por mayor'), (102, 'Maria Fernanda Salazar', NULL),
- (103, 'Constructora del Pacifico Cia. Ltda.', 'Construccion'), (104, 'Importadora del Sur S.A.', 'Importacion'), (201, 'Asesores de Seguros Quito S.A.', 'Intermediacion de seguros');
+ (101, 'Comercial Andina S.A.', '1790123456001', 'Comercio al por mayor'), (102, 'Maria Fernanda Salazar', '1712345678', NULL),
+ (103, 'Constructora del Pacifico Cia. Ltda.', '0990123456001', 'Construccion'), (104, 'Importadora del Sur S.A.', '0190123456001', 'Importacion'),
+ (201, 'Asesores de Seguros Quito S.A.', '1791234567001', 'Intermediacion de seguros');
 
 -- Un contrato cuota parte (53) por ramo, salvo Vida en Grupo, y su retención.
 INSERT INTO SOL_SEGURO_REASEGURO_CEDIDO
@@ -45,8 +46,10 @@ INSERT INTO genParametros VALUES
  ('POR', 1, 40, '30', NULL), ('POR', 1, 41, '30', NULL), ('POR', 1, 50, 'SI', NULL),
  ('POR', 1, 60, 'SI', NULL), ('POR', 1, 61, '1', NULL), ('POR', 1, 62, 'SI', NULL);
 
--- Documentos electrónicos: puerto del servicio del SRI (PuertoMS) para la sucursal 1.
-INSERT INTO SOL_DOCELECTRONICOS_PARAMETROS VALUES (1, 1, '8089');
+-- Documentos electrónicos de la sucursal 1: 1 puerto del servicio del SRI (PuertoMS), 2 RUC, 3 razón social,
+-- 4 ambiente (1 pruebas), 5 dirección matriz.
+INSERT INTO SOL_DOCELECTRONICOS_PARAMETROS VALUES (1, 1, '8089'), (2, 1, '1790012345001'), (3, 1, 'ASEGURADORA MODELO S.A'),
+ (4, 1, '1'), (5, 1, 'Av. Amazonas N34-120, Quito');
 
 -- Fidelidad (8): la póliza necesita autorización (solo se guarda como temporal hasta aprobarse).
 INSERT INTO SOL_SEGURO_AUTORIZACION_RAMOS VALUES (8, 1);

@@ -167,6 +167,24 @@ BEGIN
   SELECT vNumero AS numero_comprobante;
 END //
 
+-- Lo que lleva el comprobante electrónico de una factura: la factura, la póliza, el comprador (el pagador), la factura
+-- original de la póliza (para las notas de crédito) y los datos del emisor.
+CREATE PROCEDURE SOL_DOCELECTRONICOS_FACTURA_C(pCiaId VARCHAR(3), pSucursal BIGINT, pNumero VARCHAR(20))
+BEGIN
+  SELECT f.numero, f.fecha, f.subtotal, f.iva, f.total, f.ramo, p.codigo_poliza, e.nombre AS comprador, e.identificacion,
+         o.numero AS factura_original, o.fecha AS fecha_original,
+         MAX(IF(d.DOCE_CODIGO = 2, d.DOCE_CONTENIDO1, NULL)) AS ruc, MAX(IF(d.DOCE_CODIGO = 3, d.DOCE_CONTENIDO1, NULL)) AS razon_social,
+         MAX(IF(d.DOCE_CODIGO = 4, d.DOCE_CONTENIDO1, NULL)) AS ambiente, MAX(IF(d.DOCE_CODIGO = 5, d.DOCE_CONTENIDO1, NULL)) AS dir_matriz
+  FROM SOL_SEGURO_FACTURAS f
+    JOIN SOL_SEGURO_POLIZAS p ON p.ciaId = f.ciaId AND p.sucursal = f.sucursal AND p.ramo = f.ramo AND p.poliza = f.poliza AND p.anexo = f.anexo
+    LEFT JOIN SOL_ENTIDADES e ON e.id = p.pagador
+    LEFT JOIN SOL_SEGURO_FACTURAS o ON o.numero = (SELECT MIN(numero) FROM SOL_SEGURO_FACTURAS WHERE ciaId = f.ciaId AND sucursal = f.sucursal
+                                                  AND ramo = f.ramo AND poliza = f.poliza AND tipo_documento_comercial = 'F')
+    JOIN SOL_DOCELECTRONICOS_PARAMETROS d ON d.DOCE_SUCURSAL = pSucursal
+  WHERE f.ciaId = pCiaId AND f.numero = pNumero
+  GROUP BY f.numero;
+END //
+
 -- Valida al aprobador y registra la aprobación.
 CREATE PROCEDURE SEGURI_AUTORIZAR_A(pModulo VARCHAR(20), pAsunto VARCHAR(200), pSolicitante VARCHAR(30), pPregunta VARCHAR(500),
   pAprobador VARCHAR(30), pClave VARCHAR(100))
