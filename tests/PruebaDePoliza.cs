@@ -55,6 +55,26 @@ namespace Polizas.Tests
 
         protected static DataTable Consulta(string sql) => Program.Conexion().EjecutaString(sql).Tables[0];
 
+        // Una póliza de Incendio emitida por su menú (ventana cerrada); devuelve su número.
+        protected int PolizaEmitida(Respuestas respuestas, double valor, double prima, bool facturar = false)
+        {
+            var vista = NuevaPoliza(respuestas, valor, prima);
+            Emitir(respuestas, vista, facturar);
+            vista.Close();
+            return (int)Consulta("SELECT poliza FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND status = 'E' AND suma_asegurada = " + valor).Rows[0][0];
+        }
+
+        // En la búsqueda abierta: Buscar, la fila de la póliza (y anexo, si se da) y Seleccionar.
+        protected void Elegir(int poliza, string anexo = null)
+        {
+            var busqueda = Principal.MdiChildren.OfType<Common_UI.Busqueda.Busqueda>().Last();
+            Respuestas.Control<Button>(busqueda, "Buscar").PerformClick();
+            var fila = busqueda.Resultados.Rows.Cast<DataGridViewRow>().First(r => (int)r.Cells["numpoliza"].Value == poliza && (int)r.Cells["ramoId"].Value == 3
+                && (anexo == null || (string)r.Cells["anexo"].Value == anexo));
+            busqueda.Resultados.CurrentCell = fila.Cells["numpoliza"];
+            Respuestas.Control<Button>(busqueda, "Seleccionar").PerformClick();
+        }
+
         // Guardar como final, sin facturar si no se pide; la impresión que sigue se acepta.
         protected static void Emitir(Respuestas respuestas, PolizaVista vista, bool facturar = false)
         {

@@ -55,7 +55,7 @@ BEGIN
   WHERE empresa = pCiaId AND ramo = pRamo AND tipo_documento = pTipoDocumento ORDER BY orden;
 END //
 
--- Los documentos de la póliza, y su último anexo emitido (hasta pAnexo si se da; el propio pAnexo si no hay emitidos).
+-- Los documentos de la póliza, y su último anexo emitido (de la renovación de pAnexo si se da; el propio pAnexo si no hay emitidos).
 CREATE PROCEDURE SOL_SEGURO_POLIZAS_BUSCAR_C2(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza
@@ -64,8 +64,10 @@ BEGIN
   END IF;
   SELECT ciaId, sucursal, ramo, poliza, anexo, tipo_documento, status FROM SOL_SEGURO_POLIZAS
   WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza ORDER BY anexo;
-  SELECT COALESCE(MAX(anexo), pAnexo) AS anexo FROM SOL_SEGURO_POLIZAS
-  WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND status = 'E' AND (pAnexo IS NULL OR anexo <= pAnexo OR pAnexo LIKE '-%');
+  SELECT COALESCE(MAX(u.anexo), pAnexo) AS anexo FROM SOL_SEGURO_POLIZAS u
+  WHERE u.ciaId = pCiaId AND u.sucursal = pSucursal AND u.ramo = pRamo AND u.poliza = pPoliza AND u.status = 'E'
+    AND (pAnexo IS NULL OR u.renovacion = (SELECT renovacion FROM SOL_SEGURO_POLIZAS
+                                          WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo));
 END //
 
 CREATE PROCEDURE SOL_SEGURO_POLIZA_ANEXO_ULTIMA_RENOVACION_C(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT)
@@ -157,7 +159,7 @@ CREATE PROCEDURE SOL_SEGURO_ASIENTO_POLIZA(pCiaId VARCHAR(3), pSucursal BIGINT, 
 BEGIN
   DECLARE vNumero VARCHAR(20);
   SELECT CONCAT('001-001-', LPAD(COUNT(*) + 1, 9, '0')) INTO vNumero FROM SOL_SEGURO_FACTURAS WHERE ciaId = pCiaId FOR UPDATE;
-  INSERT INTO SOL_SEGURO_FACTURAS
+  INSERT INTO SOL_SEGURO_FACTURAS (numero, ciaId, sucursal, ramo, poliza, anexo, fecha, tipo_documento_comercial, subtotal, iva, total)
     SELECT vNumero, ciaId, sucursal, ramo, poliza, anexo, pFecha, tipo_documento_comercial, base_imponible_IVA, iva, total FROM SOL_SEGURO_POLIZAS
     WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
   INSERT INTO `Movimientos Contables`
@@ -183,6 +185,72 @@ BEGIN
     JOIN SOL_DOCELECTRONICOS_PARAMETROS d ON d.DOCE_SUCURSAL = pSucursal
   WHERE f.ciaId = pCiaId AND f.numero = pNumero
   GROUP BY f.numero;
+END //
+
+-- Documentos emitidos de la compañía y sucursal que contienen el texto (código, asegurado o ramo); con pSoloUltimo, el
+-- último anexo de cada póliza.
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_BUSQUEDA_C(pCiaId VARCHAR(3), pSucursal BIGINT, pTexto VARCHAR(100), pSoloUltimo TINYINT(1))
+BEGIN
+  SELECT p.sucursal AS sucursalId, p.ramo AS ramoId, r.descripcion AS ramo, p.poliza AS numpoliza, p.anexo, p.codigo_poliza, p.tipo_documento,
+         p.fecha_emision, p.vigencia_desde, p.vigencia_hasta, e.nombre AS asegurado
+  FROM SOL_SEGURO_POLIZAS p JOIN SOL_SEGURO_REF_RAMOS r ON r.id = p.ramo LEFT JOIN SOL_ENTIDADES e ON e.id = p.asegurado
+  WHERE p.ciaId = pCiaId AND p.sucursal = pSucursal AND p.status = 'E'
+    AND CONCAT_WS(' ', p.codigo_poliza, e.nombre, r.descripcion) LIKE CONCAT('%', COALESCE(pTexto, ''), '%')
+    AND (NOT pSoloUltimo OR p.anexo = (SELECT MAX(u.anexo) FROM SOL_SEGURO_POLIZAS u WHERE u.ciaId = p.ciaId AND u.sucursal = p.sucursal
+                                       AND u.ramo = p.ramo AND u.poliza = p.poliza AND u.status = 'E'))
+  ORDER BY p.ramo, p.poliza, p.anexo;
+END //
+
+-- OPCION 1: vigencia desde de la póliza original (endoso 000 de la renovación) del anexo del filtro.
+CREATE PROCEDURE SOL_POLIZAS_LISTA_T(pFiltro TEXT)
+BEGIN
+  SELECT o.vigencia_desde FROM SOL_SEGURO_POLIZAS a
+    JOIN SOL_SEGURO_POLIZAS o ON o.ciaId = a.ciaId AND o.sucursal = a.sucursal AND o.ramo = a.ramo AND o.poliza = a.poliza
+                             AND o.renovacion = a.renovacion AND o.endoso = '000' AND o.status = 'E'
+  WHERE ExtractValue(pFiltro, '//OPCION') = '1' AND a.ciaId = ExtractValue(pFiltro, '//EMPRESA') AND a.sucursal = ExtractValue(pFiltro, '//SUCURSAL')
+    AND a.ramo = ExtractValue(pFiltro, '//RAMO') AND a.poliza = ExtractValue(pFiltro, '//POLIZA') AND a.anexo = ExtractValue(pFiltro, '//ANEXO');
+END //
+
+-- Vigencia de la póliza o renovación del anexo: desde la original, hasta la de su último documento emitido.
+CREATE PROCEDURE SOL_SEGURO_POLIZA_O_RENOVACION_VIGENCIA_C(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  SELECT o.vigencia_desde,
+         (SELECT u.vigencia_hasta FROM SOL_SEGURO_POLIZAS u WHERE u.ciaId = a.ciaId AND u.sucursal = a.sucursal AND u.ramo = a.ramo
+            AND u.poliza = a.poliza AND u.renovacion = a.renovacion AND u.status = 'E' ORDER BY u.anexo DESC LIMIT 1) AS vigencia_hasta
+  FROM SOL_SEGURO_POLIZAS a
+    JOIN SOL_SEGURO_POLIZAS o ON o.ciaId = a.ciaId AND o.sucursal = a.sucursal AND o.ramo = a.ramo AND o.poliza = a.poliza
+                             AND o.renovacion = a.renovacion AND o.endoso = '000'
+  WHERE a.ciaId = pCiaId AND a.sucursal = pSucursal AND a.ramo = pRamo AND a.poliza = pPoliza AND a.anexo = pAnexo;
+END //
+
+CREATE PROCEDURE SOL_SEG_POL_ACC_FIANZAS_C(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  SELECT * FROM PolizaFianzas WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
+END //
+
+CREATE PROCEDURE SOL_SEGURO_POLIZA_ESTADO_C(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  SELECT status FROM SOL_SEGURO_POLIZAS WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
+END //
+
+-- La factura vigente de un documento.
+CREATE PROCEDURE SOL_SEGURO_FACTURA_C(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  SELECT numero, fecha, subtotal, iva, total FROM SOL_SEGURO_FACTURAS
+  WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo AND estado = 'V';
+END //
+
+-- Sustituye la factura vigente de un documento: la anula y emite otra con los mismos valores; devuelve la nueva.
+CREATE PROCEDURE SOL_SEGURO_FACTURA_SUSTITUCION_A(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  DECLARE vNumero VARCHAR(20);
+  SELECT CONCAT('001-001-', LPAD(COUNT(*) + 1, 9, '0')) INTO vNumero FROM SOL_SEGURO_FACTURAS WHERE ciaId = pCiaId FOR UPDATE;
+  INSERT INTO SOL_SEGURO_FACTURAS (numero, ciaId, sucursal, ramo, poliza, anexo, fecha, tipo_documento_comercial, subtotal, iva, total)
+    SELECT vNumero, ciaId, sucursal, ramo, poliza, anexo, NOW(), tipo_documento_comercial, subtotal, iva, total FROM SOL_SEGURO_FACTURAS
+    WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo AND estado = 'V';
+  UPDATE SOL_SEGURO_FACTURAS SET estado = 'A'
+    WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo AND estado = 'V' AND numero <> vNumero;
+  SELECT vNumero AS numero;
 END //
 
 -- Valida al aprobador y registra la aprobación.

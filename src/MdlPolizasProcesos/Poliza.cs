@@ -87,9 +87,8 @@ namespace MdlPolizasProcesos
             var ramo = Referencias.DtRamo.Rows[0];
 
             var dr = NuevaFila("Poliza", 0, "000000");
-            foreach (DataColumn columna in dr.Table.Columns)
-                if (columna.DataType == typeof(double))
-                    dr[columna] = 0.0;
+            foreach (var monto in Montos(dr.Table))
+                dr[monto] = 0.0;
             dr["renovacion"] = "000";
             dr["endoso"] = "000";
             dr["status"] = "T";
@@ -116,6 +115,13 @@ namespace MdlPolizasProcesos
                 transporte.Table.Rows.Add(transporte);
             }
 
+            PlanYDistribucion(fechaEmision);
+        }
+
+        // Un plan de pagos de contado y la distribución de reaseguros del contrato cuota parte del ramo.
+        private void PlanYDistribucion(DateTime fechaEmision)
+        {
+            DatosDePoliza.Tables["PlanDePagos"].Clear();
             var plan = NuevaFila("PlanDePagos", 0, "000000");
             plan["id"] = 0;
             plan["forma"] = "C";
@@ -128,6 +134,7 @@ namespace MdlPolizasProcesos
                 plan[monto] = 0.0;
             plan.Table.Rows.Add(plan);
 
+            DatosDePoliza.Tables["DistribucionReaseguros"].Clear();
             foreach (DataRow contrato in Contratos().Select("tipo_contratoFK = 53"))
             {
                 var distribucion = NuevaFila("DistribucionReaseguros", 0, "000000");
@@ -136,6 +143,13 @@ namespace MdlPolizasProcesos
                 distribucion["incidencia"] = 1;
                 distribucion.Table.Rows.Add(distribucion);
             }
+        }
+
+        // Las columnas de montos de la fila Poliza: las numéricas decimales salvo tasas y límite.
+        private static string[] Montos(DataTable poliza)
+        {
+            return poliza.Columns.Cast<DataColumn>().Where(c => c.DataType == typeof(double) && !c.ColumnName.StartsWith("tasa") && c.ColumnName != "limite")
+                .Select(c => c.ColumnName).ToArray();
         }
 
         private DataRow NuevaFila(string tabla, int poliza, string anexo)
@@ -155,20 +169,29 @@ namespace MdlPolizasProcesos
             return Traer_Filtrado("SOL_SEGURO_REASEGURO_CEDIDO_LIMITESRAMO_C", new object[] { p.CiaId, p.Sucursal, p.Poliza, p.Ramo, p.FechaEmision, p.SubseccionCodigo }).Tables[0];
         }
 
-        // Suma asegurada y prima de los ítems, impuestos con las tasas del ramo y total; el plan de contado lo sigue.
+        // Lo acumulado de la renovación antes del documento; cero en pólizas y renovaciones.
+        private double _sumaAnterior;
+        private double _primaAnterior;
+
+        // Movimiento del documento: suma asegurada y prima de los ítems menos lo acumulado antes de él, por su signo.
         public void CalcularTotales()
         {
-            var dr = AnexoPrincipal.DrAnexo;
             var items = DatosDePoliza.Tables["Items"].Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted).ToList();
             double Suma(string columna) => items.Sum(r => r[columna] == DBNull.Value ? 0 : Convert.ToDouble(r[columna]));
-            double Impuesto(double baseImponible, string tasa) => Math.Round(baseImponible * Convert.ToDouble(dr[tasa]), 2);
+            var signo = AnexoPrincipal.Signo;
+            PonerMontos((Suma("valor") - _sumaAnterior) * signo, (Suma("prima") - _primaAnterior) * signo);
+        }
 
-            var prima = Suma("prima");
+        // Suma asegurada y prima; impuestos con las tasas del ramo y total; el plan de contado los sigue.
+        private void PonerMontos(double suma, double prima)
+        {
+            var dr = AnexoPrincipal.DrAnexo;
+            double Impuesto(double baseImponible, string tasa) => Math.Round(baseImponible * Convert.ToDouble(dr[tasa]), 2);
             var sib = Impuesto(prima, "tasa_SIB");
             var ssc = Impuesto(prima, "tasa_SSC");
             var baseIva = prima + sib + ssc;
             var iva = Impuesto(baseIva, "tasa_IVA");
-            dr["suma_asegurada"] = Suma("valor");
+            dr["suma_asegurada"] = suma;
             dr["prima_neta"] = prima;
             dr["superintendencia_bancos"] = sib;
             dr["seguro_social_campesino"] = ssc;
@@ -237,17 +260,108 @@ namespace MdlPolizasProcesos
             DatosAcumuladosDePoliza = acumulado;
         }
 
-        public void NuevoAnexoAdición(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int diasFactor) => throw new NotImplementedException();
-        public void NuevoAnexoDevolución(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, string ultimaRenovacion) => throw new NotImplementedException();
-        public void NuevoAnexoCancelacion(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, bool prorrata, string ultimaRenovacion) => throw new NotImplementedException();
-        public void NuevoAnexoDeAjusteDeImpuestos(DataSet acumulado) => throw new NotImplementedException();
-        public void NuevoAnexoSinMovimientoDeSumasYPrimas(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int tipoDocumento) => throw new NotImplementedException();
-        public void NuevoAnexoCambioBeneficiario(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado) => throw new NotImplementedException();
-        public void NuevoAnexoCambioBeneficiario(DataSet acumulado) => throw new NotImplementedException();
-        public void NuevoAnexoRenovacion(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int diasFactor) => throw new NotImplementedException();
-        public void NuevoAnexoAnulación(DataSet acumulado) => throw new NotImplementedException();
-        public void NuevoAnexoExtensionVigencia(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int diasFactor) => throw new NotImplementedException();
-        public void NuevoAnexoSustitucionFactura(DataSet acumulado) => throw new NotImplementedException();
+        // Un anexo nuevo sobre el acumulado: las tablas del documento con las filas del acumulado y su fila Poliza como
+        // temporal del tipo, con su signo (nota de crédito si es negativo), la vigencia y los montos en cero.
+        private DataRow NuevoAnexo(DataSet acumulado, Documentos tipo, int signo, DateTime? desde, DateTime? hasta, int? dias)
+        {
+            DatosDePoliza = NombrarTablas(Traer_Filtrado("SOL_SEGURO_POLIZA_ANEXO_C", new object[] { _ciaId, _sucursal, _ramo, 0, "" }));
+            DatosAcumuladosDePoliza = acumulado;
+            foreach (DataTable tabla in acumulado.Tables)
+                if (DatosDePoliza.Tables.Contains(tabla.TableName))
+                    DatosDePoliza.Tables[tabla.TableName].Merge(tabla);
+            var anterior = acumulado.Tables["Poliza"].Rows[0];
+            var dr = DatosDePoliza.Tables["Poliza"].Rows[0];
+            var fechaEmision = Common.Common.GetServerDateTime(ConnectionInformation.TraerFiltrado);
+            dr["anexoReferencia"] = anterior["anexo"];
+            dr["anexo"] = "";
+            dr["codigo_poliza"] = DBNull.Value;
+            dr["status"] = "T";
+            dr["estado_autorizacion"] = "TEM";
+            dr["tipo_documento"] = (int)tipo;
+            dr["tipo_documento_comercial"] = signo < 0 ? "C" : "F";
+            dr["signo"] = signo;
+            dr["fecha_emision"] = fechaEmision;
+            dr["vigencia_desde"] = (object)desde ?? anterior["vigencia_desde"];
+            dr["vigencia_hasta"] = desde == null ? anterior["vigencia_hasta"] : (object)hasta ?? DBNull.Value;
+            dr["vigencia_dias"] = (object)dias ?? anterior["vigencia_dias"];
+            foreach (var monto in Montos(dr.Table))
+                dr[monto] = 0.0;
+            var mismaRenovacion = tipo != Documentos.Renovación;
+            _sumaAnterior = mismaRenovacion ? Convert.ToDouble(anterior["suma_asegurada"]) : 0;
+            _primaAnterior = mismaRenovacion ? Convert.ToDouble(anterior["prima_neta"]) : 0;
+            PlanYDistribucion(fechaEmision);
+            return anterior;
+        }
+
+        public void NuevoAnexoAdición(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int diasFactor) =>
+            NuevoAnexo(acumulado, Documentos.Endoso, 1, desde, hasta, dias);
+
+        public void NuevoAnexoDevolución(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, string ultimaRenovacion) =>
+            NuevoAnexo(acumulado, Documentos.Devolución, -1, desde, hasta, dias);
+
+        // Termina los riesgos; devuelve la prima de los días que quedan: a prorrata, o a corto plazo (la compañía retiene
+        // el 20% de esa prima).
+        public void NuevoAnexoCancelacion(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, bool prorrata, string ultimaRenovacion)
+        {
+            var anterior = NuevoAnexo(acumulado, Documentos.Cancelacion, -1, desde, hasta, dias);
+            DatosDePoliza.Tables["Items"].Clear();
+            var restante = Convert.ToDouble(dias ?? 0) / Convert.ToDouble(anterior["vigencia_dias"]);
+            PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]), Math.Round(Convert.ToDouble(anterior["prima_neta"]) * restante * (prorrata ? 1 : 0.8), 2));
+        }
+
+        // El documento con los valores del ajuste ya escritos, como anexo nuevo de cobro.
+        public void NuevoAnexoDeAjusteDeImpuestos(DataSet acumulado)
+        {
+            DatosDePoliza = acumulado;
+            DatosAcumuladosDePoliza = acumulado.Clone();
+            var dr = acumulado.Tables["Poliza"].Rows[0];
+            dr["anexoReferencia"] = dr["anexo"];
+            dr["anexo"] = "";
+            dr["codigo_poliza"] = DBNull.Value;
+            dr["status"] = "T";
+            dr["estado_autorizacion"] = "TEM";
+            dr["tipo_documento"] = (int)Documentos.Cobro_Premiun;
+            dr["tipo_documento_comercial"] = "F";
+            dr["signo"] = 1;
+            dr["fecha_emision"] = Common.Common.GetServerDateTime(ConnectionInformation.TraerFiltrado);
+        }
+
+        public void NuevoAnexoSinMovimientoDeSumasYPrimas(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int tipoDocumento) =>
+            NuevoAnexo(acumulado, (Documentos)tipoDocumento, 1, desde, hasta, dias);
+
+        public void NuevoAnexoCambioBeneficiario(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado) =>
+            NuevoAnexo(acumulado, Documentos.Renovación_Cambio_Beneficiario, 1, desde, hasta, dias);
+
+        public void NuevoAnexoCambioBeneficiario(DataSet acumulado) => NuevoAnexo(acumulado, Documentos.Renovación_Cambio_Beneficiario, 1, null, null, null);
+
+        // Nueva vigencia con los riesgos de la anterior, a prima completa.
+        public void NuevoAnexoRenovacion(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int diasFactor)
+        {
+            NuevoAnexo(acumulado, Documentos.Renovación, 1, desde, hasta, dias);
+            CalcularTotales();
+        }
+
+        // Todo el acumulado, con signo -1.
+        public void NuevoAnexoAnulación(DataSet acumulado)
+        {
+            var anterior = NuevoAnexo(acumulado, Documentos.Anulación_Poliza, -1, null, null, null);
+            DatosDePoliza.Tables["Items"].Clear();
+            foreach (var monto in Montos(anterior.Table))
+                DatosDePoliza.Tables["Poliza"].Rows[0][monto] = anterior[monto];
+            PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]), Convert.ToDouble(anterior["prima_neta"]));
+        }
+
+        // Aumento (signo 1) o disminución (signo -1) de días, con la prima de esos días a prorrata.
+        public void NuevoAnexoExtensionVigencia(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int diasFactor)
+        {
+            var cambio = dias ?? 0;
+            var anterior = NuevoAnexo(acumulado, Documentos.Extensión_De_Vigencia, cambio < 0 ? -1 : 1, desde, hasta, Math.Abs(cambio));
+            PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]),
+                Math.Round(Convert.ToDouble(anterior["prima_neta"]) * Math.Abs(cambio) / Convert.ToDouble(anterior["vigencia_dias"]), 2));
+        }
+
+        public void NuevoAnexoSustitucionFactura(DataSet acumulado) => NuevoAnexo(acumulado, Documentos.Sustitucion_De_Factura, 1, null, null, null);
+
         public void SetPolizaParcial(DataSet parcial) => throw new NotImplementedException();
 
         // Sin contrato cuota parte: null; si no, la suma asegurada ya acumulada de la póliza y el límite del contrato.

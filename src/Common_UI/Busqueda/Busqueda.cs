@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Drawing;
 using System.Windows.Forms;
 using Common;
 using Infragistics.Win.UltraWinEditors;
@@ -12,34 +13,89 @@ namespace Common_UI.Busqueda
     public delegate void ExportarHandler(DataTable seleccion);
     public delegate void ExportarPolizaHandler(string ciaId, long sucursal, int ramo, int poliza, string anexo, Modos modo, int tipoDocumento);
 
-    // Lo común de las búsquedas: lista en una rejilla lo que devuelve su procedimiento; elegir una fila la exporta.
+    // Lo común de las búsquedas: Buscar lista en la rejilla lo que devuelve su procedimiento con el texto escrito;
+    // Seleccionar (o doble clic) exporta la fila elegida y, con CloseWithOk, cierra.
     public class Busqueda : Form
     {
         protected readonly Traer_FiltradoHandler Traer;
+        protected readonly FlowLayoutPanel Filtros = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 34 };
+        protected readonly TextBox Texto = new TextBox { Name = "Texto", Width = 220 };
+        public readonly DataGridView Resultados = new DataGridView
+        {
+            Name = "Resultados", Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, MultiSelect = false,
+            SelectionMode = DataGridViewSelectionMode.FullRowSelect
+        };
 
         public Busqueda(Traer_FiltradoHandler traer)
         {
             Traer = traer;
+            Size = new Size(900, 500);
+            var buscar = new Button { Name = "Buscar", Text = "Buscar" };
+            var seleccionar = new Button { Name = "Seleccionar", Text = "Seleccionar" };
+            buscar.Click += (s, e) => Buscar();
+            seleccionar.Click += (s, e) => Seleccionar();
+            Resultados.CellDoubleClick += (s, e) => Seleccionar();
+            Filtros.Controls.AddRange(new Control[] { new Label { Text = "Texto", AutoSize = true, Padding = new Padding(0, 6, 0, 0) }, Texto, buscar, seleccionar });
+            Controls.Add(Resultados);
+            Controls.Add(Filtros);
         }
 
         public string CiaId { get; set; }
         public long Sucursal { get; set; }
-        public bool CloseWithOk { get; set; }
+        public bool CloseWithOk { get; set; } = true;
         public event ExportarHandler Exportar;
 
-        public virtual void Buscar() => throw new NotImplementedException();
+        public virtual void Buscar()
+        {
+            Resultados.DataSource = Consultar();
+        }
+
+        protected virtual DataTable Consultar() => throw new NotImplementedException();
+
+        // La fila elegida, en una tabla propia.
+        protected DataRow FilaElegida()
+        {
+            if (!(Resultados.CurrentRow?.DataBoundItem is DataRowView fila))
+                return null;
+            var seleccion = fila.Row.Table.Clone();
+            seleccion.ImportRow(fila.Row);
+            return seleccion.Rows[0];
+        }
+
+        protected virtual void Seleccionar()
+        {
+            var fila = FilaElegida();
+            if (fila == null)
+                return;
+            Exportar?.Invoke(fila.Table);
+            if (CloseWithOk)
+                Close();
+        }
+
+        protected DataTable Polizas(bool soloUltimo) =>
+            Traer("SOL_SEGURO_POLIZAS_BUSQUEDA_C", new object[] { CiaId, Sucursal, Texto.Text, soloUltimo }).Tables[0];
     }
 
+    // Pólizas y anexos emitidos.
     public class Busqueda_Polizas : Busqueda
     {
         public Busqueda_Polizas(string ciaId, long sucursal, Traer_FiltradoHandler traer) : base(traer) { CiaId = ciaId; Sucursal = sucursal; }
         public int TipoDocumento { get; set; }
+        protected override DataTable Consultar() => Polizas(false);
     }
 
+    // El último anexo de cada póliza; se exporta sin el anexo (el trabajo toma el último).
     public class Busqueda_Polizas_UltimoAnexo : Busqueda
     {
         public Busqueda_Polizas_UltimoAnexo(string ciaId, long sucursal, Traer_FiltradoHandler traer) : base(traer) { CiaId = ciaId; Sucursal = sucursal; }
         public int TipoDocumentoAux { get; set; }
+
+        protected override DataTable Consultar()
+        {
+            var polizas = Polizas(true);
+            polizas.Columns.Remove("anexo");
+            return polizas;
+        }
     }
 
     public class Busqueda_Polizas_Copiar : Busqueda

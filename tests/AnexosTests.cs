@@ -1,0 +1,157 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using MdlPolizasEmisionUI.Emision;
+using MdlPolizasEmisionUI.Emision.Dialogos;
+using Utilidad.Enumeradores;
+using Xunit;
+
+namespace Polizas.Tests
+{
+    // Anexos por su menú sobre una póliza de Incendio emitida (prima 250): búsqueda, diálogos, ventana del anexo y
+    // emisión como siguiente anexo de la póliza. Suma -1: toda la suma asegurada de la póliza.
+    public class AnexosTests : PruebaDePoliza
+    {
+        private static int _suma = 100000;
+
+        private (int poliza, DataRow anexo) Anexo(Respuestas respuestas, Documentos tipo, Action<PolizaVista> editar = null, bool facturar = false)
+        {
+            var poliza = PolizaEmitida(respuestas, ++_suma, 250, facturar);
+            respuestas.Con<DlgVencimiento>(d => DialogResult.OK).Con<DlgCambioFecha>(d => DialogResult.OK);
+            Principal.NuevoControl("POLANE").CrearAnexo((int)tipo);
+            Elegir(poliza);
+            var vista = Principal.MdiChildren.OfType<PolizaVista>().Single();
+            editar?.Invoke(vista);
+            Emitir(respuestas, vista);
+            return (poliza, Consulta($"SELECT * FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND anexo <> '000000' AND status = 'E'").Rows[0]);
+        }
+
+        private static void Item(PolizaVista vista, double valor, double prima)
+        {
+            Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = "Items";
+            var items = (DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource;
+            items.Rows[0]["valor"] = valor;
+            items.Rows[0]["prima"] = prima;
+        }
+
+        [Theory]
+        [InlineData(Documentos.Endoso, "000001", 1, 20000.0, 50.0)]
+        [InlineData(Documentos.Devolución, "000001", -1, 20000.0, 50.0)]
+        [InlineData(Documentos.Anexo_Revision, "000001", 1, 0.0, 0.0)]
+        [InlineData(Documentos.Anexo, "000001", 1, 0.0, 0.0)]
+        [InlineData(Documentos.Cambio_Fecha, "000001", 1, 0.0, 0.0)]
+        [InlineData(Documentos.Renovación_Cambio_Beneficiario, "000001", 1, 0.0, 0.0)]
+        [InlineData(Documentos.Renovación, "001000", 1, -1, 250.0)]
+        [InlineData(Documentos.Cancelacion, "000001", -1, -1, 250.0)]
+        [InlineData(Documentos.Anulación_Poliza, "000001", -1, -1, 250.0)]
+        public void AnexoSeEmiteComoSiguienteDocumentoDeLaPoliza(Documentos tipo, string anexo, int signo, double suma, double prima)
+        {
+            using (var respuestas = new Respuestas())
+            {
+                var cambio = tipo == Documentos.Endoso ? 1 : tipo == Documentos.Devolución ? -1 : 0;
+                var (_, dr) = Anexo(respuestas, tipo, v => { if (cambio != 0) Item(v, _suma + 20000 * cambio, 250 + 50 * cambio); });
+                Assert.Equal(anexo, dr["anexo"]);
+                Assert.Equal((int)tipo, dr["tipo_documento"]);
+                Assert.Equal(signo, dr["signo"]);
+                Assert.Equal(signo < 0 ? "C" : "F", dr["tipo_documento_comercial"]);
+                Assert.Equal(suma < 0 ? _suma : suma, (double)dr["suma_asegurada"], 2);
+                Assert.Equal(prima, (double)dr["prima_neta"], 2);
+            }
+        }
+
+        [Fact]
+        public void ExtensionDeVigenciaTemporalYFinalCobraLosDiasAumentados()
+        {
+            using (var respuestas = new Respuestas())
+            {
+                var poliza = PolizaEmitida(respuestas, 150000, 365);
+                respuestas.Con<DlgVencimiento>(d => { Respuestas.Control<DateTimePicker>(d, "Hasta").Value = d.Desde.Value.AddDays(30); return DialogResult.OK; });
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Extensión_De_Vigencia);
+                Elegir(poliza);
+                var vista = Principal.MdiChildren.OfType<PolizaVista>().Single();
+                respuestas.Con<DlgTemporalFinal>(d => DialogResult.OK);
+                Pulsar(vista, "Guardar");
+                Assert.Equal("-00001", Consulta($"SELECT anexo FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND status = 'T'").Rows[0][0]);
+                Emitir(respuestas, vista);
+                Assert.Equal(0, Consulta($"SELECT * FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND status = 'T'").Rows.Count);
+
+                var dr = Consulta($"SELECT * FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND anexo = '000001'").Rows[0];
+                Assert.Equal(1, dr["signo"]);
+                Assert.Equal(30, dr["vigencia_dias"]);
+                Assert.Equal(30.0, (double)dr["prima_neta"], 2);
+            }
+        }
+
+        [Fact]
+        public void AjusteDeImpuestosEscribeLosValoresDelDialogo()
+        {
+            using (var respuestas = new Respuestas())
+            {
+                var poliza = PolizaEmitida(respuestas, 160000, 250);
+                respuestas.Con<DlgAjusteDeImpuestos>(d => { Respuestas.Control<NumericUpDown>(d, "PrimaBase").Value = 1000; return DialogResult.OK; });
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Cobro_Premiun);
+                Elegir(poliza, "000000");
+                Emitir(respuestas, Principal.MdiChildren.OfType<PolizaVista>().Single());
+
+                var dr = Consulta($"SELECT * FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND anexo = '000001'").Rows[0];
+                Assert.Equal((int)Documentos.Cobro_Premiun, dr["tipo_documento"]);
+                Assert.Equal(0.0, dr["suma_asegurada"]);
+                Assert.Equal(35.0, dr["superintendencia_bancos"]);
+                Assert.Equal(5.0, dr["seguro_social_campesino"]);
+                Assert.Equal(6.0, dr["iva"]);
+                Assert.Equal(46.0, dr["total"]);
+            }
+        }
+
+        [Fact]
+        public void SustitucionDeFacturaReemplazaLaDelUltimoAnexo()
+        {
+            using (var respuestas = new Respuestas())
+            {
+                var poliza = PolizaEmitida(respuestas, 170000, 250, facturar: true);
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Sustitucion_De_Factura);
+                Elegir(poliza, "000000");
+                var dialogo = Application.OpenForms.OfType<DlgSustitucionFactura>().Single();
+                Assert.StartsWith("001-001-", Respuestas.Control<Label>(dialogo, "Factura").Text);
+                dialogo.Aceptar.PerformClick();
+
+                var facturas = Consulta($"SELECT estado FROM SOL_SEGURO_FACTURAS WHERE ramo = 3 AND poliza = {poliza} ORDER BY numero");
+                Assert.Equal(new object[] { "A", "V" }, facturas.Rows.Cast<DataRow>().Select(r => r[0]));
+                Assert.StartsWith("La factura fue sustituida por la factura 001-001-", respuestas.Mensajes.Last());
+            }
+        }
+
+        [Fact]
+        public void ReglasDeLosAnexos()
+        {
+            using (var respuestas = new Respuestas())
+            {
+                var poliza = PolizaEmitida(respuestas, 180000, 250);
+                respuestas.Con<DlgVencimiento>(d => DialogResult.OK);
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Anexo_Revision);
+                Elegir(poliza);
+                Emitir(respuestas, Principal.MdiChildren.OfType<PolizaVista>().Single());
+                Principal.MdiChildren.OfType<PolizaVista>().Single().Close();
+
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Sustitucion_De_Factura);
+                Elegir(poliza, "000000");
+                Assert.Equal("La sustitución de facturas solo se aplica al último movimiento(anexo) de la póliza.", respuestas.Mensajes.Last());
+
+                Consulta($"UPDATE SOL_SEGURO_POLIZAS SET fecha_emision = NOW() - INTERVAL 40 DAY WHERE ramo = 3 AND poliza = {poliza}; SELECT 1");
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Anulación_Poliza);
+                Elegir(poliza, "000001");
+                Assert.Equal("La anulación solo se aplica cuando la póliza fue emitida en el mismo mes", respuestas.Mensajes.Last());
+
+                Consulta($"UPDATE SOL_SEGURO_POLIZAS SET vigencia_desde = NOW() - INTERVAL 500 DAY, vigencia_hasta = NOW() - INTERVAL 60 DAY WHERE ramo = 3 AND poliza = {poliza}; SELECT 1");
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Endoso);
+                Elegir(poliza, "000001");
+                Assert.Equal("Los endosos solo se aplican sobre pólizas vigentes", respuestas.Mensajes.Last());
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Renovación);
+                Elegir(poliza);
+                Assert.Equal("Solo se pueden renovar pólizas hasta 30 dias despues de su vigencia", respuestas.Mensajes.Last());
+                Assert.Empty(Principal.MdiChildren.OfType<PolizaVista>());
+            }
+        }
+    }
+}
