@@ -187,18 +187,33 @@ BEGIN
   GROUP BY f.numero;
 END //
 
--- Documentos emitidos de la compañía y sucursal que contienen el texto (código, asegurado o ramo); con pSoloUltimo, el
--- último anexo de cada póliza.
-CREATE PROCEDURE SOL_SEGURO_POLIZAS_BUSQUEDA_C(pCiaId VARCHAR(3), pSucursal BIGINT, pTexto VARCHAR(100), pSoloUltimo TINYINT(1))
+-- Documentos emitidos de la compañía y sucursal que contienen el texto (código, asegurado o ramo). pModo 0: todos;
+-- 1: el último anexo de cada póliza; 2: el último anexo de la renovación anterior a la última.
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_BUSQUEDA_C(pCiaId VARCHAR(3), pSucursal BIGINT, pTexto VARCHAR(100), pModo INT)
 BEGIN
   SELECT p.sucursal AS sucursalId, p.ramo AS ramoId, r.descripcion AS ramo, p.poliza AS numpoliza, p.anexo, p.codigo_poliza, p.tipo_documento,
          p.fecha_emision, p.vigencia_desde, p.vigencia_hasta, e.nombre AS asegurado
   FROM SOL_SEGURO_POLIZAS p JOIN SOL_SEGURO_REF_RAMOS r ON r.id = p.ramo LEFT JOIN SOL_ENTIDADES e ON e.id = p.asegurado
   WHERE p.ciaId = pCiaId AND p.sucursal = pSucursal AND p.status = 'E'
     AND CONCAT_WS(' ', p.codigo_poliza, e.nombre, r.descripcion) LIKE CONCAT('%', COALESCE(pTexto, ''), '%')
-    AND (NOT pSoloUltimo OR p.anexo = (SELECT MAX(u.anexo) FROM SOL_SEGURO_POLIZAS u WHERE u.ciaId = p.ciaId AND u.sucursal = p.sucursal
-                                       AND u.ramo = p.ramo AND u.poliza = p.poliza AND u.status = 'E'))
+    AND (pModo = 0 OR p.anexo = (SELECT MAX(u.anexo) FROM SOL_SEGURO_POLIZAS u WHERE u.ciaId = p.ciaId AND u.sucursal = p.sucursal
+                                 AND u.ramo = p.ramo AND u.poliza = p.poliza AND u.status = 'E'
+                                 AND (pModo = 1 OR u.renovacion < (SELECT MAX(v.renovacion) FROM SOL_SEGURO_POLIZAS v WHERE v.ciaId = p.ciaId
+                                      AND v.sucursal = p.sucursal AND v.ramo = p.ramo AND v.poliza = p.poliza AND v.status = 'E'))))
   ORDER BY p.ramo, p.poliza, p.anexo;
+END //
+
+-- Pólizas flotantes del ramo: el último anexo emitido de cada póliza que lleva la cláusula flotante.
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_FLOTANTES_C(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pClausula INT)
+BEGIN
+  SELECT p.poliza AS numpoliza, p.anexo, p.codigo_poliza, e.nombre AS asegurado, p.vigencia_hasta
+  FROM SOL_SEGURO_POLIZAS p LEFT JOIN SOL_ENTIDADES e ON e.id = p.asegurado
+  WHERE p.ciaId = pCiaId AND p.sucursal = pSucursal AND p.ramo = pRamo AND p.status = 'E'
+    AND p.anexo = (SELECT MAX(u.anexo) FROM SOL_SEGURO_POLIZAS u WHERE u.ciaId = p.ciaId AND u.sucursal = p.sucursal AND u.ramo = p.ramo
+                   AND u.poliza = p.poliza AND u.status = 'E')
+    AND EXISTS (SELECT 1 FROM PolizaClausulas c WHERE c.ciaId = p.ciaId AND c.sucursal = p.sucursal AND c.ramo = p.ramo AND c.poliza = p.poliza
+                AND c.anexo = p.anexo AND c.clausulaId = pClausula)
+  ORDER BY p.poliza;
 END //
 
 -- OPCION 1: vigencia desde de la póliza original (endoso 000 de la renovación) del anexo del filtro.

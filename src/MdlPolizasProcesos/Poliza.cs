@@ -183,7 +183,7 @@ namespace MdlPolizasProcesos
         }
 
         // Suma asegurada y prima; impuestos con las tasas del ramo y total; el plan de contado los sigue.
-        private void PonerMontos(double suma, double prima)
+        public void PonerMontos(double suma, double prima)
         {
             var dr = AnexoPrincipal.DrAnexo;
             double Impuesto(double baseImponible, string tasa) => Math.Round(baseImponible * Convert.ToDouble(dr[tasa]), 2);

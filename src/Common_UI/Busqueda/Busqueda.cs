@@ -53,7 +53,7 @@ namespace Common_UI.Busqueda
         protected virtual DataTable Consultar() => throw new NotImplementedException();
 
         // La fila elegida, en una tabla propia.
-        protected DataRow FilaElegida()
+        private DataRow FilaElegida()
         {
             if (!(Resultados.CurrentRow?.DataBoundItem is DataRowView fila))
                 return null;
@@ -62,18 +62,21 @@ namespace Common_UI.Busqueda
             return seleccion.Rows[0];
         }
 
-        protected virtual void Seleccionar()
+        private void Seleccionar()
         {
             var fila = FilaElegida();
             if (fila == null)
                 return;
-            Exportar?.Invoke(fila.Table);
+            Exportado(fila);
             if (CloseWithOk)
                 Close();
         }
 
-        protected DataTable Polizas(bool soloUltimo) =>
-            Traer("SOL_SEGURO_POLIZAS_BUSQUEDA_C", new object[] { CiaId, Sucursal, Texto.Text, soloUltimo }).Tables[0];
+        protected virtual void Exportado(DataRow fila) => Exportar?.Invoke(fila.Table);
+
+        // Los documentos emitidos: 0 todos, 1 el último anexo de cada póliza, 2 el último de su renovación anterior.
+        protected DataTable Polizas(int modo) =>
+            Traer("SOL_SEGURO_POLIZAS_BUSQUEDA_C", new object[] { CiaId, Sucursal, Texto.Text, modo }).Tables[0];
     }
 
     // Pólizas y anexos emitidos.
@@ -81,7 +84,7 @@ namespace Common_UI.Busqueda
     {
         public Busqueda_Polizas(string ciaId, long sucursal, Traer_FiltradoHandler traer) : base(traer) { CiaId = ciaId; Sucursal = sucursal; }
         public int TipoDocumento { get; set; }
-        protected override DataTable Consultar() => Polizas(false);
+        protected override DataTable Consultar() => Polizas(0);
     }
 
     // El último anexo de cada póliza; se exporta sin el anexo (el trabajo toma el último).
@@ -92,22 +95,28 @@ namespace Common_UI.Busqueda
 
         protected override DataTable Consultar()
         {
-            var polizas = Polizas(true);
+            var polizas = Polizas(1);
             polizas.Columns.Remove("anexo");
             return polizas;
         }
     }
 
-    public class Busqueda_Polizas_Copiar : Busqueda
+    // Las pólizas (su último anexo), para copiarlas como renovación.
+    public class Busqueda_Polizas_Copiar : Busqueda_Polizas_UltimoAnexo
     {
-        public Busqueda_Polizas_Copiar(string ciaId, long sucursal, Traer_FiltradoHandler traer) : base(traer) { CiaId = ciaId; Sucursal = sucursal; }
-        public int TipoDocumentoAux { get; set; }
+        public Busqueda_Polizas_Copiar(string ciaId, long sucursal, Traer_FiltradoHandler traer) : base(ciaId, sucursal, traer) { }
     }
 
+    // El último anexo de la renovación anterior de cada póliza renovada.
     public class Busqueda_Polizas_UltimaRenovacion : Busqueda
     {
         public Busqueda_Polizas_UltimaRenovacion(string ciaId, long sucursal, Traer_FiltradoHandler traer) : base(traer) { CiaId = ciaId; Sucursal = sucursal; }
         public new event ExportarPolizaHandler Exportar;
+
+        protected override DataTable Consultar() => Polizas(2);
+
+        protected override void Exportado(DataRow fila) =>
+            Exportar?.Invoke(CiaId, Convert.ToInt64(fila["sucursalId"]), (int)fila["ramoId"], (int)fila["numpoliza"], fila["anexo"].ToString(), Modos.Nuevo, (int)fila["tipo_documento"]);
     }
 
     public class Busqueda_Polizas_Sin_Facturar : Busqueda

@@ -1167,10 +1167,10 @@ namespace MdlPolizasControl
         {
             try
             {
-                PolizaVista.mensaje("");
+                PolizaVista?.mensaje("");
                 object[] param = { CiaId, Sucursal, Ramo, MPoliza.AnexoPrincipal.Poliza, MPoliza.AnexoPrincipal.Anexo };
                 DataSet dsSeguri_Pantallas = TraerFiltrado("SOL_SEGURO_POLIZAS_IMPRESIONES_A", param);
-                PolizaVista.mensaje("Enviado a cola de impresion...");
+                PolizaVista?.mensaje("Enviado a cola de impresion...");
             }
             catch (SoapException ex)
             {
