@@ -23,12 +23,14 @@ namespace Polizas.Tests
 
         // Nueva póliza por su menú: datos iniciales, intervinientes, un ítem (si tiene valor) y un broker.
         protected PolizaVista NuevaPoliza(Respuestas respuestas, double valor, double prima, int dias = 365, bool intervinientes = true,
-            Ramos ramo = Ramos.Incendio, int asegurado = 101)
+            Ramos ramo = Ramos.Incendio, int asegurado = 101, string contrato = "CE")
         {
             respuestas.Con<DlgDatosInicialesDePoliza>(d =>
             {
                 Respuestas.Control<TextBox>(d, "Negocio").Text = "Bodega de mercaderías";
                 Respuestas.Control<DateTimePicker>(d, "Hasta").Value = DateTime.Today.AddDays(dias);
+                if (ramo == Ramos.TransporteInternacional)
+                    Respuestas.Control<ComboBox>(d, "TipoDeContrato").SelectedItem = contrato;
                 return DialogResult.OK;
             });
             Principal.NuevoControl("POLNUE").CrearPoliza((int)ramo);
@@ -64,14 +66,14 @@ namespace Polizas.Tests
             return (int)Consulta("SELECT poliza FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND status = 'E' AND suma_asegurada = " + valor).Rows[0][0];
         }
 
-        // En la búsqueda abierta: Buscar, la fila de la póliza (y anexo, si se da) y Seleccionar.
-        protected void Elegir(int poliza, string anexo = null)
+        // En la búsqueda abierta: Buscar, la fila de la póliza (del ramo, y del anexo si se da) y Seleccionar.
+        protected void Elegir(int poliza, string anexo = null, string columnaPoliza = "numpoliza", string columnaRamo = "ramoId", int ramo = 3)
         {
             var busqueda = Principal.MdiChildren.OfType<Common_UI.Busqueda.Busqueda>().Last();
             Respuestas.Control<Button>(busqueda, "Buscar").PerformClick();
-            var fila = busqueda.Resultados.Rows.Cast<DataGridViewRow>().First(r => (int)r.Cells["numpoliza"].Value == poliza && (int)r.Cells["ramoId"].Value == 3
+            var fila = busqueda.Resultados.Rows.Cast<DataGridViewRow>().First(r => (int)r.Cells[columnaPoliza].Value == poliza && (int)r.Cells[columnaRamo].Value == ramo
                 && (anexo == null || (string)r.Cells["anexo"].Value == anexo));
-            busqueda.Resultados.CurrentCell = fila.Cells["numpoliza"];
+            busqueda.Resultados.CurrentCell = fila.Cells[columnaPoliza];
             Respuestas.Control<Button>(busqueda, "Seleccionar").PerformClick();
         }
 

@@ -72,21 +72,22 @@ CREATE TABLE `PolizaAnticipada` (ciaId VARCHAR(3) NOT NULL, sucursal BIGINT NOT 
   prima_incendio DOUBLE, prima_terremoto DOUBLE, asiento_poliza VARCHAR(40), asiento_reaseguro VARCHAR(40), asiento_broker VARCHAR(40),
   fecha_asiento_poliza DATETIME, fecha_asiento_reaseguro DATETIME, fecha_asiento_broker DATETIME, incidencia INT);
 
--- Las tablas del documento: su orden en SOL_SEGURO_POLIZA_ANEXO_C (1 a 43; 44 la prima anticipada) y en el acumulado.
-CREATE TABLE TABLAS_DEL_DOCUMENTO (tabla VARCHAR(64), orden INT, orden_acumulado INT);
+-- Las tablas del documento: su orden en SOL_SEGURO_POLIZA_ANEXO_C (1 a 43; 44 la prima anticipada), en el acumulado y en
+-- el parcial (SOL_SEG_POL_ACC_C2).
+CREATE TABLE TABLAS_DEL_DOCUMENTO (tabla VARCHAR(64), orden INT, orden_acumulado INT, orden_parcial INT);
 INSERT INTO TABLAS_DEL_DOCUMENTO VALUES
- ('SOL_SEGURO_POLIZAS', 1, NULL), ('Items', 2, 1), ('ItemObjetos', 3, 4),
- ('ItemVehiculos', 4, 2), ('ItemUbicaciones', 5, 3), ('ItemCoberturas', 6, 6),
- ('ItemDeducibles', 7, 7), ('PolizaClausulas', 8, 9), ('PolizaCoberturas', 9, 8),
- ('PolizaDeducibles', 10, 10), ('PolizaIntervinientes', 11, NULL), ('PolizaBroker', 12, 11),
- ('PlanDePagos', 13, NULL), ('PlanDePagosDescripcion', 14, NULL), ('PolizaEntidades', 15, NULL),
- ('PolizaGarantias', 16, NULL), ('PolizaContragarantias', 17, 13), ('PolizaAseguros', 18, 23),
- ('PolizaEntidadesDireccion', 19, NULL), ('TiposDeDocumentos', 20, NULL), ('OtrosServicios', 21, NULL),
- ('PolizaTextos', 22, 12), ('PolizaFianzas', 23, NULL), ('ItemFidelidad', 24, NULL),
- ('PolizaExclusiones', 25, 15), ('PolizaTransporte', 26, 14), ('ItemTransportes', 27, 21),
- ('ItemVida', 28, 22), ('Items-Riesgos', 29, NULL), ('Movimientos Contables Iniciales', 30, NULL),
- ('Movimientos Contables', 31, NULL), ('ItemAccesorios', 32, 5), ('PolizaSubLimitesDeCoberturas', 33, 17),
- ('ItemsSubLimitesDeCoberturas', 34, 18), ('SOL_SEGURO_ITEMS_OBJETOS_SUBRUBROS', 35, 16), ('Reaseguros', 36, NULL),
- ('ItemVidaAsegurado', 37, 19), ('ItemVidaBeneficiario', 38, 20), ('DistribucionReaseguros', 39, NULL),
- ('FacultativoPendiente', 40, NULL), ('ReasegurosCoberturas', 41, NULL), ('PolizaComerciales', 42, NULL),
- ('PolizaFacultativo', 43, NULL), ('PolizaAnticipada', 44, NULL);
+ ('SOL_SEGURO_POLIZAS', 1, NULL, 1), ('Items', 2, 1, 2), ('ItemObjetos', 3, 4, 5),
+ ('ItemVehiculos', 4, 2, 3), ('ItemUbicaciones', 5, 3, 4), ('ItemCoberturas', 6, 6, 7),
+ ('ItemDeducibles', 7, 7, 8), ('PolizaClausulas', 8, 9, 10), ('PolizaCoberturas', 9, 8, 9),
+ ('PolizaDeducibles', 10, 10, 11), ('PolizaIntervinientes', 11, NULL, NULL), ('PolizaBroker', 12, 11, NULL),
+ ('PlanDePagos', 13, NULL, NULL), ('PlanDePagosDescripcion', 14, NULL, NULL), ('PolizaEntidades', 15, NULL, NULL),
+ ('PolizaGarantias', 16, NULL, 14), ('PolizaContragarantias', 17, 13, 12), ('PolizaAseguros', 18, 23, NULL),
+ ('PolizaEntidadesDireccion', 19, NULL, NULL), ('TiposDeDocumentos', 20, NULL, NULL), ('OtrosServicios', 21, NULL, NULL),
+ ('PolizaTextos', 22, 12, NULL), ('PolizaFianzas', 23, NULL, NULL), ('ItemFidelidad', 24, NULL, NULL),
+ ('PolizaExclusiones', 25, 15, 13), ('PolizaTransporte', 26, 14, NULL), ('ItemTransportes', 27, 21, NULL),
+ ('ItemVida', 28, 22, NULL), ('Items-Riesgos', 29, NULL, NULL), ('Movimientos Contables Iniciales', 30, NULL, NULL),
+ ('Movimientos Contables', 31, NULL, NULL), ('ItemAccesorios', 32, 5, 6), ('PolizaSubLimitesDeCoberturas', 33, 17, NULL),
+ ('ItemsSubLimitesDeCoberturas', 34, 18, NULL), ('SOL_SEGURO_ITEMS_OBJETOS_SUBRUBROS', 35, 16, NULL), ('Reaseguros', 36, NULL, NULL),
+ ('ItemVidaAsegurado', 37, 19, NULL), ('ItemVidaBeneficiario', 38, 20, NULL), ('DistribucionReaseguros', 39, NULL, NULL),
+ ('FacultativoPendiente', 40, NULL, NULL), ('ReasegurosCoberturas', 41, NULL, NULL), ('PolizaComerciales', 42, NULL, NULL),
+ ('PolizaFacultativo', 43, NULL, NULL), ('PolizaAnticipada', 44, NULL, NULL);

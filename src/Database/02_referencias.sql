@@ -19,8 +19,11 @@ CREATE TABLE SOL_SEGURO_REASEGURO_CEDIDO (id_reaseguro_cedido INT, ejercicio VAR
   limite DOUBLE, porcentaje DOUBLE);
 CREATE TABLE SOL_SEGURO_POLIZAS_IMPRESIONES (ciaId VARCHAR(3), sucursal BIGINT, ramo INT, poliza INT, anexo VARCHAR(10),
   usuario VARCHAR(30), fecha DATETIME);
+-- Perfiles que aprueban los temporales de un ramo y tipo de documento, en su orden, y las aprobaciones dadas.
 CREATE TABLE SEGURI_AUTORIZACION_APROBADORES (empresa VARCHAR(3), ramo INT, tipo_documento INT, perfil VARCHAR(50),
-  usuario VARCHAR(30), orden INT);
+  descripcion VARCHAR(100), usuario VARCHAR(30), orden INT);
+CREATE TABLE SOL_SEGURO_POLIZA_APROBACIONES (ciaId VARCHAR(3), sucursal BIGINT, ramo INT, poliza INT, anexo VARCHAR(10),
+  perfil VARCHAR(50), usuario VARCHAR(30), fecha DATETIME);
 -- Listas negras (por entidad) y el archivo de la lista Clinton; las pólizas con intervinientes en ellas.
 CREATE TABLE SOL_SEGURO_ENTIDAD_LISTA_NEGRA (entidad INT, Lista VARCHAR(60), Motivo VARCHAR(200));
 CREATE TABLE SOL_SEGURO_LISTA_CLINTON (Archivo LONGBLOB);

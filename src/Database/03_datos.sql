@@ -53,6 +53,8 @@ INSERT INTO SOL_DOCELECTRONICOS_PARAMETROS VALUES (1, 1, '8089'), (2, 1, '179001
 
 -- Fidelidad (8): la póliza necesita autorización (solo se guarda como temporal hasta aprobarse).
 INSERT INTO SOL_SEGURO_AUTORIZACION_RAMOS VALUES (8, 1);
+INSERT INTO SEGURI_AUTORIZACION_APROBADORES VALUES
+ ('POR', 8, 1, 'SUSCRIPTOR', 'Suscriptor de Fidelidad', 'supervisor', 1), ('POR', 8, 1, 'JEFE_TECNICO', 'Jefe Técnico', 'emisor', 2);
 
 -- Listas negras y lista Clinton.
 INSERT INTO SOL_SEGURO_ENTIDAD_LISTA_NEGRA VALUES (102, 'Lista de Observados', 'Investigacion por lavado de activos');

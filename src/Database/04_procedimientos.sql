@@ -76,13 +76,14 @@ BEGIN
   WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND status = 'E';
 END //
 
--- Recorre las tablas del documento con la sentencia indicada sobre su clave: SELECT (las 43, en orden), ACUMULADO (las
--- del acumulado, en su orden) o DELETE (todas).
+-- Recorre las tablas del documento con la sentencia indicada sobre su clave: SELECT (las 43, en orden), ACUMULADO o
+-- PARCIAL (las del acumulado o del parcial, en su orden) o DELETE (todas).
 CREATE PROCEDURE SOL_DOCUMENTO_TABLAS(pSentencia VARCHAR(10), pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
 BEGIN
   FOR t IN (SELECT tabla FROM TABLAS_DEL_DOCUMENTO
-            WHERE CASE pSentencia WHEN 'SELECT' THEN orden <= 43 WHEN 'ACUMULADO' THEN orden_acumulado IS NOT NULL ELSE TRUE END
-            ORDER BY IF(pSentencia = 'ACUMULADO', orden_acumulado, orden)) DO
+            WHERE CASE pSentencia WHEN 'SELECT' THEN orden <= 43 WHEN 'ACUMULADO' THEN orden_acumulado IS NOT NULL
+                                  WHEN 'PARCIAL' THEN orden_parcial IS NOT NULL ELSE TRUE END
+            ORDER BY CASE pSentencia WHEN 'ACUMULADO' THEN orden_acumulado WHEN 'PARCIAL' THEN orden_parcial ELSE orden END) DO
     EXECUTE IMMEDIATE CONCAT(IF(pSentencia = 'DELETE', 'DELETE', 'SELECT *'), ' FROM `', t.tabla,
       '` WHERE ciaId = ? AND sucursal = ? AND ramo = ? AND poliza = ? AND anexo = ?') USING pCiaId, pSucursal, pRamo, pPoliza, pAnexo;
   END FOR;
@@ -266,6 +267,92 @@ BEGIN
   UPDATE SOL_SEGURO_FACTURAS SET estado = 'A'
     WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo AND estado = 'V' AND numero <> vNumero;
   SELECT vNumero AS numero;
+END //
+
+-- El documento con las tablas de sus riesgos y condiciones (el parcial de CargarPolizaAnexoHelp).
+CREATE PROCEDURE SOL_SEG_POL_ACC_C2(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
+BEGIN
+  CALL SOL_DOCUMENTO_TABLAS('PARCIAL', pCiaId, pSucursal, pRamo, pPoliza, pAnexo);
+END //
+
+CREATE PROCEDURE SOL_SEGURO_PARAMETROS_GENERALES_C(pCiaId VARCHAR(3), pSucursal BIGINT, pCodigo INT, pDefecto VARCHAR(100))
+BEGIN
+  SELECT COALESCE(MAX(gen_contenido1), pDefecto) AS valor FROM genParametros WHERE gen_empresa = pCiaId AND gen_sucursal = pSucursal AND gen_codigo = pCodigo;
+END //
+
+-- Búsqueda avanzada: documentos del estado (E, T o todos con NULL; los liberados, L, solo si se piden), emitidos entre
+-- las fechas dadas, que contienen el texto.
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_AVANZADA_C(pCiaId VARCHAR(3), pSucursal BIGINT, pTexto VARCHAR(100), pEstado CHAR(1),
+  pDesde DATETIME, pHasta DATETIME, pLiberadas TINYINT(1))
+BEGIN
+  SELECT p.ramo AS ramoId, r.descripcion AS ramo, p.poliza, p.anexo, p.tipo_documento, p.status, p.estado_autorizacion, p.codigo_poliza,
+         e.nombre AS asegurado, p.fecha_emision, p.vigencia_desde, p.vigencia_hasta, p.total
+  FROM SOL_SEGURO_POLIZAS p JOIN SOL_SEGURO_REF_RAMOS r ON r.id = p.ramo LEFT JOIN SOL_ENTIDADES e ON e.id = p.asegurado
+  WHERE p.ciaId = pCiaId AND p.sucursal = pSucursal AND (pEstado IS NULL OR p.status = pEstado) AND (pLiberadas OR p.status <> 'L')
+    AND (pDesde IS NULL OR p.fecha_emision >= pDesde) AND (pHasta IS NULL OR p.fecha_emision <= pHasta)
+    AND CONCAT_WS(' ', p.codigo_poliza, p.poliza, e.nombre, r.descripcion) LIKE CONCAT('%', COALESCE(pTexto, ''), '%')
+  ORDER BY p.fecha_emision DESC;
+END //
+
+-- Los perfiles que aún deben aprobar un temporal enviado a aprobar (PEN) antes que el del usuario, en su orden.
+CREATE PROCEDURE SOL_SEGURO_POLIZA_AUT_VALIDA(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10),
+  pTipoDocumento INT, pUsuario VARCHAR(30), pOpcion INT)
+BEGIN
+  SELECT a.perfil, a.descripcion, a.orden AS Orden FROM SEGURI_AUTORIZACION_APROBADORES a
+    JOIN SOL_SEGURO_POLIZAS p ON p.ciaId = pCiaId AND p.sucursal = pSucursal AND p.ramo = pRamo AND p.poliza = pPoliza AND p.anexo = pAnexo
+                             AND p.estado_autorizacion = 'PEN'
+  WHERE a.empresa = pCiaId AND a.ramo = pRamo AND a.tipo_documento = pTipoDocumento
+    AND NOT EXISTS (SELECT 1 FROM SOL_SEGURO_POLIZA_APROBACIONES x WHERE x.ciaId = pCiaId AND x.sucursal = pSucursal AND x.ramo = pRamo
+                    AND x.poliza = pPoliza AND x.anexo = pAnexo AND x.perfil = a.perfil)
+    AND a.orden < COALESCE((SELECT MIN(u.orden) FROM SEGURI_AUTORIZACION_APROBADORES u WHERE u.empresa = pCiaId AND u.ramo = pRamo
+                            AND u.tipo_documento = pTipoDocumento AND u.usuario = pUsuario), 999999)
+  ORDER BY a.orden;
+END //
+
+-- Los temporales enviados a aprobar (o aprobados) que aprueba el perfil del usuario; Aprobado si su perfil ya aprobó.
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_AUTORIZACION_C(pCiaId VARCHAR(3), pSucursal BIGINT, pUsuario VARCHAR(30), pTexto VARCHAR(100))
+BEGIN
+  SELECT p.ramo AS ramoId, p.poliza, p.anexo, p.tipo_documento AS idDocumento, a.perfil, e.nombre AS asegurado, p.total,
+         IF(p.estado_autorizacion = 'APO' OR EXISTS (SELECT 1 FROM SOL_SEGURO_POLIZA_APROBACIONES x WHERE x.ciaId = p.ciaId AND x.sucursal = p.sucursal
+            AND x.ramo = p.ramo AND x.poliza = p.poliza AND x.anexo = p.anexo AND x.perfil = a.perfil), 'Aprobado', 'Pendiente') AS APROBACION
+  FROM SOL_SEGURO_POLIZAS p
+    JOIN SEGURI_AUTORIZACION_APROBADORES a ON a.empresa = p.ciaId AND a.ramo = p.ramo AND a.tipo_documento = p.tipo_documento AND a.usuario = pUsuario
+    LEFT JOIN SOL_ENTIDADES e ON e.id = p.asegurado
+  WHERE p.ciaId = pCiaId AND p.sucursal = pSucursal AND p.status = 'T' AND p.estado_autorizacion IN ('PEN', 'APO')
+    AND CONCAT_WS(' ', p.poliza, e.nombre) LIKE CONCAT('%', COALESCE(pTexto, ''), '%');
+END //
+
+-- Aplicaciones: las pólizas de Transporte Internacional de contrato abierto (CA), su último anexo, con el tipo de
+-- documento de la aplicación (anexo de adición).
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_APLICACIONES_C(pCiaId VARCHAR(3), pSucursal BIGINT, pTexto VARCHAR(100))
+BEGIN
+  SELECT p.sucursal AS sucursalId, p.ramo AS ramoId, p.poliza, p.anexo, 2 AS tipo_documento, p.codigo_poliza, e.nombre AS asegurado, p.vigencia_hasta
+  FROM SOL_SEGURO_POLIZAS p LEFT JOIN SOL_ENTIDADES e ON e.id = p.asegurado
+  WHERE p.ciaId = pCiaId AND p.sucursal = pSucursal AND p.ramo = 5 AND p.status = 'E' AND p.tipoContrato = 'CA'
+    AND p.anexo = (SELECT MAX(u.anexo) FROM SOL_SEGURO_POLIZAS u WHERE u.ciaId = p.ciaId AND u.sucursal = p.sucursal AND u.ramo = p.ramo
+                   AND u.poliza = p.poliza AND u.status = 'E')
+    AND CONCAT_WS(' ', p.codigo_poliza, e.nombre) LIKE CONCAT('%', COALESCE(pTexto, ''), '%');
+END //
+
+-- Ítems de los documentos emitidos cuya descripción contiene el texto.
+CREATE PROCEDURE SOL_SEGURO_ITEMS_BUSQUEDA_C(pCiaId VARCHAR(3), pSucursal BIGINT, pTexto VARCHAR(100))
+BEGIN
+  SELECT i.descripcion, i.valor, p.sucursal, p.ramo, p.poliza, p.anexo, p.codigo_poliza
+  FROM Items i JOIN SOL_SEGURO_POLIZAS p ON p.ciaId = i.ciaId AND p.sucursal = i.sucursal AND p.ramo = i.ramo AND p.poliza = i.poliza AND p.anexo = i.anexo
+  WHERE p.ciaId = pCiaId AND p.sucursal = pSucursal AND p.status = 'E' AND i.descripcion LIKE CONCAT('%', COALESCE(pTexto, ''), '%')
+  ORDER BY p.ramo, p.poliza, p.anexo;
+END //
+
+-- Documentos emitidos con valores por facturar (sin factura vigente), salvo los que no se facturan (6 y 16).
+CREATE PROCEDURE SOL_SEGURO_POLIZAS_SIN_FACTURAR_C(pCiaId VARCHAR(3), pSucursal BIGINT, pTexto VARCHAR(100))
+BEGIN
+  SELECT p.ramo AS ramoId, p.poliza, p.anexo, p.codigo_poliza, e.nombre AS asegurado, p.fecha_emision, p.total
+  FROM SOL_SEGURO_POLIZAS p LEFT JOIN SOL_ENTIDADES e ON e.id = p.pagador
+  WHERE p.ciaId = pCiaId AND p.sucursal = pSucursal AND p.status = 'E' AND p.total <> 0 AND p.tipo_documento NOT IN (6, 16)
+    AND NOT EXISTS (SELECT 1 FROM SOL_SEGURO_FACTURAS f WHERE f.ciaId = p.ciaId AND f.sucursal = p.sucursal AND f.ramo = p.ramo
+                    AND f.poliza = p.poliza AND f.anexo = p.anexo AND f.estado = 'V')
+    AND CONCAT_WS(' ', p.codigo_poliza, e.nombre) LIKE CONCAT('%', COALESCE(pTexto, ''), '%')
+  ORDER BY p.fecha_emision;
 END //
 
 -- Valida al aprobador y registra la aprobación.

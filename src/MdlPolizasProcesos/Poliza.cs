@@ -254,10 +254,25 @@ namespace MdlPolizasProcesos
             };
         }
 
+        // Un documento guardado y su acumulado; en un anexo, sus movimientos siguen siendo respecto al acumulado anterior.
         public void SetPoliza(DataSet documento, DataSet acumulado)
         {
             DatosDePoliza = documento;
             DatosAcumuladosDePoliza = acumulado;
+            var p = AnexoPrincipal;
+            var anterior = acumulado.Tables["Poliza"].Rows[0];
+            var mismaRenovacion = p.TipoDocumento != (int)Documentos.Poliza && p.TipoDocumento != (int)Documentos.Renovación;
+            var propio = p.Status == "E" ? p.Signo : 0;
+            _sumaAnterior = mismaRenovacion ? Convert.ToDouble(anterior["suma_asegurada"]) - propio * p.SumaAsegurada : 0;
+            _primaAnterior = mismaRenovacion ? Convert.ToDouble(anterior["prima_neta"]) - propio * p.PrimaNeta : 0;
+        }
+
+        // Las tablas de riesgos y condiciones del documento (SOL_SEG_POL_ACC_C2).
+        public DataSet DatosParcialesDePoliza { get; private set; }
+
+        public void SetPolizaParcial(DataSet parcial)
+        {
+            DatosParcialesDePoliza = parcial;
         }
 
         // Un anexo nuevo sobre el acumulado: las tablas del documento con las filas del acumulado y su fila Poliza como
@@ -362,7 +377,6 @@ namespace MdlPolizasProcesos
 
         public void NuevoAnexoSustitucionFactura(DataSet acumulado) => NuevoAnexo(acumulado, Documentos.Sustitucion_De_Factura, 1, null, null, null);
 
-        public void SetPolizaParcial(DataSet parcial) => throw new NotImplementedException();
 
         // Sin contrato cuota parte: null; si no, la suma asegurada ya acumulada de la póliza y el límite del contrato.
         public object[] VerificaLimitesReaseguros()

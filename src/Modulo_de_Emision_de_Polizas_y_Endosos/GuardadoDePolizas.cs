@@ -44,7 +44,7 @@ namespace Modulo_de_Emision_de_Polizas_y_Endosos
                     NumeroFinal(ejecutar, dr, clave);
                 else if ((int)clave[3] == 0)
                     clave[3] = Convert.ToInt32(Valor(ejecutar, "SELECT LEAST(0, COALESCE(MIN(poliza), 0)) - 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 FOR UPDATE", clave));
-                else if (!clave[4].ToString().StartsWith("-"))
+                else if ((int)clave[3] > 0 && !clave[4].ToString().StartsWith("-"))
                     clave[4] = (Convert.ToInt32(Valor(ejecutar, "SELECT LEAST(0, COALESCE(MIN(CAST(anexo AS SIGNED)), 0)) - 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 AND poliza = @p3 FOR UPDATE", clave))).ToString("00000");
                 dr["status"] = accion == PolizaControl.Accion.GuardarFinal ? "E" : "T";
 

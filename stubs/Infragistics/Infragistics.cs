@@ -22,10 +22,27 @@ namespace Infragistics.Win.UltraWinToolbars
 
 namespace Infragistics.Win.UltraWinEditors
 {
+    // Sin valor (null) mientras su casilla no está marcada.
     public class UltraDateTimeEditor : DateTimePicker
     {
+        public UltraDateTimeEditor()
+        {
+            ShowCheckBox = true;
+            Checked = false;
+        }
+
         public bool ReadOnly { get => !Enabled; set => Enabled = !value; }
-        public new object Value { get => base.Value; set => base.Value = value == null ? DateTime.Today : Convert.ToDateTime(value); }
+
+        public new object Value
+        {
+            get => Checked ? (object)base.Value : null;
+            set
+            {
+                Checked = value != null;
+                if (value != null)
+                    base.Value = Convert.ToDateTime(value);
+            }
+        }
     }
 
     public class UltraComboEditor : ComboBox

@@ -15,7 +15,7 @@ namespace Common_UI.Busqueda
 
     // Lo común de las búsquedas: Buscar lista en la rejilla lo que devuelve su procedimiento con el texto escrito;
     // Seleccionar (o doble clic) exporta la fila elegida y, con CloseWithOk, cierra.
-    public class Busqueda : Form
+    public abstract class Busqueda : Form
     {
         protected readonly Traer_FiltradoHandler Traer;
         protected readonly FlowLayoutPanel Filtros = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 34 };
@@ -50,7 +50,7 @@ namespace Common_UI.Busqueda
             Resultados.DataSource = Consultar();
         }
 
-        protected virtual DataTable Consultar() => throw new NotImplementedException();
+        protected abstract DataTable Consultar();
 
         // La fila elegida, en una tabla propia.
         private DataRow FilaElegida()
@@ -119,26 +119,42 @@ namespace Common_UI.Busqueda
             Exportar?.Invoke(CiaId, Convert.ToInt64(fila["sucursalId"]), (int)fila["ramoId"], (int)fila["numpoliza"], fila["anexo"].ToString(), Modos.Nuevo, (int)fila["tipo_documento"]);
     }
 
+    // Los documentos emitidos por facturar.
     public class Busqueda_Polizas_Sin_Facturar : Busqueda
     {
         public Busqueda_Polizas_Sin_Facturar(string ciaId, long sucursal, Traer_FiltradoHandler traer) : base(traer) { CiaId = ciaId; Sucursal = sucursal; }
         public BuscarEstadosDePoliza BuscarEstadosDePoliza { get; set; }
+        protected override DataTable Consultar() => Traer("SOL_SEGURO_POLIZAS_SIN_FACTURAR_C", new object[] { CiaId, Sucursal, Texto.Text }).Tables[0];
     }
 
+    // Búsqueda por estado (todos, emitidos o temporales) y fechas de emisión.
     public class Busqueda_Avanzada_Polizas : Busqueda
     {
+        private readonly ComboBox _estado = new ComboBox { Name = "Estado", DropDownStyle = ComboBoxStyle.DropDownList, DataSource = Enum.GetValues(typeof(PolizaEstados)) };
+
         public Busqueda_Avanzada_Polizas(Traer_FiltradoHandler traer) : base(traer) { }
 
-        public UltraDateTimeEditor udteEmisionInicio = new UltraDateTimeEditor();
-        public UltraDateTimeEditor udteEmisionFinal = new UltraDateTimeEditor();
+        public UltraDateTimeEditor udteEmisionInicio = new UltraDateTimeEditor { Name = "EmisionInicio", Format = DateTimePickerFormat.Short, Width = 120 };
+        public UltraDateTimeEditor udteEmisionFinal = new UltraDateTimeEditor { Name = "EmisionFinal", Format = DateTimePickerFormat.Short, Width = 120 };
         public bool IncluirLiberadas { get; set; }
-        public bool EstadoReadOnly { get; set; }
-        public PolizaEstados EstadosPoliza { get; set; }
+        public bool EstadoReadOnly { get => !_estado.Enabled; set => _estado.Enabled = !value; }
+        public PolizaEstados EstadosPoliza { get => (PolizaEstados)_estado.SelectedItem; set => _estado.SelectedItem = value; }
         public event TransactionHandler Transaction;
 
-        public void InitializeBusqueda_Avanzada_Polizas() => throw new NotImplementedException();
+        public void InitializeBusqueda_Avanzada_Polizas()
+        {
+            Filtros.Controls.AddRange(new Control[] { _estado, new Label { Text = "Emisión", AutoSize = true, Padding = new Padding(0, 6, 0, 0) }, udteEmisionInicio, udteEmisionFinal });
+            _estado.BindingContext = new BindingContext();
+        }
+
+        protected override DataTable Consultar()
+        {
+            var estado = EstadosPoliza == PolizaEstados.Emitidas ? "E" : EstadosPoliza == PolizaEstados.Temporales ? "T" : null;
+            return Traer("SOL_SEGURO_POLIZAS_AVANZADA_C", new[] { CiaId, Sucursal, Texto.Text, estado, udteEmisionInicio.Value, udteEmisionFinal.Value, IncluirLiberadas }).Tables[0];
+        }
     }
 
+    // Los temporales por aprobar del perfil del usuario.
     public class Busqueda_Polizas_Autorizacion : Busqueda
     {
         public Busqueda_Polizas_Autorizacion(Traer_FiltradoHandler traer) : base(traer) { }
@@ -146,12 +162,25 @@ namespace Common_UI.Busqueda
         public string Usuario { get; set; }
         public event TransactionHandler Transaction;
 
-        public void InitializeBusqueda_Avanzada_Polizas() => throw new NotImplementedException();
+        public void InitializeBusqueda_Avanzada_Polizas()
+        {
+            Text = "Temporales por Aprobar - " + Usuario;
+        }
+
+        protected override DataTable Consultar() => Traer("SOL_SEGURO_POLIZAS_AUTORIZACION_C", new object[] { CiaId, Sucursal, Usuario, Texto.Text }).Tables[0];
     }
 
+    // Las pólizas de contrato abierto con sus aplicaciones por hacer.
     public class Busqueda_Polizas_Aplicaciones : Busqueda
     {
-        public Busqueda_Polizas_Aplicaciones(Traer_FiltradoHandler traer, SeguroAcceso acceso) : base(traer) { CiaId = acceso.CodigoEmpresa; Sucursal = acceso.CodigoSucursal; }
+        public Busqueda_Polizas_Aplicaciones(Traer_FiltradoHandler traer, SeguroAcceso acceso) : base(traer)
+        {
+            CiaId = acceso.CodigoEmpresa;
+            Sucursal = acceso.CodigoSucursal;
+            Text = "Anexos de Aplicaciones";
+        }
+
+        protected override DataTable Consultar() => Traer("SOL_SEGURO_POLIZAS_APLICACIONES_C", new object[] { CiaId, Sucursal, Texto.Text }).Tables[0];
     }
 
     public class CodigoItemPoliza : EventArgs
@@ -162,10 +191,23 @@ namespace Common_UI.Busqueda
         public string Anexo { get; set; }
     }
 
-    public class Busqueda_Item : Form
+    // Ítems de los documentos emitidos por su descripción; elegir uno da su documento.
+    public class Busqueda_Item : Busqueda
     {
-        public Busqueda_Item(string ciaId, long sucursal, TransactionHandler transaction) => throw new NotImplementedException();
+        public Busqueda_Item(string ciaId, long sucursal, TransactionHandler transaction) : base(new Traer_FiltradoHandler(transaction))
+        {
+            CiaId = ciaId;
+            Sucursal = sucursal;
+            Text = "Consulta de Pólizas por Ítem";
+        }
 
         public event EventHandler<CodigoItemPoliza> OnSelectResult;
-    }
+
+        protected override DataTable Consultar() => Traer("SOL_SEGURO_ITEMS_BUSQUEDA_C", new object[] { CiaId, Sucursal, Texto.Text }).Tables[0];
+
+        protected override void Exportado(DataRow fila) => OnSelectResult?.Invoke(this, new CodigoItemPoliza
+        {
+            Sucursal = Convert.ToInt64(fila["sucursal"]), Ramo = (int)fila["ramo"], Poliza = (int)fila["poliza"], Anexo = fila["anexo"].ToString()
+        });
+}
 }

@@ -1055,6 +1055,7 @@ namespace MdlPolizasControl
                 var anexo = dr["anexo"].ToString();
                 var tipo_documento = (int)dr["tipo_documento"];
 
+                TipoDocumento = tipo_documento;
                 CrearAnexo(sucursalId, ramoId, poliza, anexo, tipo_documento, null, Modos.Consultar, 1);
 
                 Estilo = EstadosAcciones.Nuevo;
