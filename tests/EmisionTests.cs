@@ -93,12 +93,12 @@ namespace Polizas.Tests
                 Pulsar(vista, "Guardar");
                 Assert.False(finalHabilitado);
                 Assert.Contains("No se han registrado items para enviar a revisión, se guardará como temporal.", respuestas.Mensajes);
-                Assert.Equal("TEM", Consulta("SELECT estado_autorizacion FROM SOL_SEGURO_POLIZAS WHERE ramo = 8").Rows[0][0]);
+                Assert.Equal("TEM", Consulta("SELECT estado_autorizacion FROM SOL_SEGURO_POLIZAS WHERE ramo = 8 ORDER BY poliza LIMIT 1").Rows[0][0]);
 
                 Fila(vista, "Items", ("descripcion", "Cajero"), ("valor", 20000.0), ("prima", 80.0));
                 respuestas.Con<DlgTemporalFinal>(d => { d.checkBoxEnviarAprobar.Checked = true; return DialogResult.OK; });
                 Pulsar(vista, "Guardar");
-                Assert.Equal("PEN", Consulta("SELECT estado_autorizacion FROM SOL_SEGURO_POLIZAS WHERE ramo = 8").Rows[0][0]);
+                Assert.Equal("PEN", Consulta("SELECT estado_autorizacion FROM SOL_SEGURO_POLIZAS WHERE ramo = 8 ORDER BY poliza LIMIT 1").Rows[0][0]);
 
                 var enviarFijo = false;
                 respuestas.Con<DlgTemporalFinal>(d =>

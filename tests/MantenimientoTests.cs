@@ -26,7 +26,7 @@ namespace Polizas.Tests
             respuestas.Con<DlgTemporalFinal>(d => { d.checkBoxEnviarAprobar.Checked = true; return DialogResult.OK; });
             Pulsar(vista, "Guardar");
             vista.Close();
-            return (int)Consulta("SELECT poliza FROM SOL_SEGURO_POLIZAS WHERE ramo = 8 AND estado_autorizacion = 'PEN' AND suma_asegurada = 30000").Rows[0][0];
+            return (int)Consulta("SELECT poliza FROM SOL_SEGURO_POLIZAS WHERE ramo = 8 AND estado_autorizacion = 'PEN' AND suma_asegurada = 30000 ORDER BY poliza LIMIT 1").Rows[0][0];
         }
 
         [Fact]

@@ -40,6 +40,8 @@ namespace Modulo_de_Emision_de_Polizas_y_Endosos
             {
                 if ((int)clave[3] < 0 || clave[4].ToString().StartsWith("-"))
                     ejecutar("CALL SOL_SEGURO_POLIZAS_TEMPORALES_E(@p0, @p1, @p2, @p3, @p4)", clave);
+                // Número final, o temporal: una póliza nueva, el siguiente negativo del ramo; un anexo nuevo, el siguiente
+                // anexo negativo de la póliza. Un temporal guardado otra vez conserva su número.
                 if (accion == PolizaControl.Accion.GuardarFinal)
                     NumeroFinal(ejecutar, dr, clave);
                 else if ((int)clave[3] == 0)

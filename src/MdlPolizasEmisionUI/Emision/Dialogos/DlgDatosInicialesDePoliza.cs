@@ -19,6 +19,7 @@ namespace MdlPolizasEmisionUI.Emision.Dialogos
         private readonly TextBox _sector;
         private readonly ComboBox _via;
         private readonly ComboBox _tipoDeContrato;
+        private readonly bool _esTransporte;
         public UltraComboEditor uceModalidad;
 
         public DlgDatosInicialesDePoliza(ConnectionInformation connectionInformation, Referencias referencias, ParametrosGenerales parametros, int diasAnio)
@@ -45,8 +46,6 @@ namespace MdlPolizasEmisionUI.Emision.Dialogos
             }
             _esTransporte = transporte;
         }
-
-        private readonly bool _esTransporte;
 
         public DateTime? Desde => _desde.Value.Date;
         public DateTime? Hasta => _hasta.Value.Date;
