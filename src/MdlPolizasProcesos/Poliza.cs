@@ -81,7 +81,7 @@ namespace MdlPolizasProcesos
         // un plan de pagos de contado y la distribución de reaseguros del contrato del ramo. Número 0 hasta guardarse.
         public void NuevaPoliza(DateTime desde, DateTime? hasta, int? dias, string negocio, string sector, string viaDeTransporte, string modalidad, string tipoDeContrato, int diasAnio)
         {
-            DatosDePoliza = NombrarTablas(Traer_Filtrado("SOL_SEGURO_POLIZA_ANEXO_C", new object[] { _ciaId, _sucursal, _ramo, 0, "" }));
+            DatosDePoliza = DocumentoVacio();
             DatosAcumuladosDePoliza = DatosDePoliza.Clone();
             var fechaEmision = Common.Common.GetServerDateTime(ConnectionInformation.TraerFiltrado);
             var ramo = Referencias.DtRamo.Rows[0];
@@ -151,6 +151,9 @@ namespace MdlPolizasProcesos
             return poliza.Columns.Cast<DataColumn>().Where(c => c.DataType == typeof(double) && !c.ColumnName.StartsWith("tasa") && c.ColumnName != "limite")
                 .Select(c => c.ColumnName).ToArray();
         }
+
+        // Las 43 tablas del documento, vacías, con las columnas de la base.
+        private DataSet DocumentoVacio() => NombrarTablas(Traer_Filtrado("SOL_SEGURO_POLIZA_ANEXO_C", new object[] { _ciaId, _sucursal, _ramo, 0, "" }));
 
         private DataRow NuevaFila(string tabla, int poliza, string anexo)
         {
@@ -279,7 +282,7 @@ namespace MdlPolizasProcesos
         // temporal del tipo, con su signo (nota de crédito si es negativo), la vigencia y los montos en cero.
         private DataRow NuevoAnexo(DataSet acumulado, Documentos tipo, int signo, DateTime? desde, DateTime? hasta, int? dias)
         {
-            DatosDePoliza = NombrarTablas(Traer_Filtrado("SOL_SEGURO_POLIZA_ANEXO_C", new object[] { _ciaId, _sucursal, _ramo, 0, "" }));
+            DatosDePoliza = DocumentoVacio();
             DatosAcumuladosDePoliza = acumulado;
             foreach (DataTable tabla in acumulado.Tables)
                 if (DatosDePoliza.Tables.Contains(tabla.TableName))

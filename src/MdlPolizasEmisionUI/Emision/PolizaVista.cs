@@ -131,15 +131,20 @@ namespace MdlPolizasEmisionUI.Emision
 
         private void Interviniente(string etiqueta, string columna, DataTable entidades)
         {
-            var dr = _poliza.AnexoPrincipal.DrAnexo;
-            var combo = new ComboBox { Name = columna, DropDownStyle = ComboBoxStyle.DropDownList, Width = 220, DisplayMember = "nombre", ValueMember = "id", DataSource = entidades };
             _intervinientes.Controls.Add(new Label { Text = etiqueta, AutoSize = true, Padding = new Padding(0, 6, 0, 0) });
-            _intervinientes.Controls.Add(combo);
+            _intervinientes.Controls.Add(Entidad(_poliza.AnexoPrincipal.DrAnexo, columna, entidades));
+        }
+
+        // Lista de las entidades (id, nombre) que muestra y escribe la entidad de una columna de la fila Poliza.
+        public static ComboBox Entidad(DataRow dr, string columna, DataTable entidades)
+        {
+            var combo = new ComboBox { Name = columna, DropDownStyle = ComboBoxStyle.DropDownList, Width = 220, DisplayMember = "nombre", ValueMember = "id", DataSource = entidades };
             combo.BindingContext = new BindingContext();
             combo.SelectedIndex = -1;
             if (dr[columna] != DBNull.Value)
                 combo.SelectedValue = dr[columna];
             combo.SelectedIndexChanged += (s, e) => dr[columna] = combo.SelectedIndex < 0 ? DBNull.Value : combo.SelectedValue;
+            return combo;
         }
 
         private void ClaveDelDocumento(DataRow fila)

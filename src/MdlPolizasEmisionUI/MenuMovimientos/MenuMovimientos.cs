@@ -33,17 +33,9 @@ namespace MdlPolizasEmisionUI.MenuMovimientos
             _poliza = poliza;
             Text = "Anexo por Cambio de Beneficiario";
             Size = new Size(520, 160);
-            var dr = poliza.AnexoPrincipal.DrAnexo;
-            _beneficiario = new ComboBox
-            {
-                Name = "beneficiario", DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(100, 40), Width = 300,
-                DisplayMember = "nombre", ValueMember = "id", DataSource = poliza.Traer_Filtrado("SOL_FACTORING_ENTIDAD_DATOS", new object[] { null, 1 }).Tables[0]
-            };
-            _beneficiario.BindingContext = new BindingContext();
-            _beneficiario.SelectedIndex = -1;
-            if (dr["beneficiario"] != DBNull.Value)
-                _beneficiario.SelectedValue = dr["beneficiario"];
-            _beneficiario.SelectedIndexChanged += (s, e) => dr["beneficiario"] = _beneficiario.SelectedIndex < 0 ? DBNull.Value : _beneficiario.SelectedValue;
+            _beneficiario = Emision.PolizaVista.Entidad(poliza.AnexoPrincipal.DrAnexo, "beneficiario",
+                poliza.Traer_Filtrado("SOL_FACTORING_ENTIDAD_DATOS", new object[] { null, 1 }).Tables[0]);
+            _beneficiario.SetBounds(100, 40, 300, _beneficiario.Height);
             var imprimir = new Button { Name = "Imprimir", Text = "Imprimir", Location = new Point(100, 80) };
             _guardar.Click += (s, e) =>
             {
