@@ -33,6 +33,10 @@ namespace Polizas.Tests
                 Assert.Equal(1, Consulta($"SELECT * FROM SYNC_POLIZAS WHERE codigo_poliza = '{poliza["codigo_poliza"]}'").Rows.Count);
                 Assert.Contains("Póliza " + numero + " Anexo 000000", vista.Text);
                 Assert.Equal(new[] { "Se ha guardado el documento.", "Se ha guardado el documento.", "Se ha guardado la póliza" }, respuestas.Mensajes);
+
+                // Emitida y guardada otra vez como final: se reemplaza bajo su número.
+                Emitir(respuestas, vista);
+                Assert.Equal(numero, (int)Consulta("SELECT poliza FROM SOL_SEGURO_POLIZAS WHERE suma_asegurada = 120000").Rows.Cast<System.Data.DataRow>().Single()[0]);
             }
         }
 

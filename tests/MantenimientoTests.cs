@@ -43,6 +43,10 @@ namespace Polizas.Tests
                 Elegir(poliza, "000000", "poliza");
                 Assert.Contains("Póliza " + poliza + " Anexo 000000", Vista().Text);
                 Assert.False(Rejilla(Vista()).ReadOnly);
+
+                ((System.Data.DataTable)Rejilla(Vista()).DataSource).Rows[0]["valor"] = 315000.0;
+                Emitir(respuestas, Vista());
+                Assert.Equal(315000.0, Consulta($"SELECT suma_asegurada FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza}").Rows.Cast<System.Data.DataRow>().Single()[0]);
             }
         }
 
@@ -88,8 +92,26 @@ namespace Polizas.Tests
                 Principal.NuevoControl("POLMTA").MantenimientoDeTemporalesPorAprobar();
                 Elegir(poliza, null, "poliza", ramo: 8);
                 Assert.True(Habilitado(Vista(), "Guardar"));
-                Vista().Close();
+                var aprobaciones = $"SELECT COUNT(*) FROM SOL_SEGURO_POLIZA_APROBACIONES WHERE ramo = 8 AND poliza = {poliza}";
+                respuestas.Con<DlgTemporalFinal>(d => DialogResult.OK);
+                Pulsar(Vista(), "Guardar");
+                Assert.Equal(1L, Consulta(aprobaciones).Rows[0][0]);
 
+                // Eliminar: No no elimina nada; Sí elimina el temporal con sus aprobaciones, que no pasan al siguiente.
+                var mensajes = respuestas.Mensajes.Count;
+                respuestas.Mensaje(DialogResult.No);
+                Pulsar(Vista(), "Eliminar");
+                Assert.Equal(mensajes + 1, respuestas.Mensajes.Count);
+                respuestas.Mensaje(DialogResult.Yes);
+                Pulsar(Vista(), "Eliminar");
+                Assert.Equal("Poliza Eliminada...", respuestas.Mensajes.Last());
+                Assert.Equal(0L, Consulta(aprobaciones).Rows[0][0]);
+                Assert.Equal(poliza, TemporalPorAprobar(respuestas));
+                Principal.NuevoControl("POLMTA").MantenimientoDeTemporalesPorAprobar();
+                Elegir(poliza, null, "poliza", ramo: 8);
+                Assert.Equal("La Poliza seleccionada requiere la aprobación de los siguientes perfiles :\nSuscriptor de Fidelidad\n", respuestas.Mensajes.Last());
+
+                Consulta($"INSERT INTO SOL_SEGURO_POLIZA_APROBACIONES VALUES ({clave}, 'SUSCRIPTOR', 'supervisor', NOW()); SELECT 1");
                 Consulta($"INSERT INTO SOL_SEGURO_POLIZA_APROBACIONES VALUES ({clave}, 'JEFE_TECNICO', 'emisor', NOW()); SELECT 1");
                 Principal.NuevoControl("POLMTA").MantenimientoDeTemporalesPorAprobar();
                 Elegir(poliza, null, "poliza", ramo: 8);

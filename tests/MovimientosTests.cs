@@ -60,6 +60,12 @@ namespace Polizas.Tests
                 Assert.Equal(103, anexo["beneficiario"]);
                 Assert.Equal("E", anexo["status"]);
 
+                Respuestas.Control<ComboBox>(formulario, "beneficiario").SelectedValue = 104;
+                respuestas.Con<PrintPreviewDialog>(p => DialogResult.OK);
+                Respuestas.Control<Button>(formulario, "Guardar").PerformClick();
+                Assert.Equal(104, Documento(poliza, "000001")["beneficiario"]);
+                Assert.Equal(2L, Consulta($"SELECT COUNT(*) FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza}").Rows[0][0]);
+
                 Respuestas.Control<Button>(formulario, "Imprimir").PerformClick();
                 Assert.Equal(1, Consulta($"SELECT * FROM SOL_SEGURO_POLIZAS_IMPRESIONES WHERE ramo = 3 AND poliza = {poliza} AND anexo = '000001'").Rows.Count);
             }

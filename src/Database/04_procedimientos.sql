@@ -77,14 +77,14 @@ BEGIN
 END //
 
 -- Recorre las tablas del documento con la sentencia indicada sobre su clave: SELECT (las 43, en orden), ACUMULADO o
--- PARCIAL (las del acumulado o del parcial, en su orden) o DELETE (todas).
+-- PARCIAL (las del acumulado o del parcial, en su orden), DELETE (todas) o REEMPLAZO (todas salvo el asiento contable).
 CREATE PROCEDURE SOL_DOCUMENTO_TABLAS(pSentencia VARCHAR(10), pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
 BEGIN
   FOR t IN (SELECT tabla FROM TABLAS_DEL_DOCUMENTO
             WHERE CASE pSentencia WHEN 'SELECT' THEN orden <= 43 WHEN 'ACUMULADO' THEN orden_acumulado IS NOT NULL
-                                  WHEN 'PARCIAL' THEN orden_parcial IS NOT NULL ELSE TRUE END
+                                  WHEN 'PARCIAL' THEN orden_parcial IS NOT NULL WHEN 'REEMPLAZO' THEN tabla NOT LIKE 'Movimientos Contables%' ELSE TRUE END
             ORDER BY CASE pSentencia WHEN 'ACUMULADO' THEN orden_acumulado WHEN 'PARCIAL' THEN orden_parcial ELSE orden END) DO
-    EXECUTE IMMEDIATE CONCAT(IF(pSentencia = 'DELETE', 'DELETE', 'SELECT *'), ' FROM `', t.tabla,
+    EXECUTE IMMEDIATE CONCAT(IF(pSentencia IN ('DELETE', 'REEMPLAZO'), 'DELETE', 'SELECT *'), ' FROM `', t.tabla,
       '` WHERE ciaId = ? AND sucursal = ? AND ramo = ? AND poliza = ? AND anexo = ?') USING pCiaId, pSucursal, pRamo, pPoliza, pAnexo;
   END FOR;
 END //
@@ -95,12 +95,13 @@ BEGIN
   CALL SOL_DOCUMENTO_TABLAS('SELECT', pCiaId, pSucursal, pRamo, pPoliza, pAnexo);
 END //
 
--- Elimina un documento temporal con todas sus tablas.
+-- Elimina un documento temporal con todas sus tablas y sus aprobaciones.
 CREATE PROCEDURE SOL_SEGURO_POLIZAS_TEMPORALES_E(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10))
 BEGIN
   IF EXISTS (SELECT 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza
              AND anexo = pAnexo AND status = 'T') THEN
     CALL SOL_DOCUMENTO_TABLAS('DELETE', pCiaId, pSucursal, pRamo, pPoliza, pAnexo);
+    DELETE FROM SOL_SEGURO_POLIZA_APROBACIONES WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
   END IF;
 END //
 

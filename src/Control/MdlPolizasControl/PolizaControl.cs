@@ -883,9 +883,9 @@ namespace MdlPolizasControl
                 {
                     object[] param = { MPoliza.AnexoPrincipal.CiaId, MPoliza.AnexoPrincipal.Sucursal, MPoliza.AnexoPrincipal.Ramo, MPoliza.AnexoPrincipal.Poliza, MPoliza.AnexoPrincipal.Anexo };
                     DataSet dsSeguri_Pantallas = ConnectionInformation.TraerFiltrado("SOL_SEGURO_POLIZAS_TEMPORALES_E", param);
+                    MessageBox.Show("Poliza Eliminada...");
+                    PolizaVista.Dispose();
                 }
-                MessageBox.Show("Poliza Eliminada...");
-                PolizaVista.Dispose();
             }
             catch (Exception ex)
             {
