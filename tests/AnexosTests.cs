@@ -50,13 +50,18 @@ namespace Polizas.Tests
             using (var respuestas = new Respuestas())
             {
                 var cambio = tipo == Documentos.Endoso ? 1 : tipo == Documentos.Devolución ? -1 : 0;
-                var (_, dr) = Anexo(respuestas, tipo, v => { if (cambio != 0) Item(v, _suma + 20000 * cambio, 250 + 50 * cambio); });
+                var (_, dr) = Anexo(respuestas, tipo, v =>
+                {
+                    Respuestas.Control<ComboBox>(v, "beneficiario").SelectedValue = 103;
+                    if (cambio != 0) Item(v, _suma + 20000 * cambio, 250 + 50 * cambio);
+                });
                 Assert.Equal(anexo, dr["anexo"]);
                 Assert.Equal((int)tipo, dr["tipo_documento"]);
                 Assert.Equal(signo, dr["signo"]);
                 Assert.Equal(signo < 0 ? "C" : "F", dr["tipo_documento_comercial"]);
                 Assert.Equal(suma < 0 ? _suma : suma, (double)dr["suma_asegurada"], 2);
                 Assert.Equal(prima, (double)dr["prima_neta"], 2);
+                Assert.Equal(103, dr["beneficiario"]);
             }
         }
 

@@ -38,11 +38,11 @@ namespace MdlPolizasEmisionUI.Emision
                 Boton("Imprimir", () => ImprimirClick), new ToolStripButton("Ayuda", null, (s, e) => Ayuda()) { Name = "Ayuda", Visible = false },
                 new ToolStripButton("Cerrar", null, (s, e) => Close()) { Name = "Cerrar" }, new ToolStripSeparator(), UbtVistaPrevia,
                 new ToolStripButton("Agregar fila", null, (s, e) => Tabla().Rows.Add(Tabla().NewRow())) { Name = "AgregarFila" },
-                new ToolStripButton("Quitar fila", null, (s, e) => (_rejilla.CurrentRow?.DataBoundItem as DataRowView)?.Row.Delete()) { Name = "QuitarFila" }
+                new ToolStripButton("Quitar fila", null, (s, e) => { _rejilla.EndEdit(); (_rejilla.CurrentRow?.DataBoundItem as DataRowView)?.Row.Delete(); }) { Name = "QuitarFila" }
             });
 
             var entidades = poliza.Traer_Filtrado("SOL_FACTORING_ENTIDAD_DATOS", new object[] { null, 1 }).Tables[0];
-            foreach (var (etiqueta, columna) in new[] { ("Asegurado", "asegurado"), ("Solicitante", "solicitante"), ("Pagador", "pagador") })
+            foreach (var (etiqueta, columna) in new[] { ("Asegurado", "asegurado"), ("Solicitante", "solicitante"), ("Pagador", "pagador"), ("Beneficiario", "beneficiario") })
                 Interviniente(etiqueta, columna, entidades.Copy());
 
             _tablas.DataSource = poliza.DatosDePoliza.Tables.Cast<DataTable>().Where(t => t.TableName != "Poliza").Select(t => t.TableName).ToList();
@@ -138,7 +138,7 @@ namespace MdlPolizasEmisionUI.Emision
         // Lista de las entidades (id, nombre) que muestra y escribe la entidad de una columna de la fila Poliza.
         public static ComboBox Entidad(DataRow dr, string columna, DataTable entidades)
         {
-            var combo = new ComboBox { Name = columna, DropDownStyle = ComboBoxStyle.DropDownList, Width = 220, DisplayMember = "nombre", ValueMember = "id", DataSource = entidades };
+            var combo = new ComboBox { Name = columna, DropDownStyle = ComboBoxStyle.DropDownList, Width = 160, DisplayMember = "nombre", ValueMember = "id", DataSource = entidades };
             combo.BindingContext = new BindingContext();
             combo.SelectedIndex = -1;
             if (dr[columna] != DBNull.Value)
