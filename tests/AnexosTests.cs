@@ -65,26 +65,34 @@ namespace Polizas.Tests
             }
         }
 
-        [Fact]
-        public void ExtensionDeVigenciaTemporalYFinalCobraLosDiasAumentados()
+        // 30 días más: la prima del año por 30 días sobre 365; en Vehículos el anexo va desde el inicio (395 días) y el año
+        // de un período que no es de 365 días tiene 360.
+        [Theory]
+        [InlineData(Ramos.Incendio, 150000.0, 365.0, 30, 30.0)]
+        [InlineData(Ramos.AutomotoresFlotas, 150500.0, 4445.0, 395, 370.42)]
+        public void ExtensionDeVigenciaTemporalYFinalCobraLosDiasAumentados(Ramos ramo, double suma, double primaPoliza, int dias, double prima)
         {
             using (var respuestas = new Respuestas())
             {
-                var poliza = PolizaEmitida(respuestas, 150000, 365);
-                respuestas.Con<DlgVencimiento>(d => { Respuestas.Control<DateTimePicker>(d, "Hasta").Value = d.Desde.Value.AddDays(30); return DialogResult.OK; });
+                var vista = NuevaPoliza(respuestas, suma, primaPoliza, ramo: ramo);
+                Emitir(respuestas, vista);
+                vista.Close();
+                var poliza = (int)Consulta($"SELECT poliza FROM SOL_SEGURO_POLIZAS WHERE ramo = {(int)ramo} AND status = 'E' AND suma_asegurada = {suma}").Rows[0][0];
+                respuestas.Con<DlgVencimiento>(d => { Respuestas.Control<DateTimePicker>(d, "Hasta").Value = d.Desde.Value.AddDays(dias); return DialogResult.OK; });
                 Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Extensión_De_Vigencia);
-                Elegir(poliza);
-                var vista = Principal.MdiChildren.OfType<PolizaVista>().Single();
+                Elegir(poliza, ramo: (int)ramo);
+                vista = Principal.MdiChildren.OfType<PolizaVista>().Single();
                 respuestas.Con<DlgTemporalFinal>(d => DialogResult.OK);
                 Pulsar(vista, "Guardar");
-                Assert.Equal("-00001", Consulta($"SELECT anexo FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND status = 'T'").Rows[0][0]);
+                var documento = $"SELECT * FROM SOL_SEGURO_POLIZAS WHERE ramo = {(int)ramo} AND poliza = {poliza}";
+                Assert.Equal("-00001", Consulta(documento + " AND status = 'T'").Rows[0]["anexo"]);
                 Emitir(respuestas, vista);
-                Assert.Equal(0, Consulta($"SELECT * FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND status = 'T'").Rows.Count);
+                Assert.Equal(0, Consulta(documento + " AND status = 'T'").Rows.Count);
 
-                var dr = Consulta($"SELECT * FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND anexo = '000001'").Rows[0];
+                var dr = Consulta(documento + " AND anexo = '000001'").Rows[0];
                 Assert.Equal(1, dr["signo"]);
                 Assert.Equal(30, dr["vigencia_dias"]);
-                Assert.Equal(30.0, (double)dr["prima_neta"], 2);
+                Assert.Equal(prima, (double)dr["prima_neta"], 2);
             }
         }
 

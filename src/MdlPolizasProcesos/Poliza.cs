@@ -369,13 +369,19 @@ namespace MdlPolizasProcesos
             PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]), Convert.ToDouble(anterior["prima_neta"]));
         }
 
-        // Aumento (signo 1) o disminución (signo -1) de días, con la prima de esos días a prorrata.
+        // Aumento (signo 1) o disminución (signo -1) de días, con la prima del año de la póliza (su documento de endoso 000)
+        // por esos días sobre los días del año (diasFactor). En Vehículos el anexo va desde el inicio de la póliza: los días
+        // que ya tenía no cambian.
         public void NuevoAnexoExtensionVigencia(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, int diasFactor)
         {
-            var cambio = dias ?? 0;
-            var anterior = NuevoAnexo(acumulado, Documentos.Extensión_De_Vigencia, cambio < 0 ? -1 : 1, desde, hasta, Math.Abs(cambio));
-            PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]),
-                Math.Round(Convert.ToDouble(anterior["prima_neta"]) * Math.Abs(cambio) / Convert.ToDouble(anterior["vigencia_dias"]), 2));
+            var anterior = acumulado.Tables["Poliza"].Rows[0];
+            var cambio = (dias ?? 0) - (Referencias.Ramo.GrupoDeRamo == GruposDeRamos.Vehiculos ? (Convert.ToDateTime(anterior["vigencia_hasta"]).Date - desde.Date).Days : 0);
+            NuevoAnexo(acumulado, Documentos.Extensión_De_Vigencia, cambio < 0 ? -1 : 1, desde, hasta, Math.Abs(cambio));
+            var renovacion = anterior["renovacion"].ToString();
+            var poliza = Convert.ToInt32(anterior["poliza"]);
+            var primaDelAnio = Context.SOL_SEGURO_POLIZAS.First(c => c.ciaId == _ciaId && c.sucursal == _sucursal && c.ramo == _ramo && c.poliza == poliza
+                                                                    && c.renovacion == renovacion && c.endoso == "000" && c.status == "E").prima_neta;
+            PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]), Math.Round(primaDelAnio * Math.Abs(cambio) / diasFactor, 2));
         }
 
         public void NuevoAnexoSustitucionFactura(DataSet acumulado) => NuevoAnexo(acumulado, Documentos.Sustitucion_De_Factura, 1, null, null, null);
