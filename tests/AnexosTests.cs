@@ -117,6 +117,46 @@ namespace Polizas.Tests
             }
         }
 
+        // El asiento de la factura de la póliza, de la nota de crédito de una devolución y de la factura de un ajuste con
+        // valores sin IVA: cuadra con el total (la nota de crédito, al revés) y subtotal + IVA = total.
+        [Fact]
+        public void AsientoDeFacturaNotaDeCreditoYAjusteCuadraConElTotal()
+        {
+            using (var respuestas = new Respuestas())
+            {
+                var poliza = PolizaEmitida(respuestas, 190000, 250, facturar: true);
+                respuestas.Con<DlgVencimiento>(d => DialogResult.OK);
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Devolución);
+                Elegir(poliza);
+                var vista = Principal.MdiChildren.OfType<PolizaVista>().Single();
+                Item(vista, 170000, 200);
+                Emitir(respuestas, vista, facturar: true);
+                vista.Close();
+                respuestas.Con<DlgAjusteDeImpuestos>(d =>
+                {
+                    foreach (var (campo, valor) in new[] { ("PrimaBase", 500), ("Derechos", 3), ("Otros", 5), ("OtrosIva", 10) })
+                        Respuestas.Control<NumericUpDown>(d, campo).Value = valor;
+                    return DialogResult.OK;
+                });
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Cobro_Premiun);
+                Elegir(poliza, "000001");
+                Emitir(respuestas, Principal.MdiChildren.OfType<PolizaVista>().Single(), facturar: true);
+
+                foreach (var (anexo, cobro) in new[] { ("000000", 1), ("000001", -1), ("000002", 1) })
+                {
+                    var clave = $"WHERE ramo = 3 AND poliza = {poliza} AND anexo = '{anexo}'";
+                    var factura = Consulta("SELECT subtotal + iva, total FROM SOL_SEGURO_FACTURAS " + clave).Rows[0];
+                    var asiento = Consulta("SELECT SUM(debe), SUM(haber), SUM(IF(cuenta = 'Cuentas por cobrar asegurados', debe - haber, 0)) FROM `Movimientos Contables` " + clave).Rows[0];
+                    var total = (double)factura[1];
+                    Assert.Equal(total, (double)factura[0], 2);
+                    Assert.Equal(total, (double)asiento[0], 2);
+                    Assert.Equal(total, (double)asiento[1], 2);
+                    Assert.Equal(cobro * total, (double)asiento[2], 2);
+                }
+                Assert.Equal(42.95, (double)Consulta($"SELECT total FROM SOL_SEGURO_FACTURAS WHERE ramo = 3 AND poliza = {poliza} AND anexo = '000002'").Rows[0][0], 2);
+            }
+        }
+
         [Fact]
         public void SustitucionDeFacturaReemplazaLaDelUltimoAnexo()
         {

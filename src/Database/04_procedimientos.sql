@@ -156,18 +156,20 @@ BEGIN
   REPLACE INTO SYNC_POLIZAS VALUES (pCodigo, pDesde, pHasta);
 END //
 
--- Asiento del documento emitido (cuentas por cobrar contra primas e impuestos) y su factura (o nota de crédito).
+-- Asiento del documento emitido (cuentas por cobrar contra primas e impuestos; al revés en una nota de crédito) y su
+-- factura (o nota de crédito), cuyo subtotal lleva la base con IVA y la base sin IVA.
 CREATE PROCEDURE SOL_SEGURO_ASIENTO_POLIZA(pCiaId VARCHAR(3), pSucursal BIGINT, pRamo INT, pPoliza INT, pAnexo VARCHAR(10), pTipo CHAR(1), pFecha DATETIME)
 BEGIN
   DECLARE vNumero VARCHAR(20);
   SELECT CONCAT('001-001-', LPAD(COUNT(*) + 1, 9, '0')) INTO vNumero FROM SOL_SEGURO_FACTURAS WHERE ciaId = pCiaId FOR UPDATE;
   INSERT INTO SOL_SEGURO_FACTURAS (numero, ciaId, sucursal, ramo, poliza, anexo, fecha, tipo_documento_comercial, subtotal, iva, total)
-    SELECT vNumero, ciaId, sucursal, ramo, poliza, anexo, pFecha, tipo_documento_comercial, base_imponible_IVA, iva, total FROM SOL_SEGURO_POLIZAS
+    SELECT vNumero, ciaId, sucursal, ramo, poliza, anexo, pFecha, tipo_documento_comercial, base_imponible_IVA + base_imponible, iva, total FROM SOL_SEGURO_POLIZAS
     WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
   INSERT INTO `Movimientos Contables`
-    SELECT ciaId, sucursal, ramo, poliza, anexo, 'Cuentas por cobrar asegurados', total, 0 FROM SOL_SEGURO_FACTURAS WHERE numero = vNumero
-    UNION ALL SELECT ciaId, sucursal, ramo, poliza, anexo, 'Primas emitidas', 0, subtotal FROM SOL_SEGURO_FACTURAS WHERE numero = vNumero
-    UNION ALL SELECT ciaId, sucursal, ramo, poliza, anexo, 'IVA por pagar', 0, iva FROM SOL_SEGURO_FACTURAS WHERE numero = vNumero;
+    SELECT ciaId, sucursal, ramo, poliza, anexo, cuenta, IF(tipo_documento_comercial = 'C', haber, debe), IF(tipo_documento_comercial = 'C', debe, haber) FROM (
+      SELECT *, 'Cuentas por cobrar asegurados' AS cuenta, total AS debe, 0 AS haber FROM SOL_SEGURO_FACTURAS WHERE numero = vNumero
+      UNION ALL SELECT *, 'Primas emitidas', 0, subtotal FROM SOL_SEGURO_FACTURAS WHERE numero = vNumero
+      UNION ALL SELECT *, 'IVA por pagar', 0, iva FROM SOL_SEGURO_FACTURAS WHERE numero = vNumero) asiento;
   SELECT vNumero AS numero_comprobante;
 END //
 

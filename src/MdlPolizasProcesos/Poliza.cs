@@ -332,6 +332,9 @@ namespace MdlPolizasProcesos
         {
             DatosDePoliza = acumulado;
             DatosAcumuladosDePoliza = acumulado.Clone();
+            // El anexo nuevo empieza sin el asiento del documento del que se hace.
+            acumulado.Tables["Movimientos Contables"].Clear();
+            acumulado.Tables["Movimientos Contables Iniciales"].Clear();
             var dr = acumulado.Tables["Poliza"].Rows[0];
             dr["anexoReferencia"] = dr["anexo"];
             dr["anexo"] = "";
