@@ -174,6 +174,12 @@ namespace Polizas.Tests
                 Respuestas.Control<Button>(busqueda, "Buscar").PerformClick();
                 Assert.Contains(busqueda.Resultados.Rows.Cast<DataGridViewRow>(), r => (int)r.Cells["poliza"].Value == poliza && (int)r.Cells["ramoId"].Value == 3);
                 Assert.DoesNotContain(busqueda.Resultados.Rows.Cast<DataGridViewRow>(), r => r.Cells["codigo_poliza"].Value.ToString() == "");
+
+                // Elegirlo lo factura, con su comprobante enviado al SRI, y lo quita de la lista.
+                Elegir(poliza, "000000", "poliza");
+                Assert.StartsWith("001-001-", Consulta($"SELECT numero FROM SOL_SEGURO_FACTURAS WHERE ramo = 3 AND poliza = {poliza}").Rows[0][0].ToString());
+                Assert.Equal("El SRI no se encuentra disponible en este momento", respuestas.Mensajes.Last());
+                Assert.DoesNotContain(busqueda.Resultados.Rows.Cast<DataGridViewRow>(), r => (int)r.Cells["poliza"].Value == poliza && (int)r.Cells["ramoId"].Value == 3);
             }
         }
 

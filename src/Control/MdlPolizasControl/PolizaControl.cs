@@ -409,72 +409,7 @@ namespace MdlPolizasControl
                                 var poliza = _context.SOL_SEGURO_POLIZAS.First(c => c.codigo_poliza == codigoPoliza);
                                 if (poliza.tipo_documento != 6 && poliza.tipo_documento != 16)
                                 {
-                                    object[] param = { poliza.ciaId, poliza.sucursal, poliza.ramo, poliza.poliza, poliza.anexo, "R", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
-                                    DataSet asiento = TraerFiltrado("SOL_SEGURO_ASIENTO_POLIZA", param);
-                                    string factura = asiento.Tables[0].Rows[0]["numero_comprobante"].ToString();
-                                    var shopFacturaE = _context.SOL_SEGURO_FACTURAS.First(c => c.numero == factura);
-
-                                    if (shopFacturaE != null)
-                                    {
-                                        var generaArchivo = new GeneraArchivo();
-                                        var env = new EnviarWS();
-                                        var firmarxml = new FirmarXml();
-                                        int pucursal = int.Parse(poliza.sucursal.ToString());
-
-                                        var parametroF = _context.SOL_DOCELECTRONICOS_PARAMETROS.First(c => c.DOCE_CODIGO == (int)DocElectronicosParame.PuertoMS && c.DOCE_SUCURSAL == (int)Sucursales.Contact);
-                                        int puertoMS = int.Parse(parametroF.DOCE_CONTENIDO1);
-
-                                        string archivo = poliza.tipo_documento_comercial == "F" ? generaArchivo.CreacionXmlFacturaPoliza(poliza.ciaId, pucursal, factura) : generaArchivo.CreacionNotaCreditoPolizaXml(poliza.ciaId, pucursal, factura);
-
-                                        firmarxml.InsertarFirma(archivo + ".xml", "ASEGURADORA MODELO S.A");
-                                        var enviofactura = poliza.tipo_documento_comercial == "F" ? env.RecepcionComprobantesFacturaPolizas("ASEGURADORA MODELO S.A", pucursal, factura, archivo, puertoMS) : env.RecepcionComprobantesNotaCreditoPoliza("ASEGURADORA MODELO S.A", pucursal, factura, archivo, puertoMS);
-
-                                        switch (enviofactura)
-                                        {
-                                            case EstadosFactElect.recibido:
-
-                                                Thread.Sleep(5000);
-
-                                                var func = poliza.tipo_documento_comercial == "F" ? env.RecepcionAutorizacionFacturaPolizas(pucursal, factura, archivo, puertoMS) : env.RecepcionAutorizacionNotaCreditoPoliza(pucursal, factura, archivo, puertoMS);
-
-                                                var mensaje = "";
-                                                var ok = false;
-                                                switch (func)
-                                                {
-                                                    case EstadosFactElect.pendiente:
-                                                        mensaje = "El documento todavia no ha sido autorizado por el SRI,\n" +
-                                                                        "intentar en unos minutos desde la opción\n" +
-                                                                        "Autoriza Doc Pendientes";
-                                                        break;
-                                                    case EstadosFactElect.vacio:
-                                                        mensaje = "El documento indicado no existe en el SRI";
-                                                        break;
-                                                    case EstadosFactElect.negado:
-                                                        mensaje = "El documento no fue autorizado\n" + env.mensajes;
-                                                        break;
-                                                    case EstadosFactElect.excepcion:
-                                                        mensaje = "Se ha generado un error en el sistema\n" + env.mensajes;
-                                                        break;
-                                                    case EstadosFactElect.autorizado:
-                                                        mensaje = "El documento se encuentra autorizado por el SRI";
-                                                        ok = true;
-                                                        break;
-                                                }
-
-                                                MessageBox.Show(mensaje, "Administrador", MessageBoxButtons.OK, ok ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
-
-                                                break;
-                                            case EstadosFactElect.error:
-                                                MessageBox.Show("El SRI no se encuentra disponible en este momento", "Administrador", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                                break;
-                                            case EstadosFactElect.devuelto:
-                                                MessageBox.Show("El documento fue devuelto por el SRI", "Administrador", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                                break;
-                                            case EstadosFactElect.excepcion:
-                                                MessageBox.Show("El sistema a generado un error durante el proceso", "Administrador", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                                break;
-                                        }
-                                    }
+                                    FacturarDocumento(codigoPoliza);
                                 }
                                 else
                                 {
@@ -518,6 +453,79 @@ namespace MdlPolizasControl
             }
 
             return resultState;
+        }
+
+        // El asiento y la factura (o la nota de crédito) del documento emitido, su comprobante electrónico firmado, su envío al
+        // SRI y su respuesta.
+        public void FacturarDocumento(string codigoPoliza)
+        {
+            var poliza = _context.SOL_SEGURO_POLIZAS.First(c => c.codigo_poliza == codigoPoliza);
+            object[] param = { poliza.ciaId, poliza.sucursal, poliza.ramo, poliza.poliza, poliza.anexo, "R", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
+            DataSet asiento = TraerFiltrado("SOL_SEGURO_ASIENTO_POLIZA", param);
+            string factura = asiento.Tables[0].Rows[0]["numero_comprobante"].ToString();
+            var shopFacturaE = _context.SOL_SEGURO_FACTURAS.First(c => c.numero == factura);
+
+            if (shopFacturaE != null)
+            {
+                var generaArchivo = new GeneraArchivo();
+                var env = new EnviarWS();
+                var firmarxml = new FirmarXml();
+                int pucursal = int.Parse(poliza.sucursal.ToString());
+
+                var parametroF = _context.SOL_DOCELECTRONICOS_PARAMETROS.First(c => c.DOCE_CODIGO == (int)DocElectronicosParame.PuertoMS && c.DOCE_SUCURSAL == (int)Sucursales.Contact);
+                int puertoMS = int.Parse(parametroF.DOCE_CONTENIDO1);
+
+                string archivo = poliza.tipo_documento_comercial == "F" ? generaArchivo.CreacionXmlFacturaPoliza(poliza.ciaId, pucursal, factura) : generaArchivo.CreacionNotaCreditoPolizaXml(poliza.ciaId, pucursal, factura);
+
+                firmarxml.InsertarFirma(archivo + ".xml", "ASEGURADORA MODELO S.A");
+                var enviofactura = poliza.tipo_documento_comercial == "F" ? env.RecepcionComprobantesFacturaPolizas("ASEGURADORA MODELO S.A", pucursal, factura, archivo, puertoMS) : env.RecepcionComprobantesNotaCreditoPoliza("ASEGURADORA MODELO S.A", pucursal, factura, archivo, puertoMS);
+
+                switch (enviofactura)
+                {
+                    case EstadosFactElect.recibido:
+
+                        Thread.Sleep(5000);
+
+                        var func = poliza.tipo_documento_comercial == "F" ? env.RecepcionAutorizacionFacturaPolizas(pucursal, factura, archivo, puertoMS) : env.RecepcionAutorizacionNotaCreditoPoliza(pucursal, factura, archivo, puertoMS);
+
+                        var mensaje = "";
+                        var ok = false;
+                        switch (func)
+                        {
+                            case EstadosFactElect.pendiente:
+                                mensaje = "El documento todavia no ha sido autorizado por el SRI,\n" +
+                                                "intentar en unos minutos desde la opción\n" +
+                                                "Autoriza Doc Pendientes";
+                                break;
+                            case EstadosFactElect.vacio:
+                                mensaje = "El documento indicado no existe en el SRI";
+                                break;
+                            case EstadosFactElect.negado:
+                                mensaje = "El documento no fue autorizado\n" + env.mensajes;
+                                break;
+                            case EstadosFactElect.excepcion:
+                                mensaje = "Se ha generado un error en el sistema\n" + env.mensajes;
+                                break;
+                            case EstadosFactElect.autorizado:
+                                mensaje = "El documento se encuentra autorizado por el SRI";
+                                ok = true;
+                                break;
+                        }
+
+                        MessageBox.Show(mensaje, "Administrador", MessageBoxButtons.OK, ok ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
+
+                        break;
+                    case EstadosFactElect.error:
+                        MessageBox.Show("El SRI no se encuentra disponible en este momento", "Administrador", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        break;
+                    case EstadosFactElect.devuelto:
+                        MessageBox.Show("El documento fue devuelto por el SRI", "Administrador", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        break;
+                    case EstadosFactElect.excepcion:
+                        MessageBox.Show("El sistema a generado un error durante el proceso", "Administrador", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        break;
+                }
+            }
         }
 
         private DialogResult SaveAllInfoAnexo()

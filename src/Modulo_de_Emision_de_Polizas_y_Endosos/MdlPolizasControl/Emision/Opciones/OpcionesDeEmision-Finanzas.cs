@@ -41,7 +41,22 @@ namespace MdlPolizasControl
                 BuscarEstadosDePoliza = BuscarEstadosDePoliza.LiquidadasParaFacturar
             };
             polizasADevolver.MdiParent = _mdiParent;
+            polizasADevolver.Exportar += seleccion => Facturar(polizasADevolver, seleccion.Rows[0]["codigo_poliza"].ToString());
             polizasADevolver.Show();
+        }
+
+        // Factura el documento elegido como lo hace su emisión, y lo quita de la lista.
+        private void Facturar(Busqueda_Polizas_Sin_Facturar polizasADevolver, string codigoPoliza)
+        {
+            try
+            {
+                new PolizaControl(_mdiParent, _connectionInformation).FacturarDocumento(codigoPoliza);
+                polizasADevolver.Buscar();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Administrador", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
         }
         #endregion
     }
