@@ -380,10 +380,7 @@ namespace MdlPolizasProcesos
             var anterior = acumulado.Tables["Poliza"].Rows[0];
             var cambio = (dias ?? 0) - (Referencias.Ramo.GrupoDeRamo == GruposDeRamos.Vehiculos ? (Convert.ToDateTime(anterior["vigencia_hasta"]).Date - desde.Date).Days : 0);
             NuevoAnexo(acumulado, Documentos.Extensión_De_Vigencia, cambio < 0 ? -1 : 1, desde, hasta, Math.Abs(cambio));
-            var renovacion = anterior["renovacion"].ToString();
-            var poliza = Convert.ToInt32(anterior["poliza"]);
-            var primaDelAnio = Context.SOL_SEGURO_POLIZAS.First(c => c.ciaId == _ciaId && c.sucursal == _sucursal && c.ramo == _ramo && c.poliza == poliza
-                                                                    && c.renovacion == renovacion && c.endoso == "000" && c.status == "E").prima_neta;
+            var primaDelAnio = ConsultaPolizaAcumulada().First(c => c.endoso == "000").prima_neta;
             PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]), Math.Round(primaDelAnio * Math.Abs(cambio) / diasFactor, 2));
         }
 
