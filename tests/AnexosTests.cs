@@ -1,7 +1,9 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using MdlPolizasEmisionUI.Emision;
 using MdlPolizasEmisionUI.Emision.Dialogos;
 using Utilidad.Enumeradores;
@@ -65,12 +67,13 @@ namespace Polizas.Tests
             }
         }
 
-        // 30 días más: la prima del año por 30 días sobre 365; en Vehículos el anexo va desde el inicio (395 días) y el año
-        // de un período que no es de 365 días tiene 360.
+        // Días más: la prima del año por esos días sobre 365, y su total al centavo; en Vehículos el anexo va desde el inicio
+        // (395 días: 30 más) y el año de un período que no es de 365 días tiene 360.
         [Theory]
-        [InlineData(Ramos.Incendio, 150000.0, 365.0, 30, 30.0)]
-        [InlineData(Ramos.AutomotoresFlotas, 150500.0, 4445.0, 395, 370.42)]
-        public void ExtensionDeVigenciaTemporalYFinalCobraLosDiasAumentados(Ramos ramo, double suma, double primaPoliza, int dias, double prima)
+        [InlineData(Ramos.Incendio, 150000.0, 2090.0, 10, 10, 57.26, 68.48)]
+        [InlineData(Ramos.AutomotoresFlotas, 150500.0, 4445.0, 395, 30, 370.42, 443.01)]
+        public void ExtensionDeVigenciaTemporalYFinalCobraLosDiasAumentados(Ramos ramo, double suma, double primaPoliza, int dias, int diasAnexo,
+            double prima, double total)
         {
             using (var respuestas = new Respuestas())
             {
@@ -91,8 +94,9 @@ namespace Polizas.Tests
 
                 var dr = Consulta(documento + " AND anexo = '000001'").Rows[0];
                 Assert.Equal(1, dr["signo"]);
-                Assert.Equal(30, dr["vigencia_dias"]);
+                Assert.Equal(diasAnexo, dr["vigencia_dias"]);
                 Assert.Equal(prima, (double)dr["prima_neta"], 2);
+                Assert.Equal(total, dr["total"]);
             }
         }
 
@@ -153,7 +157,14 @@ namespace Polizas.Tests
                     Assert.Equal(total, (double)asiento[1], 2);
                     Assert.Equal(cobro * total, (double)asiento[2], 2);
                 }
-                Assert.Equal(42.95, (double)Consulta($"SELECT total FROM SOL_SEGURO_FACTURAS WHERE ramo = 3 AND poliza = {poliza} AND anexo = '000002'").Rows[0][0], 2);
+                var ajuste = Consulta($"SELECT total, numero FROM SOL_SEGURO_FACTURAS WHERE ramo = 3 AND poliza = {poliza} AND anexo = '000002'").Rows[0];
+                Assert.Equal(42.95, (double)ajuste[0], 2);
+                // Su comprobante: el IVA 15 % sobre la base con IVA y el 0 % sobre la base sin IVA, en el total y en el detalle.
+                var comprobante = Directory.GetFiles("/var/lib/polizas/comprobantes", "*.xml").OrderByDescending(File.GetLastWriteTime).Select(XDocument.Load)
+                    .First(x => x.Descendants("secuencial").First().Value == ajuste[1].ToString().Split('-')[2]);
+                foreach (var impuesto in new[] { "totalImpuesto", "impuesto" })
+                    Assert.Equal(new[] { "4 33.00 4.95", "0 5.00 0.00" },
+                        comprobante.Descendants(impuesto).Select(i => $"{i.Element("codigoPorcentaje").Value} {i.Element("baseImponible").Value} {i.Element("valor").Value}"));
             }
         }
 

@@ -163,7 +163,7 @@ BEGIN
   DECLARE vNumero VARCHAR(20);
   SELECT CONCAT('001-001-', LPAD(COUNT(*) + 1, 9, '0')) INTO vNumero FROM SOL_SEGURO_FACTURAS WHERE ciaId = pCiaId FOR UPDATE;
   INSERT INTO SOL_SEGURO_FACTURAS (numero, ciaId, sucursal, ramo, poliza, anexo, fecha, tipo_documento_comercial, subtotal, iva, total)
-    SELECT vNumero, ciaId, sucursal, ramo, poliza, anexo, pFecha, tipo_documento_comercial, base_imponible_IVA + base_imponible, iva, total FROM SOL_SEGURO_POLIZAS
+    SELECT vNumero, ciaId, sucursal, ramo, poliza, anexo, pFecha, tipo_documento_comercial, ROUND(base_imponible_IVA + base_imponible, 2), iva, total FROM SOL_SEGURO_POLIZAS
     WHERE ciaId = pCiaId AND sucursal = pSucursal AND ramo = pRamo AND poliza = pPoliza AND anexo = pAnexo;
   INSERT INTO `Movimientos Contables`
     SELECT ciaId, sucursal, ramo, poliza, anexo, cuenta, IF(tipo_documento_comercial = 'C', haber, debe), IF(tipo_documento_comercial = 'C', debe, haber) FROM (
@@ -173,11 +173,11 @@ BEGIN
   SELECT vNumero AS numero_comprobante;
 END //
 
--- Lo que lleva el comprobante electrónico de una factura: la factura, la póliza, el comprador (el pagador), la factura
+-- Lo que lleva el comprobante electrónico de una factura: la factura, la póliza (sus bases con y sin IVA), el comprador (el pagador), la factura
 -- original de la póliza (para las notas de crédito) y los datos del emisor.
 CREATE PROCEDURE SOL_DOCELECTRONICOS_FACTURA_C(pCiaId VARCHAR(3), pSucursal BIGINT, pNumero VARCHAR(20))
 BEGIN
-  SELECT f.numero, f.fecha, f.subtotal, f.iva, f.total, f.ramo, p.codigo_poliza, e.nombre AS comprador, e.identificacion,
+  SELECT f.numero, f.fecha, f.subtotal, f.iva, f.total, f.ramo, p.codigo_poliza, p.base_imponible_IVA, p.base_imponible, e.nombre AS comprador, e.identificacion,
          o.numero AS factura_original, o.fecha AS fecha_original,
          MAX(IF(d.DOCE_CODIGO = 2, d.DOCE_CONTENIDO1, NULL)) AS ruc, MAX(IF(d.DOCE_CODIGO = 3, d.DOCE_CONTENIDO1, NULL)) AS razon_social,
          MAX(IF(d.DOCE_CODIGO = 4, d.DOCE_CONTENIDO1, NULL)) AS ambiente, MAX(IF(d.DOCE_CODIGO = 5, d.DOCE_CONTENIDO1, NULL)) AS dir_matriz

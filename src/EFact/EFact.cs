@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Common;
 
@@ -24,8 +25,11 @@ namespace EFact
             var clave = ClaveDeAcceso.Generar(fecha, tipoComprobante, dr["ruc"].ToString(), dr["ambiente"].ToString(), numero[0] + numero[1], numero[2]);
             string Monto(string columna) => Math.Abs(Convert.ToDouble(dr[columna])).ToString("0.00", CultureInfo.InvariantCulture);
             var identificacion = dr["identificacion"].ToString();
-            var iva = new XElement("totalImpuesto", new XElement("codigo", 2), new XElement("codigoPorcentaje", 4),
-                new XElement("baseImponible", Monto("subtotal")), new XElement("valor", Monto("iva")));
+            // El IVA 15 % sobre la base con IVA y, si la hay, la base sin IVA al 0 %.
+            XElement[] Iva(string nombre, bool tarifa) => new[] { (4, 15, "base_imponible_IVA", Monto("iva")), (0, 0, "base_imponible", "0.00") }
+                .Where(l => l.Item1 == 4 || Convert.ToDouble(dr["base_imponible"]) != 0)
+                .Select(l => new XElement(nombre, new XElement("codigo", 2), new XElement("codigoPorcentaje", l.Item1), tarifa ? new XElement("tarifa", l.Item2) : null,
+                    new XElement("baseImponible", Monto(l.Item3)), new XElement("valor", l.Item4))).ToArray();
             var comprador = new object[]
             {
                 new XElement("fechaEmision", fecha.ToString("dd/MM/yyyy")),
@@ -34,11 +38,11 @@ namespace EFact
             };
             var info = tipoComprobante == "01"
                 ? new XElement("infoFactura", comprador, new XElement("totalSinImpuestos", Monto("subtotal")), new XElement("totalDescuento", "0.00"),
-                    new XElement("totalConImpuestos", iva), new XElement("importeTotal", Monto("total")), new XElement("moneda", "DOLAR"))
+                    new XElement("totalConImpuestos", Iva("totalImpuesto", false)), new XElement("importeTotal", Monto("total")), new XElement("moneda", "DOLAR"))
                 : new XElement("infoNotaCredito", comprador, new XElement("codDocModificado", "01"), new XElement("numDocModificado", dr["factura_original"]),
                     new XElement("fechaEmisionDocSustento", Convert.ToDateTime(dr["fecha_original"]).ToString("dd/MM/yyyy")),
                     new XElement("totalSinImpuestos", Monto("subtotal")), new XElement("valorModificacion", Monto("total")), new XElement("moneda", "DOLAR"),
-                    new XElement("totalConImpuestos", iva), new XElement("motivo", "Anexo " + dr["codigo_poliza"]));
+                    new XElement("totalConImpuestos", Iva("totalImpuesto", false)), new XElement("motivo", "Anexo " + dr["codigo_poliza"]));
             var comprobante = new XElement(tipoComprobante == "01" ? "factura" : "notaCredito", new XAttribute("id", "comprobante"), new XAttribute("version", "1.1.0"),
                 new XElement("infoTributaria", new XElement("ambiente", dr["ambiente"]), new XElement("tipoEmision", 1), new XElement("razonSocial", dr["razon_social"]),
                     new XElement("ruc", dr["ruc"]), new XElement("claveAcceso", clave), new XElement("codDoc", tipoComprobante), new XElement("estab", numero[0]),
@@ -47,8 +51,7 @@ namespace EFact
                 new XElement("detalles", new XElement("detalle", new XElement("codigoPrincipal", dr["ramo"]), new XElement("descripcion", "Póliza " + dr["codigo_poliza"]),
                     new XElement("cantidad", 1), new XElement("precioUnitario", Monto("subtotal")), new XElement("descuento", "0.00"),
                     new XElement("precioTotalSinImpuesto", Monto("subtotal")),
-                    new XElement("impuestos", new XElement("impuesto", new XElement("codigo", 2), new XElement("codigoPorcentaje", 4), new XElement("tarifa", 15),
-                        new XElement("baseImponible", Monto("subtotal")), new XElement("valor", Monto("iva")))))));
+                    new XElement("impuestos", Iva("impuesto", true)))));
 
             var carpeta = ConfigurationManager.AppSettings["CarpetaComprobantes"];
             Directory.CreateDirectory(carpeta);

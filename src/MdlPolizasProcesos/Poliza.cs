@@ -185,29 +185,31 @@ namespace MdlPolizasProcesos
             PonerMontos((Suma("valor") - _sumaAnterior) * signo, (Suma("prima") - _primaAnterior) * signo);
         }
 
-        // Suma asegurada y prima; impuestos con las tasas del ramo y total; el plan de contado los sigue.
+        // Suma asegurada y prima; impuestos con las tasas del ramo y total, al centavo; el plan de contado los sigue.
         public void PonerMontos(double suma, double prima)
         {
             var dr = AnexoPrincipal.DrAnexo;
+            prima = Math.Round(prima, 2);
             double Impuesto(double baseImponible, string tasa) => Math.Round(baseImponible * Convert.ToDouble(dr[tasa]), 2);
             var sib = Impuesto(prima, "tasa_SIB");
             var ssc = Impuesto(prima, "tasa_SSC");
-            var baseIva = prima + sib + ssc;
+            var baseIva = Math.Round(prima + sib + ssc, 2);
             var iva = Impuesto(baseIva, "tasa_IVA");
+            var total = Math.Round(baseIva + iva, 2);
             dr["suma_asegurada"] = suma;
             dr["prima_neta"] = prima;
             dr["superintendencia_bancos"] = sib;
             dr["seguro_social_campesino"] = ssc;
             dr["base_imponible_IVA"] = baseIva;
             dr["iva"] = iva;
-            dr["total"] = baseIva + iva;
-            dr["total_contado"] = baseIva + iva;
+            dr["total"] = total;
+            dr["total_contado"] = total;
 
             foreach (DataRow plan in DatosDePoliza.Tables["PlanDePagos"].Rows)
                 if (plan.RowState != DataRowState.Deleted && plan["forma"].ToString() == "C")
                 {
                     plan["prima_neta"] = prima;
-                    plan["cuotaInicial"] = plan["total_contado"] = plan["total"] = baseIva + iva;
+                    plan["cuotaInicial"] = plan["total_contado"] = plan["total"] = total;
                 }
         }
 

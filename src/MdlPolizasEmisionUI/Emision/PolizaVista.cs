@@ -100,6 +100,7 @@ namespace MdlPolizasEmisionUI.Emision
         {
             var p = _poliza.AnexoPrincipal;
             Text = _poliza.Referencias.Ramo.Descripcion + " - Póliza " + p.Poliza + " Anexo " + p.Anexo;
+            FormBorderStyle = FormBorderStyle; // Mono no repinta el título de una ventana hija MDI al cambiar Text; esto sí.
             _identificacion.Text = $"Ramo: {_poliza.Referencias.Ramo.Descripcion}   Póliza: {p.Poliza}   Anexo: {p.Anexo}   Código: {p.DrAnexo["codigo_poliza"]}   " +
                                    $"Estado: {p.Status}   Vigencia: {p.VigenciaDesde:d} - {p.VigenciaHasta:d} ({p.VigenciaDias} días)";
             MostrarTotales();

@@ -108,7 +108,7 @@ namespace MdlPolizasEmisionUI.Emision.Dialogos
             _otros = Valor("Otros servicios", "Otros");
             _otrosIva = Valor("Otros servicios con IVA", "OtrosIva");
             _cargos = Valor("Cargos de financiamiento", "Cargos");
-            _resultado = Campo("", new Label { Name = "Resultado" });
+            _resultado = Campo("", new Label { Name = "Resultado", Height = 40 });
         }
 
         public decimal Tasa_sib { get; set; }
