@@ -26,10 +26,11 @@ namespace EFact
             string Monto(string columna) => Math.Abs(Convert.ToDouble(dr[columna])).ToString("0.00", CultureInfo.InvariantCulture);
             var identificacion = dr["identificacion"].ToString();
             // El IVA 15 % sobre la base con IVA y, si la hay, la base sin IVA al 0 %.
-            XElement[] Iva(string nombre, bool tarifa) => new[] { (4, 15, "base_imponible_IVA", Monto("iva")), (0, 0, "base_imponible", "0.00") }
-                .Where(l => l.Item1 == 4 || Convert.ToDouble(dr["base_imponible"]) != 0)
-                .Select(l => new XElement(nombre, new XElement("codigo", 2), new XElement("codigoPorcentaje", l.Item1), tarifa ? new XElement("tarifa", l.Item2) : null,
-                    new XElement("baseImponible", Monto(l.Item3)), new XElement("valor", l.Item4))).ToArray();
+            XElement[] Iva(string nombre, bool conTarifa) =>
+                new[] { (porcentaje: 4, tarifa: 15, columnaBase: "base_imponible_IVA", valor: Monto("iva")), (porcentaje: 0, tarifa: 0, columnaBase: "base_imponible", valor: "0.00") }
+                .Where(l => l.porcentaje == 4 || Convert.ToDouble(dr["base_imponible"]) != 0)
+                .Select(l => new XElement(nombre, new XElement("codigo", 2), new XElement("codigoPorcentaje", l.porcentaje), conTarifa ? new XElement("tarifa", l.tarifa) : null,
+                    new XElement("baseImponible", Monto(l.columnaBase)), new XElement("valor", l.valor))).ToArray();
             var comprador = new object[]
             {
                 new XElement("fechaEmision", fecha.ToString("dd/MM/yyyy")),

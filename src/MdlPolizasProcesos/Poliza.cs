@@ -326,7 +326,7 @@ namespace MdlPolizasProcesos
             var anterior = NuevoAnexo(acumulado, Documentos.Cancelacion, -1, desde, hasta, dias);
             DatosDePoliza.Tables["Items"].Clear();
             var restante = Convert.ToDouble(dias ?? 0) / Convert.ToDouble(anterior["vigencia_dias"]);
-            PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]), Math.Round(Convert.ToDouble(anterior["prima_neta"]) * restante * (prorrata ? 1 : 0.8), 2));
+            PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]), Convert.ToDouble(anterior["prima_neta"]) * restante * (prorrata ? 1 : 0.8));
         }
 
         // El documento con los valores del ajuste ya escritos, como anexo nuevo de cobro.
@@ -383,7 +383,7 @@ namespace MdlPolizasProcesos
             var cambio = (dias ?? 0) - (Referencias.Ramo.GrupoDeRamo == GruposDeRamos.Vehiculos ? (Convert.ToDateTime(anterior["vigencia_hasta"]).Date - desde.Date).Days : 0);
             NuevoAnexo(acumulado, Documentos.Extensión_De_Vigencia, cambio < 0 ? -1 : 1, desde, hasta, Math.Abs(cambio));
             var primaDelAnio = ConsultaPolizaAcumulada().First(c => c.endoso == "000").prima_neta;
-            PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]), Math.Round(primaDelAnio * Math.Abs(cambio) / diasFactor, 2));
+            PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]), primaDelAnio * Math.Abs(cambio) / diasFactor);
         }
 
         public void NuevoAnexoSustitucionFactura(DataSet acumulado) => NuevoAnexo(acumulado, Documentos.Sustitucion_De_Factura, 1, null, null, null);

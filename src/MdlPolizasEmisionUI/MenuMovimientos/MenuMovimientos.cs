@@ -134,7 +134,7 @@ namespace MdlPolizasEmisionUI.MenuMovimientos
             var desde = DateTime.Today;
             var hasta = (DateTime)_documento.Tables["Poliza"].Rows[0]["vigencia_hasta"];
             _poliza.NuevoAnexoAdición(desde, hasta, (hasta - desde).Days, _documento, 365);
-            _poliza.PonerMontos(Declarado, Math.Round(Declarado * Tasa, 2));
+            _poliza.PonerMontos(Declarado, Declarado * Tasa);
             GuardarClick?.Invoke(this, new Dialogos.PolizaEventArgs { Poliza = _poliza });
         }
     }
