@@ -1,9 +1,7 @@
 using System;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using MdlPolizasEmisionUI.Emision;
 using MdlPolizasEmisionUI.Emision.Dialogos;
 using Utilidad.Enumeradores;
@@ -160,8 +158,7 @@ namespace Polizas.Tests
                 var ajuste = Consulta($"SELECT total, numero FROM SOL_SEGURO_FACTURAS WHERE ramo = 3 AND poliza = {poliza} AND anexo = '000002'").Rows[0];
                 Assert.Equal(42.95, (double)ajuste[0], 2);
                 // Su comprobante: el IVA 15 % sobre la base con IVA y el 0 % sobre la base sin IVA, en el total y en el detalle.
-                var comprobante = Directory.GetFiles("/var/lib/polizas/comprobantes", "*.xml").OrderByDescending(File.GetLastWriteTime).Select(XDocument.Load)
-                    .First(x => x.Descendants("secuencial").First().Value == ajuste[1].ToString().Split('-')[2]);
+                var comprobante = Comprobantes(ajuste[1].ToString()).First();
                 foreach (var impuesto in new[] { "totalImpuesto", "impuesto" })
                     Assert.Equal(new[] { "4 33.00 4.95", "0 5.00 0.00" },
                         comprobante.Descendants(impuesto).Select(i => $"{i.Element("codigoPorcentaje").Value} {i.Element("baseImponible").Value} {i.Element("valor").Value}"));

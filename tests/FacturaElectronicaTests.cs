@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Xunit;
@@ -35,8 +34,7 @@ namespace Polizas.Tests
 
                 Assert.Equal("El documento se encuentra autorizado por el SRI", respuestas.Mensajes.Last());
                 var numero = Consulta("SELECT f.numero FROM SOL_SEGURO_FACTURAS f JOIN SOL_SEGURO_POLIZAS p USING (ciaId, sucursal, ramo, poliza, anexo) WHERE p.suma_asegurada = 60000").Rows[0][0].ToString();
-                var comprobante = Directory.GetFiles("/var/lib/polizas/comprobantes", "*.xml").OrderByDescending(File.GetLastWriteTime).Select(XDocument.Load)
-                    .First(x => x.Descendants("secuencial").First().Value == numero.Split('-')[2] && x.Descendants("importeTotal").Any(t => t.Value == "263.12"));
+                var comprobante = Comprobantes(numero).First(x => x.Descendants("importeTotal").Any(t => t.Value == "263.12"));
                 Assert.Single(comprobante.Root.Elements(XName.Get("Signature", "http://www.w3.org/2000/09/xmldsig#")));
             }
         }

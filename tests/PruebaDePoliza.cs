@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using MdlPolizasEmisionUI.Emision;
 using MdlPolizasEmisionUI.Emision.Dialogos;
 using Modulo_de_Emision_de_Polizas_y_Endosos;
@@ -56,6 +59,10 @@ namespace Polizas.Tests
         protected static void Pulsar(PolizaVista vista, string boton) => Respuestas.Control<ToolStrip>(vista, "Barra").Items[boton].PerformClick();
 
         protected static DataTable Consulta(string sql) => Program.Conexion().EjecutaString(sql).Tables[0];
+
+        // Los comprobantes electrónicos escritos con el secuencial de la factura, el más reciente primero.
+        protected static IEnumerable<XDocument> Comprobantes(string factura) => Directory.GetFiles("/var/lib/polizas/comprobantes", "*.xml")
+            .OrderByDescending(File.GetLastWriteTime).Select(XDocument.Load).Where(x => x.Descendants("secuencial").First().Value == factura.Split('-')[2]);
 
         // Una póliza de Incendio emitida por su menú (ventana cerrada); devuelve su número.
         protected int PolizaEmitida(Respuestas respuestas, double valor, double prima, bool facturar = false)
