@@ -69,6 +69,7 @@ namespace Polizas.Tests
         // (395 días: 30 más) y el año de un período que no es de 365 días tiene 360.
         [Theory]
         [InlineData(Ramos.Incendio, 150000.0, 2090.0, 10, 10, 57.26, 68.48)]
+        [InlineData(Ramos.Incendio, 151000.0, 2090.0, 400, 400, 2290.41, 2739.32)]
         [InlineData(Ramos.AutomotoresFlotas, 150500.0, 4445.0, 395, 30, 370.42, 443.01)]
         public void ExtensionDeVigenciaTemporalYFinalCobraLosDiasAumentados(Ramos ramo, double suma, double primaPoliza, int dias, int diasAnexo,
             double prima, double total)
@@ -95,6 +96,11 @@ namespace Polizas.Tests
                 Assert.Equal(diasAnexo, dr["vigencia_dias"]);
                 Assert.Equal(prima, (double)dr["prima_neta"], 2);
                 Assert.Equal(total, dr["total"]);
+                // La prima anticipada: un período por año de la vigencia total, cada uno desde el fin del anterior.
+                var periodos = Consulta($"SELECT * FROM PolizaAnticipada WHERE ramo = {(int)ramo} AND poliza = {poliza} AND anexo = '000001' ORDER BY incidencia").Rows;
+                Assert.Equal((int)Math.Ceiling((365 + diasAnexo) / 365.0), periodos.Count);
+                for (var i = 1; i < periodos.Count; i++)
+                    Assert.Equal(periodos[i - 1]["vigencia_hasta"], periodos[i]["vigencia_desde"]);
             }
         }
 

@@ -21,6 +21,15 @@ namespace Polizas.Tests
                 respuestas.Con<DlgTemporalFinal>(d => DialogResult.OK);
                 Pulsar(vista, "Guardar");
 
+                // Una emisión que la base rechaza (descripción de más de 200 letras) deja la ventana abierta y el temporal
+                // sin número ni estado de emitido; corregida, se emite.
+                Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = "Items";
+                var items = (System.Data.DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource;
+                items.Rows[0]["descripcion"] = new string('x', 201);
+                respuestas.Mensaje(DialogResult.Yes).Con<DlgTemporalFinal>(d => { d.radioButton2.Checked = true; return DialogResult.OK; });
+                vista.Close();
+                Assert.False(vista.IsDisposed);
+                items.Rows[0]["descripcion"] = "Edificio";
                 Emitir(respuestas, vista);
 
                 var polizas = Consulta("SELECT * FROM SOL_SEGURO_POLIZAS WHERE suma_asegurada = 120000");
@@ -32,7 +41,8 @@ namespace Polizas.Tests
                 Assert.Equal($"POR-01-003-{numero:000000}-000000", poliza["codigo_poliza"]);
                 Assert.Equal(1, Consulta($"SELECT * FROM SYNC_POLIZAS WHERE codigo_poliza = '{poliza["codigo_poliza"]}'").Rows.Count);
                 Assert.Contains("Póliza " + numero + " Anexo 000000", vista.Text);
-                Assert.Equal(new[] { "Se ha guardado el documento.", "Se ha guardado el documento.", "Se ha guardado la póliza" }, respuestas.Mensajes);
+                Assert.Equal(new[] { "Se ha guardado el documento.", "¿Desea guardar los cambios efectuados?", "Data too long for column 'descripcion' at row 1",
+                    "Se ha guardado el documento.", "Se ha guardado la póliza" }, respuestas.Mensajes);
 
                 // Emitida y guardada otra vez como final: se reemplaza bajo su número.
                 Emitir(respuestas, vista);
@@ -55,6 +65,29 @@ namespace Polizas.Tests
                     correo = Correos();
                 Assert.Contains("<p>Entidad        : Maria Fernanda Salazar</p>", correo);
                 Assert.Contains("<p>Lista Lista de Observados</p>", correo);
+            }
+        }
+
+        // Todo riesgo: cada subrubro de cada ítem se compara con el límite del contrato cuota parte (1.000.000).
+        [Fact]
+        public void SubrubroSobreElLimiteDelContratoSeAvisaPorCorreo()
+        {
+            using (var respuestas = new Respuestas())
+            {
+                var vista = NuevaPoliza(respuestas, 1300000, 2600, ramo: Ramos.Multirriesgos);
+                Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = "Items";
+                ((System.Data.DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource).Rows[0]["secuencia"] = 1;
+                Fila(vista, "ItemObjetos");
+                Fila(vista, "ItemObjetosSubRubros", ("secuencia", 1), ("valor", 200000.0));
+                Fila(vista, "ItemObjetosSubRubros", ("secuencia", 1), ("valor", 1100000.0));
+                Emitir(respuestas, vista);
+
+                var numero = Consulta("SELECT poliza FROM SOL_SEGURO_POLIZAS WHERE ramo = 4 AND suma_asegurada = 1300000").Rows[0][0];
+                var aviso = "distribución manual de reaseguros.</p><p>Póliza         : " + numero + "</p><p>Anexo          : 000000</p><p>Ramo           : Multirriesgos</p>";
+                var correo = "";
+                for (var intento = 0; intento < 50 && !correo.Contains(aviso); intento++, Thread.Sleep(200))
+                    correo = Correos();
+                Assert.Contains(aviso, correo);
             }
         }
 

@@ -76,7 +76,8 @@ namespace Polizas.Tests
                 ((DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource).Rows[0]["forma"] = "F";
                 Fila(vista, "PlanDePagosDescripcion", ("fecha", DateTime.Today), ("valor", 10.0));
                 Pulsar(vista, "Guardar");
-                Assert.Contains("El valor del detalle de pagos debe de ser igual al total de la póliza", respuestas.Mensajes[respuestas.Mensajes.Count - 2]);
+                Assert.StartsWith("El valor total en el detalle del plan de pagos debe ser igual al total de la póliza. - El valor del detalle de pagos",
+                    respuestas.Mensajes[respuestas.Mensajes.Count - 2]);
                 Assert.Equal("Se ha guardado el documento.", respuestas.Mensajes.Last());
             }
         }
@@ -124,12 +125,20 @@ namespace Polizas.Tests
         {
             using (var respuestas = new Respuestas())
             {
-                var vista = NuevaPoliza(respuestas, 90000, 300);
+                var vista = NuevaPoliza(respuestas, 90000, 300, intervinientes: false);
                 respuestas.Mensaje(DialogResult.Cancel);
                 vista.Close();
                 Assert.Equal("¿Desea guardar los cambios efectuados?", respuestas.Mensajes.Last());
                 Assert.False(vista.IsDisposed);
 
+                // Guardar sin asegurado no pasa las validaciones: la ventana sigue abierta con sus cambios.
+                respuestas.Mensaje(DialogResult.Yes);
+                vista.Close();
+                Assert.Equal("!Por favor llenar datos del asegurado¡", respuestas.Mensajes.Last());
+                Assert.False(vista.IsDisposed);
+
+                foreach (var interviniente in new[] { "asegurado", "solicitante", "pagador" })
+                    Respuestas.Control<ComboBox>(vista, interviniente).SelectedValue = 101;
                 respuestas.Mensaje(DialogResult.Yes).Con<DlgTemporalFinal>(d => DialogResult.OK);
                 vista.Close();
                 Assert.Equal("Se ha guardado el documento.", respuestas.Mensajes.Last());

@@ -38,37 +38,47 @@ namespace Modulo_de_Emision_de_Polizas_y_Endosos
             // Un documento ya emitido se guarda otra vez bajo su clave: sus filas se reemplazan, salvo su asiento contable.
             var emitido = dr["status"].ToString() == "E";
 
-            _baseDeDatos.EnTransaccion(ejecutar =>
+            // Si la transacción no se completa, la fila vuelve a como estaba: sin el número final ni el estado de emitido.
+            var antes = dr.ItemArray;
+            try
             {
-                // Un temporal que se emite se elimina con sus aprobaciones; uno guardado otra vez como temporal las conserva.
-                if (emitido)
-                    ejecutar("CALL SOL_DOCUMENTO_TABLAS('REEMPLAZO', @p0, @p1, @p2, @p3, @p4)", clave);
-                else if ((int)clave[3] < 0 || clave[4].ToString().StartsWith("-"))
-                    ejecutar(accion == PolizaControl.Accion.GuardarFinal ? "CALL SOL_SEGURO_POLIZAS_TEMPORALES_E(@p0, @p1, @p2, @p3, @p4)"
-                        : "CALL SOL_DOCUMENTO_TABLAS('DELETE', @p0, @p1, @p2, @p3, @p4)", clave);
-                // Número final, o temporal: una póliza nueva, el siguiente negativo del ramo; un anexo nuevo, el siguiente
-                // anexo negativo de la póliza. Un temporal guardado otra vez conserva su número.
-                if (accion == PolizaControl.Accion.GuardarFinal && !emitido)
-                    NumeroFinal(ejecutar, dr, clave);
-                else if ((int)clave[3] == 0)
-                    clave[3] = Convert.ToInt32(Valor(ejecutar, "SELECT LEAST(0, COALESCE(MIN(poliza), 0)) - 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 FOR UPDATE", clave));
-                else if ((int)clave[3] > 0 && !clave[4].ToString().StartsWith("-") && !emitido)
-                    clave[4] = (Convert.ToInt32(Valor(ejecutar, "SELECT LEAST(0, COALESCE(MIN(CAST(anexo AS SIGNED)), 0)) - 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 AND poliza = @p3 FOR UPDATE", clave))).ToString("00000");
-                dr["status"] = accion == PolizaControl.Accion.GuardarFinal || emitido ? "E" : "T";
-
-                foreach (DataTable tabla in datos.Tables)
+                _baseDeDatos.EnTransaccion(ejecutar =>
                 {
-                    if (tabla.TableName != "PolizaAnticipada" && !Poliza.TablasDelDocumento.Contains(tabla.TableName) || emitido && tabla.TableName.StartsWith("Movimientos Contables"))
-                        continue;
-                    var columnas = tabla.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList();
-                    var sql = "INSERT INTO `" + Poliza.TablaEnBase(tabla.TableName) + "` (" + string.Join(", ", columnas.Select(c => "`" + c + "`")) +
-                              ") VALUES (" + string.Join(", ", columnas.Select((c, i) => "@p" + i)) + ")";
-                    foreach (DataRow fila in tabla.Rows)
-                        if (fila.RowState != DataRowState.Deleted)
-                            ejecutar(sql, columnas.Select(c => Array.IndexOf(Poliza.ColumnasDeClave, c) is var k && k >= 0 ? clave[k] : fila[c]).ToArray());
-                }
-                return 0;
-            });
+                    // Un temporal que se emite se elimina con sus aprobaciones; uno guardado otra vez como temporal las conserva.
+                    if (emitido)
+                        ejecutar("CALL SOL_DOCUMENTO_TABLAS('REEMPLAZO', @p0, @p1, @p2, @p3, @p4)", clave);
+                    else if ((int)clave[3] < 0 || clave[4].ToString().StartsWith("-"))
+                        ejecutar(accion == PolizaControl.Accion.GuardarFinal ? "CALL SOL_SEGURO_POLIZAS_TEMPORALES_E(@p0, @p1, @p2, @p3, @p4)"
+                            : "CALL SOL_DOCUMENTO_TABLAS('DELETE', @p0, @p1, @p2, @p3, @p4)", clave);
+                    // Número final, o temporal: una póliza nueva, el siguiente negativo del ramo; un anexo nuevo, el siguiente
+                    // anexo negativo de la póliza. Un temporal guardado otra vez conserva su número.
+                    if (accion == PolizaControl.Accion.GuardarFinal && !emitido)
+                        NumeroFinal(ejecutar, dr, clave);
+                    else if ((int)clave[3] == 0)
+                        clave[3] = Convert.ToInt32(Valor(ejecutar, "SELECT LEAST(0, COALESCE(MIN(poliza), 0)) - 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 FOR UPDATE", clave));
+                    else if ((int)clave[3] > 0 && !clave[4].ToString().StartsWith("-") && !emitido)
+                        clave[4] = (Convert.ToInt32(Valor(ejecutar, "SELECT LEAST(0, COALESCE(MIN(CAST(anexo AS SIGNED)), 0)) - 1 FROM SOL_SEGURO_POLIZAS WHERE ciaId = @p0 AND sucursal = @p1 AND ramo = @p2 AND poliza = @p3 FOR UPDATE", clave))).ToString("00000");
+                    dr["status"] = accion == PolizaControl.Accion.GuardarFinal || emitido ? "E" : "T";
+
+                    foreach (DataTable tabla in datos.Tables)
+                    {
+                        if (tabla.TableName != "PolizaAnticipada" && !Poliza.TablasDelDocumento.Contains(tabla.TableName) || emitido && tabla.TableName.StartsWith("Movimientos Contables"))
+                            continue;
+                        var columnas = tabla.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList();
+                        var sql = "INSERT INTO `" + Poliza.TablaEnBase(tabla.TableName) + "` (" + string.Join(", ", columnas.Select(c => "`" + c + "`")) +
+                                  ") VALUES (" + string.Join(", ", columnas.Select((c, i) => "@p" + i)) + ")";
+                        foreach (DataRow fila in tabla.Rows)
+                            if (fila.RowState != DataRowState.Deleted)
+                                ejecutar(sql, columnas.Select(c => Array.IndexOf(Poliza.ColumnasDeClave, c) is var k && k >= 0 ? clave[k] : fila[c]).ToArray());
+                    }
+                    return 0;
+                });
+            }
+            catch
+            {
+                dr.ItemArray = antes;
+                throw;
+            }
 
             var operacion = Convert.ToInt32(dr["tipo_documento"]) == (int)Documentos.Poliza ? PolizaControl.Operacion.CrearPoliza : PolizaControl.Operacion.CrearAnexo;
             _control.ActualizarDatosDeAnexo((int)clave[3], clave[4].ToString(), accion, operacion, liqFlotante);

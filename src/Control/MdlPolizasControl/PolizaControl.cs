@@ -57,6 +57,7 @@ namespace MdlPolizasControl
             {17, "Una o más cláusulas necesitan ser facultadas."},
             {18, "Una o más cobertura necesitan ser facultadas.'"},
             {19, "Uno o más objetos necesitan ser facultados.'"},
+            {20, "Uno o más riesgos no tienen objetos."},
             {100, "AUTORIZACION: LIMITE SUMA ASEGURADA."},
             {101, "AUTORIZACION: TASA ANUAL DESDE."},
             {102, "AUTORIZACION: TASA ANUAL HASTA."},
@@ -446,6 +447,7 @@ namespace MdlPolizasControl
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                resultState = DialogResult.Abort;
             }
             finally
             {
@@ -785,7 +787,7 @@ namespace MdlPolizasControl
             {
                 if (MPoliza.DatosDePoliza.Tables["PlanDePagos"].Rows.Count == 0)
                 {
-                    errores.Add(6, "La póliza no posee un plan de pagos");
+                    errores.Add(12, "La póliza no posee un plan de pagos");
                 }
                 else
                 {
@@ -812,24 +814,24 @@ namespace MdlPolizasControl
                     }
 
                     if (fechaPago < fechaMinimaDePago)
-                        errores.Add(7, "Fecha de pago inicial debe ser mayor a '" + fechaMinimaDePago.ToShortDateString() + "'.");
+                        errores.Add(13, "Fecha de pago inicial debe ser mayor a '" + fechaMinimaDePago.ToShortDateString() + "'.");
 
                     if (forma != "C")
                     {
                         var suma = Math.Round(Convert.ToDouble(Common.Common.DBNullToNull(MPoliza.DatosDePoliza.Tables["PlanDePagosDescripcion"].Compute("sum(valor)", ""))), 2);
                         var valorDiferencia = suma - MPoliza.AnexoPrincipal.Total;
                         if (!(valorDiferencia > -0.02 && valorDiferencia <= 0.02))
-                            errores.Add(8, "El valor del detalle de pagos debe de ser igual al total de la póliza");
+                            errores.Add(14, "El valor del detalle de pagos debe de ser igual al total de la póliza");
 
                         if (MPoliza.AnexoPrincipal.VigenciaHasta != null)
                         {
                             var fechaMinDePagoDet = Convert.ToDateTime(Common.Common.DBNullToNull(MPoliza.DatosDePoliza.Tables["PlanDePagosDescripcion"].Compute("min(fecha)", "")));
                             if (fechaMinDePagoDet < fechaMinimaDePago)
-                                errores.Add(9, "No deben ser menor a '" + fechaMinimaDePago.ToShortDateString() + "'.");
+                                errores.Add(15, "No deben ser menor a '" + fechaMinimaDePago.ToShortDateString() + "'.");
 
                             var fechaMaxDePagoDet = Convert.ToDateTime(Common.Common.DBNullToNull(MPoliza.DatosDePoliza.Tables["PlanDePagosDescripcion"].Compute("max(fecha)", "")));
                             if (fechaMaximaDePago < fechaMaxDePagoDet)
-                                errores.Add(10, "La fecha del último pago no debe de ser mayor la vigencia de la póliza");
+                                errores.Add(16, "La fecha del último pago no debe de ser mayor la vigencia de la póliza");
                             
                         }
                     }
@@ -855,7 +857,7 @@ namespace MdlPolizasControl
                 {
                     var count = MPoliza.DatosDePoliza.Tables["ItemObjetos"].Rows.Count;
                     if (count == 0)
-                        errores.Add(12, "Todos los riesgos deben tener al menos un objeto");
+                        errores.Add(20, "Todos los riesgos deben tener al menos un objeto");
                 }
             }
 
@@ -1232,7 +1234,7 @@ namespace MdlPolizasControl
                     e.Cancel = true;
                     break;
                 case DialogResult.Yes:
-                    if (SaveAllInfo() == DialogResult.Cancel)
+                    if (SaveAllInfo() != DialogResult.OK)
                         e.Cancel = true;
                     break;
             }
@@ -1662,6 +1664,7 @@ namespace MdlPolizasControl
 
             var dias = vigenciaDiasTotal;
             var incidencia = 1;
+            var fechaHasta = polizaMadre.vigencia_hasta.Value.Date;
             while (cantidadAños > 0)
             {
                 var row = dt.NewRow();
@@ -1672,7 +1675,6 @@ namespace MdlPolizasControl
                 row["poliza"] = polizaMadre.poliza;
                 row["anexo"] = incidencia == 1 ? MPoliza.AnexoPrincipal.Anexo : polizaMadre.anexo;
 
-                var fechaHasta = polizaMadre.vigencia_hasta.Value.Date;
                 DateTime fechaDesde;
                 if (incidencia == 1)
                     fechaDesde = (DateTime)polizaMadre.vigencia_desde;
@@ -1965,11 +1967,13 @@ namespace MdlPolizasControl
                                 }
                             }
                             else {
-                                foreach (var sa in itemsRiesgos)
+                                foreach (var sa in sumaAcegurada)
                                 {
                                     if (sa.valor > limite)
+                                    {
                                         excediLimiteReaseguros = true;
-                                     break;
+                                        break;
+                                    }
                                 }
                             }
                         }
@@ -2042,7 +2046,7 @@ namespace MdlPolizasControl
                     tipoAlerta = TipoAlerta.Generico,
                     dtCorreos = correoAlert.Tables[1],
                     isHtml = true,
-                    subject = "Póliza Liberada"
+                    subject = mailTitle
                 };
 
 
@@ -2068,12 +2072,12 @@ namespace MdlPolizasControl
             object[] param = { modulo.ToUpper(), mailTitle, usuario, pregunta };
 
             var apro = new SEGURI_Autorizar(param, Transaction, TraerFiltrado);
-            apro.ShowDialog();
             apro.StartPosition = FormStartPosition.CenterParent;
+            apro.ShowDialog();
 
-            if (apro.Aprobo) return true;
+            var aprobo = apro.Aprobo;
             apro.Dispose();
-            return false;
+            return aprobo;
         }
 
         public void Begin()
@@ -2200,7 +2204,7 @@ namespace MdlPolizasControl
             var fechas = new Fechas
             {
                 Desde = f.Desde.Value,
-                Hasta = (DateTime)Common.Common.DBNullToNull(f.Hasta),
+                Hasta = (DateTime?)Common.Common.DBNullToNull(f.Hasta),
                 Dias = f.Dias.Value
             };
 
@@ -2439,7 +2443,7 @@ namespace MdlPolizasControl
 
                 if (TipoDocumento == (int)Documentos.Anulación_Poliza) {
                     var idParametro = (int)ModParametrosGenerales.AnulacionFechaEmisionMes;
-                    var paramAnulMes = _context.genParametros.First(c => c.gen_codigo == idParametro);
+                    var paramAnulMes = _context.genParametros.FirstOrDefault(c => c.gen_codigo == idParametro);
                     var permiteAnular = "SI";
                     if (paramAnulMes != null) permiteAnular = paramAnulMes.gen_contenido1;
                     if (permiteAnular == "SI") {
@@ -2668,11 +2672,12 @@ namespace MdlPolizasControl
                 sbError.Append(ex.Message);
             }
 
-            Begin();
+            if (sbError.Length == 0)
+                Begin();
 
             if(sbError.Length>0)
                 MessageBox.Show(sbError.ToString());
-            return false;
+            return sbError.Length == 0;
         }
 
         public bool CrearAnexoCambioBenef(long sucursals, int ramos, int numpoliza, string anexos, 
