@@ -78,20 +78,23 @@ namespace MdlPolizasReportes.Impresion.Clases
         public void VistaPrevia(bool imprimir)
         {
             var paginas = Paginas();
-            var documento = new PrintDocument { DocumentName = "Póliza" };
             var pagina = 0;
-            var letra = new Font(FontFamily.GenericMonospace, 9);
-            documento.BeginPrint += (s, e) => pagina = 0;
-            documento.PrintPage += (s, e) =>
+            using (var documento = new PrintDocument { DocumentName = "Póliza" })
+            using (var letra = new Font(FontFamily.GenericMonospace, 9))
             {
-                e.Graphics.DrawString(paginas[pagina], letra, Brushes.Black, e.MarginBounds);
-                e.HasMorePages = ++pagina < paginas.Count;
-            };
-            if (imprimir)
-                documento.Print();
-            else
-                using (var vista = new PrintPreviewDialog { Document = documento, Width = 900, Height = 700 })
-                    vista.ShowDialog();
+                documento.BeginPrint += (s, e) => pagina = 0;
+                documento.PrintPage += (s, e) =>
+                {
+                    if (pagina < paginas.Count)
+                        e.Graphics.DrawString(paginas[pagina], letra, Brushes.Black, e.MarginBounds);
+                    e.HasMorePages = ++pagina < paginas.Count;
+                };
+                if (imprimir)
+                    documento.Print();
+                else
+                    using (var vista = new PrintPreviewDialog { Document = documento, Width = 900, Height = 700 })
+                        vista.ShowDialog();
+            }
         }
 
         private string Pagina(DataSet ds, CopiasDePoliza copia)
