@@ -83,6 +83,7 @@ namespace MdlPolizasProcesos
         {
             DatosDePoliza = DocumentoVacio();
             DatosAcumuladosDePoliza = DatosDePoliza.Clone();
+            _sumaAnterior = _primaAnterior = 0;
             var fechaEmision = Common.Common.GetServerDateTime(ConnectionInformation.TraerFiltrado);
             var ramo = Referencias.DtRamo.Rows[0];
 
