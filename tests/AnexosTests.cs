@@ -189,6 +189,30 @@ namespace Polizas.Tests
             }
         }
 
+        // La búsqueda de anexos queda abierta: dos pólizas elegidas abren dos ventanas del mismo control, y cada una cierra y
+        // guarda su propio documento.
+        [Fact]
+        public void DosVentanasDeLaMismaBusquedaGuardanCadaUnaSuDocumento()
+        {
+            using (var respuestas = new Respuestas())
+            {
+                var polizas = new[] { PolizaEmitida(respuestas, ++_suma, 250), PolizaEmitida(respuestas, ++_suma, 250) };
+                respuestas.Con<DlgVencimiento>(d => DialogResult.OK).Con<DlgVencimiento>(d => DialogResult.OK);
+                Principal.NuevoControl("POLANE").CrearAnexo((int)Documentos.Endoso);
+                Elegir(polizas[0]);
+                Elegir(polizas[1]);
+                var vistas = polizas.Select(p => Principal.MdiChildren.OfType<PolizaVista>().Single(v => v.Text.Contains("Póliza " + p + " "))).ToList();
+                Respuestas.Control<ComboBox>(vistas[0], "beneficiario").SelectedValue = 103;
+                respuestas.Mensaje(DialogResult.Yes).Con<DlgTemporalFinal>(d => DialogResult.OK);
+                vistas[0].Close();
+                Assert.Contains("¿Desea guardar los cambios efectuados?", respuestas.Mensajes);
+                respuestas.Con<DlgTemporalFinal>(d => DialogResult.OK);
+                Pulsar(vistas[1], "Guardar");
+                foreach (var (poliza, beneficiario) in new[] { (polizas[0], (object)103), (polizas[1], DBNull.Value) })
+                    Assert.Equal(beneficiario, Consulta($"SELECT beneficiario FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND status = 'T'").Rows[0][0]);
+            }
+        }
+
         [Fact]
         public void ReglasDeLosAnexos()
         {

@@ -1174,8 +1174,20 @@ namespace MdlPolizasControl
             }
         }
 
+        // Una búsqueda que queda abierta abre varias ventanas con este control: la que da el evento pasa a ser la suya, con su
+        // póliza.
+        private void VentanaDelEvento(object sender)
+        {
+            if (!(sender is MdlPolizasEmisionUI.Emision.PolizaVista vista))
+                return;
+            PolizaVista = vista;
+            MPoliza = vista.Poliza;
+            Ramo = MPoliza.AnexoPrincipal.Ramo;
+        }
+
         public void _polizaVista_ImprimirClick(object sender, MdlPolizasEmisionUI.Emision.PolizaEventArgs e)
         {
+            VentanaDelEvento(sender);
             try
             {
                 PolizaVista?.mensaje("");
@@ -1196,18 +1208,21 @@ namespace MdlPolizasControl
 
         public void _polizaVista_EliminarClick(object sender, MdlPolizasEmisionUI.Emision.PolizaEventArgs e)
         {
+            VentanaDelEvento(sender);
             if (MPoliza.AnexoPrincipal.Status == "T")
                 DeleteAnexo();
         }
 
         public void _polizaVista_ModificarClick(object sender, MdlPolizasEmisionUI.Emision.PolizaEventArgs e)
         {
+            VentanaDelEvento(sender);
             if (MPoliza.AnexoPrincipal.Status == "T")
                 PolizaVista.Estilo = EstadosAcciones.Nuevo;
         }
 
         public void _polizaVista_GuardarClick(object sender, MdlPolizasEmisionUI.Emision.PolizaEventArgs e)
         {
+            VentanaDelEvento(sender);
             SaveAllInfo();
         }
 
@@ -1219,6 +1234,7 @@ namespace MdlPolizasControl
 
         public void PolizaVista_FormClosing(object sender, FormClosingEventArgs e)
         {
+            VentanaDelEvento(sender);
             if (!MPoliza.DatosDePoliza.HasChanges()) return;
 
             if (sender is MdlPolizasEmisionUI.Emision.PolizaVista)
@@ -1242,6 +1258,7 @@ namespace MdlPolizasControl
 
         public void ubtVistaPrevia_ToolClick(object sender, ToolClickEventArgs e)
         {
+            VentanaDelEvento(((ToolStripItem)sender).Owner?.FindForm());
             var resultado = DialogResult.OK;
             if (!(MPoliza.Modo == Modos.Consultar))
                 resultado = SaveAllInfo();

@@ -67,6 +67,8 @@ namespace MdlPolizasEmisionUI.Emision
             Estilo = estilo;
         }
 
+        public Poliza Poliza => _poliza;
+
         public EstadosAcciones Estilo
         {
             get => _estilo;
