@@ -29,8 +29,7 @@ namespace Polizas.Tests
 
         private static void Item(PolizaVista vista, double valor, double prima)
         {
-            Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = "Items";
-            var items = (DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource;
+            var items = Tabla(vista, "Items");
             items.Rows[0]["valor"] = valor;
             items.Rows[0]["prima"] = prima;
         }

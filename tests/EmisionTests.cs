@@ -23,8 +23,7 @@ namespace Polizas.Tests
 
                 // Una emisión que la base rechaza (descripción de más de 200 letras) deja la ventana abierta y el temporal
                 // sin número ni estado de emitido; corregida, se emite.
-                Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = "Items";
-                var items = (System.Data.DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource;
+                var items = Tabla(vista, "Items");
                 items.Rows[0]["descripcion"] = new string('x', 201);
                 respuestas.Mensaje(DialogResult.Yes).Con<DlgTemporalFinal>(d => { d.radioButton2.Checked = true; return DialogResult.OK; });
                 vista.Close();
@@ -75,8 +74,7 @@ namespace Polizas.Tests
             using (var respuestas = new Respuestas())
             {
                 var vista = NuevaPoliza(respuestas, 1300000, 2600, ramo: Ramos.Multirriesgos);
-                Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = "Items";
-                ((System.Data.DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource).Rows[0]["secuencia"] = 1;
+                Tabla(vista, "Items").Rows[0]["secuencia"] = 1;
                 Fila(vista, "ItemObjetos");
                 Fila(vista, "ItemObjetosSubRubros", ("secuencia", 1), ("valor", 200000.0));
                 Fila(vista, "ItemObjetosSubRubros", ("secuencia", 1), ("valor", 1100000.0));

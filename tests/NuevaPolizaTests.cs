@@ -72,8 +72,7 @@ namespace Polizas.Tests
                 Pulsar(vista, "Guardar");
                 Assert.Equal(temporales, Consulta("SELECT COUNT(*) FROM SOL_SEGURO_POLIZAS").Rows[0][0]);
 
-                Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = "PlanDePagos";
-                ((DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource).Rows[0]["forma"] = "F";
+                Tabla(vista, "PlanDePagos").Rows[0]["forma"] = "F";
                 Fila(vista, "PlanDePagosDescripcion", ("fecha", DateTime.Today), ("valor", 10.0));
                 Pulsar(vista, "Guardar");
                 Assert.StartsWith("El valor total en el detalle del plan de pagos debe ser igual al total de la póliza. - El valor del detalle de pagos",

@@ -46,12 +46,18 @@ namespace Polizas.Tests
             return vista;
         }
 
+        // La tabla elegida en la lista de la ventana, la que muestra la rejilla.
+        protected static DataTable Tabla(PolizaVista vista, string tabla)
+        {
+            Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = tabla;
+            return (DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource;
+        }
+
         // Una fila nueva en la rejilla de la tabla elegida.
         protected static void Fila(PolizaVista vista, string tabla, params (string columna, object valor)[] valores)
         {
-            Respuestas.Control<ListBox>(vista, "Tablas").SelectedItem = tabla;
+            var dt = Tabla(vista, tabla);
             Pulsar(vista, "AgregarFila");
-            var dt = (DataTable)Respuestas.Control<DataGridView>(vista, "Rejilla").DataSource;
             foreach (var (columna, valor) in valores)
                 dt.Rows[dt.Rows.Count - 1][columna] = valor;
         }
