@@ -78,7 +78,7 @@ namespace MdlPolizasControl
 
         private EstadosAcciones _estilo;
         protected Common.ConnectionInformation ConnectionInformation;
-        private MdlPolizasEmisionUI.Emision.Clases.Estaticas es;
+        private MdlPolizasEmisionUI.Emision.Clases.Estaticas _estaticas;
         
         protected object[] MenuPermisos;
         // Poliza on memoria.
@@ -465,22 +465,22 @@ namespace MdlPolizasControl
             object[] param = { poliza.ciaId, poliza.sucursal, poliza.ramo, poliza.poliza, poliza.anexo, "R", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
             DataSet asiento = TraerFiltrado("SOL_SEGURO_ASIENTO_POLIZA", param);
             string factura = asiento.Tables[0].Rows[0]["numero_comprobante"].ToString();
-            var shopFacturaE = _context.SOL_SEGURO_FACTURAS.First(c => c.numero == factura);
+            var facturaElectronica = _context.SOL_SEGURO_FACTURAS.First(c => c.numero == factura);
 
-            if (shopFacturaE != null)
+            if (facturaElectronica != null)
             {
                 var generaArchivo = new GeneraArchivo();
                 var env = new EnviarWS();
                 var firmarxml = new FirmarXml();
-                int pucursal = int.Parse(poliza.sucursal.ToString());
+                int sucursal = int.Parse(poliza.sucursal.ToString());
 
                 var parametroF = _context.SOL_DOCELECTRONICOS_PARAMETROS.First(c => c.DOCE_CODIGO == (int)DocElectronicosParame.PuertoMS && c.DOCE_SUCURSAL == (int)Sucursales.Contact);
                 int puertoMS = int.Parse(parametroF.DOCE_CONTENIDO1);
 
-                string archivo = poliza.tipo_documento_comercial == "F" ? generaArchivo.CreacionXmlFacturaPoliza(poliza.ciaId, pucursal, factura) : generaArchivo.CreacionNotaCreditoPolizaXml(poliza.ciaId, pucursal, factura);
+                string archivo = poliza.tipo_documento_comercial == "F" ? generaArchivo.CreacionXmlFacturaPoliza(poliza.ciaId, sucursal, factura) : generaArchivo.CreacionNotaCreditoPolizaXml(poliza.ciaId, sucursal, factura);
 
                 firmarxml.InsertarFirma(archivo + ".xml", "ASEGURADORA MODELO S.A");
-                var enviofactura = poliza.tipo_documento_comercial == "F" ? env.RecepcionComprobantesFacturaPolizas("ASEGURADORA MODELO S.A", pucursal, factura, archivo, puertoMS) : env.RecepcionComprobantesNotaCreditoPoliza("ASEGURADORA MODELO S.A", pucursal, factura, archivo, puertoMS);
+                var enviofactura = poliza.tipo_documento_comercial == "F" ? env.RecepcionComprobantesFacturaPolizas("ASEGURADORA MODELO S.A", sucursal, factura, archivo, puertoMS) : env.RecepcionComprobantesNotaCreditoPoliza("ASEGURADORA MODELO S.A", sucursal, factura, archivo, puertoMS);
 
                 switch (enviofactura)
                 {
@@ -488,11 +488,11 @@ namespace MdlPolizasControl
 
                         Thread.Sleep(5000);
 
-                        var func = poliza.tipo_documento_comercial == "F" ? env.RecepcionAutorizacionFacturaPolizas(pucursal, factura, archivo, puertoMS) : env.RecepcionAutorizacionNotaCreditoPoliza(pucursal, factura, archivo, puertoMS);
+                        var autorizacion = poliza.tipo_documento_comercial == "F" ? env.RecepcionAutorizacionFacturaPolizas(sucursal, factura, archivo, puertoMS) : env.RecepcionAutorizacionNotaCreditoPoliza(sucursal, factura, archivo, puertoMS);
 
                         var mensaje = "";
                         var ok = false;
-                        switch (func)
+                        switch (autorizacion)
                         {
                             case EstadosFactElect.pendiente:
                                 mensaje = "El documento todavia no ha sido autorizado por el SRI,\n" +
@@ -1783,8 +1783,8 @@ namespace MdlPolizasControl
                 }
                 
                 var factor = ObtieneFactorAnticipadas(totalAño, polizaMadre, fechaDesde, fechaHastaProrateo);
-                var dias_ = (fechaHastaProrateo.Date - fechaDesde.Date).Days;
-                fechaDesde = fechaDesde.Date.AddDays(dias_);
+                var diasDelPeriodo = (fechaHastaProrateo.Date - fechaDesde.Date).Days;
+                fechaDesde = fechaDesde.Date.AddDays(diasDelPeriodo);
                 var primaNeta = MPoliza.AnexoPrincipal.PrimaNeta * factor;
                 var primaIncendio = MPoliza.AnexoPrincipal.PrimaIncendio * factor;
                 var primaTerremoto = MPoliza.AnexoPrincipal.PrimaTerremoto * factor;
@@ -1820,7 +1820,7 @@ namespace MdlPolizasControl
             var aseguradoId = MPoliza.AnexoPrincipal.AseguradoCodigo ?? 0;
             var afianzadoId = MPoliza.AnexoPrincipal.AfianzadoCodigo ?? 0;
             var solicitanteId = MPoliza.AnexoPrincipal.SolicitanteCodigo ?? 0;
-            var beneficiaroId = MPoliza.AnexoPrincipal.BeneficiarioCodigo ?? 0;
+            var beneficiarioId = MPoliza.AnexoPrincipal.BeneficiarioCodigo ?? 0;
             var idPagador = MPoliza.AnexoPrincipal.CodigoPagador ?? 0;
 
             var tipoContrato = MPoliza.DatosDePoliza.Tables["Poliza"].Rows[0]["tipoContrato"].ToString();
@@ -1860,11 +1860,11 @@ namespace MdlPolizasControl
                             break;
 
                         case 3:
-                            if (beneficiaroId == 0)
+                            if (beneficiarioId == 0)
                                 continue;
-                            if (entidad == beneficiaroId)
+                            if (entidad == beneficiarioId)
                                 continue;
-                            entidad = beneficiaroId;
+                            entidad = beneficiarioId;
                             calidad = "BENEFICIARIO";
                             break;
 
@@ -1910,18 +1910,18 @@ namespace MdlPolizasControl
                     }
                     else
                     {
-                        object[] parmsPEP_ = { null, null, "C", null, null, null };
-                        var dsPep_ = TraerFiltrado("SP_SOL_SEGURO_ENTIDAD_LISTA_NEGRA_PEP_AME", parmsPEP_);
+                        object[] paraPep = { null, null, "C", null, null, null };
+                        var dsPep = TraerFiltrado("SP_SOL_SEGURO_ENTIDAD_LISTA_NEGRA_PEP_AME", paraPep);
 
-                        if (dsPep_.Tables.Count <= 0)
+                        if (dsPep.Tables.Count <= 0)
                             continue;
 
-                        if (dsPep_.Tables[0].Rows.Count <= 0)
+                        if (dsPep.Tables[0].Rows.Count <= 0)
                             continue;
 
-                        var reg = dsPep_.Tables[0].Rows[0];
-                        var _conver = System.Text.Encoding.UTF8.GetString((byte[])reg["Archivo"]);
-                        if (!_conver.Contains(MPoliza.GetEntidad(entidad)))
+                        var reg = dsPep.Tables[0].Rows[0];
+                        var listaPep = System.Text.Encoding.UTF8.GetString((byte[])reg["Archivo"]);
+                        if (!listaPep.Contains(MPoliza.GetEntidad(entidad)))
                             continue;
 
                         var mailEntidadLn = "<p>La entidad ingresada se encuentra registrada en :" + "\n" +
@@ -1973,9 +1973,9 @@ namespace MdlPolizasControl
                     case GruposDeRamos.RamosTodoRiesgo:
                         foreach (DataRow drItem in dtItems.Rows) {
                             var sec = Convert.ToInt16(drItem["secuencia"]);
-                            var sumaAcegurada = itemsRiesgos.Where(c => c.secuencia == sec).ToList();
+                            var sumasAseguradas = itemsRiesgos.Where(c => c.secuencia == sec).ToList();
 
-                            if (sumaAcegurada.Count == 0)
+                            if (sumasAseguradas.Count == 0)
                             { 
                                 if (Convert.ToDouble(drItem["valor"]) > limite)
                                 {
@@ -1984,7 +1984,7 @@ namespace MdlPolizasControl
                                 }
                             }
                             else {
-                                foreach (var sa in sumaAcegurada)
+                                foreach (var sa in sumasAseguradas)
                                 {
                                     if (sa.valor > limite)
                                     {
@@ -2215,7 +2215,7 @@ namespace MdlPolizasControl
                 }
             }
             
-            f.FechaPolizaOriginal = es.FechaDesde;
+            f.FechaPolizaOriginal = _estaticas.FechaDesde;
             f.SetVigencia(TipoDocumento, vigenciaDesde, vigenciaHasta);
             if (DialogResult.OK != f.ShowDialog()) return null;
             var fechas = new Fechas
@@ -2368,12 +2368,12 @@ namespace MdlPolizasControl
         {
             MPoliza = new Poliza(CiaId, Sucursal, Ramo, ConnectionInformation, 1) {Modo = Modos.Nuevo};
 
-            var out_liqflo = new frmLiquidacionFlotante(ConnectionInformation, MPoliza)
+            var liquidacionFlotante = new frmLiquidacionFlotante(ConnectionInformation, MPoliza)
             {
                 StartPosition = FormStartPosition.CenterScreen,
             };
-            out_liqflo.GuardarClick += _polizaVista_GuardarClick;
-            out_liqflo.ShowDialog();
+            liquidacionFlotante.GuardarClick += _polizaVista_GuardarClick;
+            liquidacionFlotante.ShowDialog();
         }
         public void CopiarPoliza()
         {
@@ -2393,7 +2393,7 @@ namespace MdlPolizasControl
             {
                 Text = "Búsqueda Ultima Renovación"
             };
-            frmBusqueda.Exportar += bapCrearAnexo_ExportarRenovacioAnt;
+            frmBusqueda.Exportar += bapCrearAnexo_ExportarRenovacionAnt;
             frmBusqueda.MdiParent = MdiParent;
             frmBusqueda.Show();
         }
@@ -2447,10 +2447,10 @@ namespace MdlPolizasControl
                 else
                     ultimoAnexoDePoliza = UltimoAnexoDePoliza(Ramo, poliza, anexos);
 
-                es = new MdlPolizasEmisionUI.Emision.Clases.Estaticas();
+                _estaticas = new MdlPolizasEmisionUI.Emision.Clases.Estaticas();
                 Documento = TipoDocumento;
 
-                es.FechaDesde = FechaDesdePolizaOriginal(sucursals, ramos, numpoliza, ultimoAnexoDePoliza);
+                _estaticas.FechaDesde = FechaDesdePolizaOriginal(sucursals, ramos, numpoliza, ultimoAnexoDePoliza);
                 if(string.IsNullOrEmpty(anexos))
                     anexos = ultimoAnexoDePoliza;
 
@@ -2574,10 +2574,10 @@ namespace MdlPolizasControl
                         break;
 
                     case (int)Documentos.Cancelacion: // Cancelacion 
-                        var radioCancelacion = new DlgTipoDeCancelacion();
-                        radioCancelacion.ShowDialog();
+                        var dlgCancelacion = new DlgTipoDeCancelacion();
+                        dlgCancelacion.ShowDialog();
                         var canceProrata = false;
-                        if (radioCancelacion.TipoDeCancelacion.Value as string == "Prorrata")
+                        if (dlgCancelacion.TipoDeCancelacion.Value as string == "Prorrata")
                             canceProrata = true;
                         else
                             canceProrata = false;
@@ -2670,13 +2670,13 @@ namespace MdlPolizasControl
                 {
                     var dt = dataSReaseguros.Tables[0];
                     var dr = MPoliza.DatosDePoliza.Tables["Poliza"].Rows[0];
-                    var filtroCount = dt.Select("tipo_contratoFK = 53");
+                    var contratosCuotaParte = dt.Select("tipo_contratoFK = 53");
 
-                    dr["reaseguro_codigo"] = int.Parse(filtroCount[0]["id_reaseguro_cedido"].ToString());
-                    dr["reaseguro_ejercicio"] = filtroCount[0]["ejercicio"].ToString();
-                    var sumaLimitesReasegurosDisc = filtroCount.AsEnumerable().Select(d => d.Field<double>("limite")).Sum();
-                    MPoliza.AnexoPrincipal.ReaseguroCodigo = int.Parse(filtroCount[0]["id_reaseguro_cedido"].ToString());
-                    MPoliza.AnexoPrincipal.ReaseguroEjercicio = filtroCount[0]["ejercicio"] as string;
+                    dr["reaseguro_codigo"] = int.Parse(contratosCuotaParte[0]["id_reaseguro_cedido"].ToString());
+                    dr["reaseguro_ejercicio"] = contratosCuotaParte[0]["ejercicio"].ToString();
+                    var sumaLimitesReasegurosDisc = contratosCuotaParte.AsEnumerable().Select(d => d.Field<double>("limite")).Sum();
+                    MPoliza.AnexoPrincipal.ReaseguroCodigo = int.Parse(contratosCuotaParte[0]["id_reaseguro_cedido"].ToString());
+                    MPoliza.AnexoPrincipal.ReaseguroEjercicio = contratosCuotaParte[0]["ejercicio"] as string;
                     MPoliza.AnexoPrincipal.Limite = float.Parse(sumaLimitesReasegurosDisc.ToString());
                 }
 
@@ -2718,10 +2718,10 @@ namespace MdlPolizasControl
                 else
                     ultimoAnexoDePoliza = UltimoAnexoDePoliza(Ramo, poliza, anexos);
 
-                es = new MdlPolizasEmisionUI.Emision.Clases.Estaticas();
+                _estaticas = new MdlPolizasEmisionUI.Emision.Clases.Estaticas();
                 Documento = TipoDocumento;
 
-                es.FechaDesde = FechaDesdePolizaOriginal(sucursals, ramos, numpoliza, ultimoAnexoDePoliza);
+                _estaticas.FechaDesde = FechaDesdePolizaOriginal(sucursals, ramos, numpoliza, ultimoAnexoDePoliza);
                 if (string.IsNullOrEmpty(anexos))
                     anexos = ultimoAnexoDePoliza;
 
@@ -2763,7 +2763,7 @@ namespace MdlPolizasControl
             CrearAnexo(sucursals, Ramo, polizas, anexos, tipoDocumentos, null, modos);
         }
 
-        private void bapCrearAnexo_ExportarRenovacioAnt(string ciaIds, long sucursals, int ramos, int polizas, string anexos, Modos modos, int tipoDocumentos)
+        private void bapCrearAnexo_ExportarRenovacionAnt(string ciaIds, long sucursals, int ramos, int polizas, string anexos, Modos modos, int tipoDocumentos)
         {
             Ramo = ramos;
             var frm = new FrmTipoDocumento() {StartPosition = FormStartPosition.CenterScreen};
@@ -2786,11 +2786,11 @@ namespace MdlPolizasControl
                 int poliza = (int)datarow["numpoliza"];
                 string anexo = null;
                 int tipo_documento = (int)datarow["tipo_documento"];
-                DateTime Fecha_Emision = DateTime.Parse(datarow["fecha_emision"].ToString());
+                DateTime fechaEmision = DateTime.Parse(datarow["fecha_emision"].ToString());
                 VigenciaDesde = DateTime.Parse(datarow["vigencia_desde"].ToString());
                 if (datarow.Table.Columns.Contains("anexo"))
                     anexo = Common.Common.DBNullToNull(datarow["anexo"]).ToString();
-                CrearAnexo(sucursal, Ramo, poliza, anexo, tipo_documento, Fecha_Emision, Modos.Nuevo);
+                CrearAnexo(sucursal, Ramo, poliza, anexo, tipo_documento, fechaEmision, Modos.Nuevo);
             }
             catch (Exception ex)
             {
