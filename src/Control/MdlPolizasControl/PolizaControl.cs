@@ -439,7 +439,7 @@ namespace MdlPolizasControl
                     PolizaVista.mensaje("Guardando Documento Temporal. Espere un momento ...");
                     if (GuardarPolizaTemporal != null)
                         GuardarPolizaTemporal(_apertura, MPoliza.DatosDePoliza, true, false);
-                    DataSet dsSegUserAprobak = TraerFiltrado("SEGURI_AUTORIZACION_APROBADORES", new object[] { MPoliza.AnexoPrincipal.Ramo, MPoliza.AnexoPrincipal.TipoDocumento, MPoliza.AnexoPrincipal.CiaId });
+                    TraerFiltrado("SEGURI_AUTORIZACION_APROBADORES", new object[] { MPoliza.AnexoPrincipal.Ramo, MPoliza.AnexoPrincipal.TipoDocumento, MPoliza.AnexoPrincipal.CiaId });
 
                     MPoliza.Modo = Modos.Nuevo;
                 }
@@ -767,8 +767,6 @@ namespace MdlPolizasControl
             var errores = new ListadoDeErrores();
             errores.Clear();
 
-            var drPoliza = MPoliza.DatosDePoliza.Tables["Poliza"].Rows[0];
-
             if (MPoliza.AnexoPrincipal.Ramo == 1 || MPoliza.AnexoPrincipal.Ramo == 2)
             {
                 var ds = TraerFiltrado("SOL_FACTORING_ENTIDAD_DATOS", new object[] { MPoliza.AnexoPrincipal.SolicitanteCodigo, 1 });
@@ -892,7 +890,7 @@ namespace MdlPolizasControl
                 if (result == DialogResult.Yes)
                 {
                     object[] param = { MPoliza.AnexoPrincipal.CiaId, MPoliza.AnexoPrincipal.Sucursal, MPoliza.AnexoPrincipal.Ramo, MPoliza.AnexoPrincipal.Poliza, MPoliza.AnexoPrincipal.Anexo };
-                    DataSet dsSeguri_Pantallas = ConnectionInformation.TraerFiltrado("SOL_SEGURO_POLIZAS_TEMPORALES_E", param);
+                    ConnectionInformation.TraerFiltrado("SOL_SEGURO_POLIZAS_TEMPORALES_E", param);
                     MessageBox.Show("Poliza Eliminada...");
                     PolizaVista.Dispose();
                 }
@@ -1192,7 +1190,7 @@ namespace MdlPolizasControl
             {
                 PolizaVista?.mensaje("");
                 object[] param = { CiaId, Sucursal, Ramo, MPoliza.AnexoPrincipal.Poliza, MPoliza.AnexoPrincipal.Anexo };
-                DataSet dsSeguri_Pantallas = TraerFiltrado("SOL_SEGURO_POLIZAS_IMPRESIONES_A", param);
+                TraerFiltrado("SOL_SEGURO_POLIZAS_IMPRESIONES_A", param);
                 PolizaVista?.mensaje("Enviado a cola de impresion...");
             }
             catch (SoapException ex)
@@ -1698,10 +1696,10 @@ namespace MdlPolizasControl
                 else
                 {
                     fechaDesde = fechaHasta;
-                    fechaHasta = fechaDesde.AddDays((double)(dias > 365 ? 365 : dias));
+                    fechaHasta = fechaDesde.AddDays(dias > 365 ? 365 : dias);
                 }
 
-                var factor = dias > 365 ? 365 / (double)vigenciaDiasTotal : (double)dias / (double)vigenciaDiasTotal;
+                var factor = dias > 365 ? 365 / (double)vigenciaDiasTotal : (double)dias / vigenciaDiasTotal;
 
                 row["factor"] = factor;
                 row["vigencia_desde"] = fechaDesde;
@@ -1765,7 +1763,7 @@ namespace MdlPolizasControl
                         if (polizaMadre != null && (polizaMadre.vigencia_dias > 365 && MPoliza.AnexoPrincipal.VigenciaDias < polizaMadre.vigencia_dias))
                         {
                             var dias = polizaMadre.vigencia_dias - MPoliza.AnexoPrincipal.VigenciaDias;
-                            fechaHastaProrateo = fechaHastaProrateo.Date.AddDays((double)(dias * -1));
+                            fechaHastaProrateo = fechaHastaProrateo.Date.AddDays(dias * -1);
                         }
                     }
                     else
@@ -1815,15 +1813,12 @@ namespace MdlPolizasControl
             var ramo = MPoliza.AnexoPrincipal.Ramo;
             var poliza = MPoliza.AnexoPrincipal.Poliza;
             var anexo = MPoliza.AnexoPrincipal.Anexo;
-            var tipoDocumento = MPoliza.AnexoPrincipal.TipoDocumento;
             var usuario = MPoliza.ConnectionInformation.SeguroAcceso.Usuario;
             var aseguradoId = MPoliza.AnexoPrincipal.AseguradoCodigo ?? 0;
             var afianzadoId = MPoliza.AnexoPrincipal.AfianzadoCodigo ?? 0;
             var solicitanteId = MPoliza.AnexoPrincipal.SolicitanteCodigo ?? 0;
             var beneficiarioId = MPoliza.AnexoPrincipal.BeneficiarioCodigo ?? 0;
             var idPagador = MPoliza.AnexoPrincipal.CodigoPagador ?? 0;
-
-            var tipoContrato = MPoliza.DatosDePoliza.Tables["Poliza"].Rows[0]["tipoContrato"].ToString();
 
             #region Listas Negras Y PEP
             if (!esTemporal)
@@ -2538,7 +2533,7 @@ namespace MdlPolizasControl
 
                     vigenciaDesde = fechas.Desde;
                     vigenciaHasta = (DateTime?) Common.Common.DBNullToNull(fechas.Hasta);
-                    vigenciaDias = new int?(fechas.Dias);
+                    vigenciaDias = fechas.Dias;
                     totalDias = fechas.DiasFactor;
                 }
 
