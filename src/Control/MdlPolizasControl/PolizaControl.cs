@@ -408,7 +408,7 @@ namespace MdlPolizasControl
                             if (facturar == true)
                             {
                                 var poliza = _context.SOL_SEGURO_POLIZAS.First(c => c.codigo_poliza == codigoPoliza);
-                                if (poliza.tipo_documento != 6 && poliza.tipo_documento != 16)
+                                if (poliza.tipo_documento != (int)Documentos.Anexo_Revision && poliza.tipo_documento != (int)Documentos.Renovación_Cambio_Beneficiario)
                                 {
                                     FacturarDocumento(codigoPoliza);
                                 }
