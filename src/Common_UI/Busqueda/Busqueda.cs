@@ -209,5 +209,5 @@ namespace Common_UI.Busqueda
         {
             Sucursal = Convert.ToInt64(fila["sucursal"]), Ramo = (int)fila["ramo"], Poliza = (int)fila["poliza"], Anexo = fila["anexo"].ToString()
         });
-}
+    }
 }
