@@ -15,16 +15,30 @@ namespace Polizas.Tests
     {
         private static int _suma = 100000;
 
-        private (int poliza, DataRow anexo) Anexo(Respuestas respuestas, Documentos tipo, Action<PolizaVista> editar = null, bool facturar = false)
+        // El anexo, tras un aumento de vigencia de esos días si se da; devuelve el último anexo emitido.
+        private (int poliza, DataRow anexo) Anexo(Respuestas respuestas, Documentos tipo, Action<PolizaVista> editar = null, bool facturar = false, int aumento = 0)
         {
             var poliza = PolizaEmitida(respuestas, ++_suma, 250, facturar);
-            respuestas.Con<DlgVencimiento>(d => DialogResult.OK).Con<DlgCambioFecha>(d => DialogResult.OK);
+            if (aumento > 0)
+                Emitido(respuestas, poliza, Documentos.Extensión_De_Vigencia, null, aumento).Close();
+            Emitido(respuestas, poliza, tipo, editar);
+            return (poliza, Consulta($"SELECT * FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND status = 'E' ORDER BY anexo DESC").Rows[0]);
+        }
+
+        // Un anexo del tipo sobre la póliza por su menú (la vigencia del diálogo, o esos días más), editado y emitido.
+        private PolizaVista Emitido(Respuestas respuestas, int poliza, Documentos tipo, Action<PolizaVista> editar, int dias = 0)
+        {
+            respuestas.Con<DlgVencimiento>(d =>
+            {
+                if (dias > 0) Respuestas.Control<DateTimePicker>(d, "Hasta").Value = d.Desde.Value.AddDays(dias);
+                return DialogResult.OK;
+            }).Con<DlgCambioFecha>(d => DialogResult.OK);
             Principal.NuevoControl("POLANE").CrearAnexo((int)tipo);
             Elegir(poliza);
             var vista = Principal.MdiChildren.OfType<PolizaVista>().Single();
             editar?.Invoke(vista);
             Emitir(respuestas, vista);
-            return (poliza, Consulta($"SELECT * FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND poliza = {poliza} AND anexo <> '000000' AND status = 'E'").Rows[0]);
+            return vista;
         }
 
         private static void Item(PolizaVista vista, double valor, double prima)
@@ -44,7 +58,11 @@ namespace Polizas.Tests
         [InlineData(Documentos.Renovación, "001000", 1, -1, 250.0)]
         [InlineData(Documentos.Cancelacion, "000001", -1, -1, 250.0)]
         [InlineData(Documentos.Anulación_Poliza, "000001", -1, -1, 250.0)]
-        public void AnexoSeEmiteComoSiguienteDocumentoDeLaPoliza(Documentos tipo, string anexo, int signo, double suma, double prima)
+        // Tras un aumento de 30 días (prima 20.55, que los ítems no llevan): la adición cobra lo que cambian los ítems, y la
+        // cancelación de toda la vigencia (395 días) devuelve toda la prima acumulada.
+        [InlineData(Documentos.Endoso, "000002", 1, 20000.0, 50.0, 30)]
+        [InlineData(Documentos.Cancelacion, "000002", -1, -1, 270.55, 30)]
+        public void AnexoSeEmiteComoSiguienteDocumentoDeLaPoliza(Documentos tipo, string anexo, int signo, double suma, double prima, int aumento = 0)
         {
             using (var respuestas = new Respuestas())
             {
@@ -53,7 +71,7 @@ namespace Polizas.Tests
                 {
                     Respuestas.Control<ComboBox>(v, "beneficiario").SelectedValue = 103;
                     if (cambio != 0) Item(v, _suma + 20000 * cambio, 250 + 50 * cambio);
-                });
+                }, aumento: aumento);
                 Assert.Equal(anexo, dr["anexo"]);
                 Assert.Equal((int)tipo, dr["tipo_documento"]);
                 Assert.Equal(signo, dr["signo"]);

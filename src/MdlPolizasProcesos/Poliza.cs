@@ -270,8 +270,13 @@ namespace MdlPolizasProcesos
             var mismaRenovacion = p.TipoDocumento != (int)Documentos.Poliza && p.TipoDocumento != (int)Documentos.Renovación;
             var propio = p.Status == "E" ? p.Signo : 0;
             _sumaAnterior = mismaRenovacion ? Convert.ToDouble(anterior["suma_asegurada"]) - propio * p.SumaAsegurada : 0;
-            _primaAnterior = mismaRenovacion ? Convert.ToDouble(anterior["prima_neta"]) - propio * p.PrimaNeta : 0;
+            _primaAnterior = mismaRenovacion ? Convert.ToDouble(anterior["prima_neta"]) - propio * p.PrimaNeta - PrimaDeExtensiones() : 0;
         }
+
+        // La prima de los aumentos y disminuciones de vigencia emitidos de la renovación, salvo el documento mismo: la llevan
+        // esos documentos, no los ítems.
+        private double PrimaDeExtensiones() => ConsultaPolizaAcumulada()
+            .Where(c => c.tipo_documento == (int)Documentos.Extensión_De_Vigencia && c.anexo != AnexoPrincipal.Anexo).Sum(c => c.prima_neta * c.signo);
 
         // Las tablas de riesgos y condiciones del documento (SOL_SEG_POL_ACC_C2).
         public DataSet DatosParcialesDePoliza { get; private set; }
@@ -309,7 +314,7 @@ namespace MdlPolizasProcesos
                 dr[monto] = 0.0;
             var mismaRenovacion = tipo != Documentos.Renovación;
             _sumaAnterior = mismaRenovacion ? Convert.ToDouble(anterior["suma_asegurada"]) : 0;
-            _primaAnterior = mismaRenovacion ? Convert.ToDouble(anterior["prima_neta"]) : 0;
+            _primaAnterior = mismaRenovacion ? Convert.ToDouble(anterior["prima_neta"]) - PrimaDeExtensiones() : 0;
             PlanYDistribucion(fechaEmision);
             return anterior;
         }
@@ -320,13 +325,15 @@ namespace MdlPolizasProcesos
         public void NuevoAnexoDevolución(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, string ultimaRenovacion) =>
             NuevoAnexo(acumulado, Documentos.Devolución, -1, desde, hasta, dias);
 
-        // Termina los riesgos; devuelve la prima de los días que quedan: a prorrata, o a corto plazo (la compañía retiene
+        // Termina los riesgos; devuelve la prima de los días que quedan sobre los de la vigencia que paga la prima acumulada
+        // (los de la póliza o renovación con sus aumentos y disminuciones): a prorrata, o a corto plazo (la compañía retiene
         // el 20% de esa prima).
         public void NuevoAnexoCancelacion(DateTime desde, DateTime? hasta, int? dias, DataSet acumulado, bool prorrata, string ultimaRenovacion)
         {
             var anterior = NuevoAnexo(acumulado, Documentos.Cancelacion, -1, desde, hasta, dias);
             DatosDePoliza.Tables["Items"].Clear();
-            var restante = Convert.ToDouble(dias ?? 0) / Convert.ToDouble(anterior["vigencia_dias"]);
+            var vigencia = ConsultaPolizaAcumulada().Where(c => c.endoso == "000" || c.tipo_documento == (int)Documentos.Extensión_De_Vigencia).Sum(c => c.vigencia_dias * c.signo);
+            var restante = Convert.ToDouble(dias ?? 0) / vigencia;
             PonerMontos(Convert.ToDouble(anterior["suma_asegurada"]), Convert.ToDouble(anterior["prima_neta"]) * restante * (prorrata ? 1 : 0.8));
         }
 
