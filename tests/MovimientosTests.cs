@@ -78,7 +78,7 @@ namespace Polizas.Tests
             {
                 var vista = NuevaPoliza(respuestas, 200000, 1000);
                 Fila(vista, "PolizaClausulas", ("clausulaId", 5));
-                Emitir(respuestas, vista);
+                Emitir(respuestas, vista, facturar: true);
                 vista.Close();
                 var poliza = (int)Consulta("SELECT poliza FROM SOL_SEGURO_POLIZAS WHERE ramo = 3 AND suma_asegurada = 200000").Rows[0][0];
 
@@ -96,6 +96,8 @@ namespace Polizas.Tests
                 Assert.Equal(150.0, liquidacion["prima_neta"]);
                 Assert.Equal("E", liquidacion["status"]);
                 Assert.Contains("Se ha guardado el documento.", respuestas.Mensajes);
+                // Sin el asiento de la póliza facturada: la liquidación aún no tiene factura.
+                Assert.Equal(0, Consulta($"SELECT * FROM `Movimientos Contables` WHERE ramo = 3 AND poliza = {poliza} AND anexo = '000001'").Rows.Count);
             }
         }
     }

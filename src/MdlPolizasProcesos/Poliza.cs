@@ -292,8 +292,9 @@ namespace MdlPolizasProcesos
         {
             DatosDePoliza = DocumentoVacio();
             DatosAcumuladosDePoliza = acumulado;
+            // El anexo nuevo empieza sin el asiento del documento del que se hace.
             foreach (DataTable tabla in acumulado.Tables)
-                if (DatosDePoliza.Tables.Contains(tabla.TableName))
+                if (DatosDePoliza.Tables.Contains(tabla.TableName) && !tabla.TableName.StartsWith("Movimientos Contables"))
                     DatosDePoliza.Tables[tabla.TableName].Merge(tabla);
             var anterior = acumulado.Tables["Poliza"].Rows[0];
             var dr = DatosDePoliza.Tables["Poliza"].Rows[0];
